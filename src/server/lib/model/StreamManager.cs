@@ -1,0 +1,650 @@
+using App.Resources;
+using LibVLCSharp.Shared;
+using SAT_IP_Transcoder.main;
+using SAT_IP_Transcoder.model;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Streaming
+{
+    class StreamManager
+    {
+        private static StreamManager instance;
+        private static Thread thread;
+        private static LibVLC libVLCInstance;
+        private static readonly object _lock = new object();
+        public static ConcurrentDictionary<Tuple<String, byte>, ChannelPlayer> Streams = new ConcurrentDictionary<Tuple<String, byte>, ChannelPlayer>();
+        private static ConcurrentQueue<ChannelPlayer> processingQueue = new ConcurrentQueue<ChannelPlayer>();
+        private static ConcurrentDictionary<string, byte> dictionary_streamtyp = new ConcurrentDictionary<string, byte>(); // Befehl,Stream-Typ
+        private static volatile bool breakthread = false;
+        private static volatile bool errorSignal = true;
+        private static volatile bool pauseWatchdog = false;
+
+        // Synchronisierung für Channel-Operations
+        private static readonly ConcurrentDictionary<string, object> channelLocks = new ConcurrentDictionary<string, object>();
+
+        private static ConcurrentQueue<string> vlcLogQueue = new ConcurrentQueue<string>();
+
+        public StreamManager()
+        {
+        }
+
+        public static StreamManager GetInstance()
+        {
+            lock (_lock)
+            {
+                if (instance == null)
+                {
+                    instance = new StreamManager();
+                }
+                return instance;
+            }
+        }
+
+        public int? FindRecordingNumber(string name)
+        {
+            foreach (SatIpStreamRelay element in Alle())
+            {
+                if (element.GetClientId().Equals(name))
+                {
+                    return element.GetListenPort();
+                }
+            }
+            return null;
+        }
+
+        public static LibVLC GetLibVlc()
+        {
+            if (libVLCInstance == null)
+            {
+                var libVLCStandard = new[] { StringTable.GetString528(), StringTable.GetString529(), StringTable.GetString530(), StringTable.GetString531(), StringTable.GetString532(), StringTable.GetString533(), StringTable.GetString534(), StringTable.GetString535() + Singleton.Instanz.GetVlcPluginPath() };
+                var libVLCFull = new[] { StringTable.GetString528(), StringTable.GetString536(), StringTable.GetString537(), StringTable.GetString529(), StringTable.GetString530(), StringTable.GetString531(), StringTable.GetString532(), StringTable.GetString533(), StringTable.GetString534(), StringTable.GetString535() + Singleton.Instanz.GetVlcPluginPath() };
+
+                libVLCInstance = new LibVLC(Singleton.Instanz.GetConfig().Settings.TranscoderCompatibilityMode.GetValueOrDefault() ? libVLCFull : libVLCStandard);
+
+                // Globaler Log-Handler für bessere Fehlerdiagnose
+                libVLCInstance.Log += (s, e) =>
+                {
+                    string timeString;
+                    DateTime now = DateTime.Now;
+                    timeString = now.ToString(StringTable.GetString935());
+                    vlcLogQueue.Enqueue($"{StringTable.GetString903()}{timeString}{StringTable.CachedString224()}{e.Level}{StringTable.CachedString133()}{e.Message}");
+                };
+            }
+            return libVLCInstance;
+        }
+
+        public ConcurrentDictionary<Tuple<String, byte>, ChannelPlayer> GetStreams()
+        {
+            return Streams;
+        }
+
+        public LibVLC GetPlayer()
+        {
+            return libVLCInstance;
+        }
+
+        public void ReleaseLibVlc()
+        {
+            libVLCInstance?.Dispose();
+            libVLCInstance = null;
+        }
+
+        public static void StartWatchdog()
+        {
+            thread = new Thread(new ThreadStart(StartIntern));
+            thread.IsBackground = true;
+            thread.Priority = ThreadPriority.Lowest;
+            thread.Start();
+        }
+
+        public async Task StopStreamAsync(string channelKey, string keyword)
+        {
+            pauseWatchdog = true;
+            if (keyword.Contains(StringTable.GetString394()))
+            {
+                ChannelPlayer resource = null;
+                foreach (var item in Alle())
+                {
+                    if (item.GetClientId().Equals(channelKey))
+                    {
+                        item.StopAsync(channelKey);
+                        resource = item.GetPlayer();
+                        resource.RemoveTag(channelKey);
+                        resource.RemoveItemsNamed(channelKey);
+                    }
+                }
+
+                if (resource != null
+                    && (resource.IsHidden() || Singleton.Instanz.GetMaxRuntimeAfterPlaying() == 0)
+                    && resource.GetItems().Count == 0
+                    && IsNotUsedForRecording(resource))
+                {
+                    string url = resource.GetUrl();
+                    byte streamType = resource.GetVolume();
+                    processingQueue.Enqueue(resource);
+                    Streams.TryRemove(Tuple.Create(url, streamType), out ChannelPlayer _);
+                    if (resource.IsFavorite())
+                    {
+                        await CleanUpStreamAsync(resource);
+                    }
+                }
+            }
+            pauseWatchdog = false;
+        }
+
+        public void SetChannelFlag(string name, string typ)
+        {
+            string lower = typ.ToLower();
+            if (lower == StringTable.GetString409() || lower == StringTable.GetString416())
+            {
+                dictionary_streamtyp[name] = 0;
+            }
+            else if (lower == StringTable.GetString410() || lower == StringTable.GetString411()
+                     || lower == StringTable.GetString412() || lower == StringTable.GetString413()
+                     || lower == StringTable.GetString414() || lower == StringTable.GetString415()
+                     || lower == StringTable.GetString417() || lower == StringTable.GetString418()
+                     || lower == StringTable.GetString419() || lower == StringTable.GetString420()
+                     || lower == StringTable.GetString421())
+            {
+                dictionary_streamtyp[name] = 1;
+            }
+        }
+
+        public async Task StartStreamAsync(string channelName, string url, int number, int level, string host, string profile, bool useTranscoder)
+        {
+            if (!errorSignal)
+                return;
+
+            // Sperre für Channel-spezifische Operations
+            var channelLock = channelLocks.GetOrAdd(channelName, _ => new object());
+            var lockTaken = false;
+
+            try
+            {
+                Monitor.Enter(channelLock, ref lockTaken);
+                pauseWatchdog = true;
+
+                byte streamType = 0;
+                dictionary_streamtyp.TryGetValue(channelName, out streamType);
+
+                ChannelPlayer Hresource = null;
+
+                // Prüfe ob bereits ein Stream für diesen Channel existiert
+                Streams.TryGetValue(Tuple.Create(url, streamType), out Hresource);
+
+                Singleton.Instanz.WriteLine(StringTable.GetString946() + host);
+
+                // Wenn Stream existiert aber nicht funktioniert, entferne ihn
+                if (Hresource != null && (Hresource.IsAutoPlay() || !Hresource.IsFavorite()))
+                {
+                    Singleton.Instanz.WriteLine(StringTable.GetString947());
+                    Hresource.StopAllParallel();
+                    _ = CleanUpStreamAsync(Hresource);
+                    Streams.Remove(Tuple.Create(url, streamType), out ChannelPlayer _);
+                    Hresource = null;
+                }
+
+                if (Hresource == null)
+                {
+                    vlcLogQueue.Clear();
+                    foreach (var item in Streams.Values)
+                    {
+                        if (item != null)
+                        {
+                            item.GetItems().ForEach(p => p.StopAsync(channelName));
+                            item.RemoveTag(channelName);
+                            item.RemoveItemsNamed(channelName);
+                        }
+                    }
+
+                    if (Streams.Count > 8)
+                    {
+                        pauseWatchdog = false;
+                        return;
+                    }
+
+                    ChannelPlayer restart = new ChannelPlayer(GetLibVlc());
+
+                    SatIpStreamRelay datenpaket = new SatIpStreamRelay(channelName, url, streamType, Singleton.Instanz.GetSpecificServer(channelName), restart);
+                    restart.AddItem(datenpaket);
+                    restart.AddTag(channelName);
+                    string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), number.ToString() ?? StringTable.CachedString003(), level.ToString() ?? StringTable.CachedString003() };
+                    datenpaket.StartAsync(options);
+
+                    Singleton.Instanz.WriteLine(StringTable.GetString948() + channelName + StringTable.GetString524() + restart.CountItems().ToString());
+                    Singleton.Instanz.WriteLine(StringTable.GetString949() + url + StringTable.GetString950() + channelName);
+
+                    restart.SetChannelIndex(number);
+                    restart.SetGroup(host);
+                    restart.SetVolume(streamType);
+                    restart.SetUrl(url);
+
+                    if (url != null && (url.StartsWith(StringTable.GetString859()) || url.StartsWith(StringTable.GetString860())))
+                        restart.SetHidden(true);
+
+                    string urlLog = StringTable.GetString858();
+                    if (url != null && (url.StartsWith(StringTable.GetString859()) || url.StartsWith(StringTable.GetString860())))
+                    {
+                        urlLog = StringTable.GetString861();
+                        if (url.Contains(StringTable.GetString362()))
+                            urlLog = StringTable.GetString862();
+                    }
+
+                    string qualitaetfx = Singleton.Instanz.GetConfig().Settings.StreamQuality;
+                    string conversion = StringTable.GetString855();
+
+                    if (qualitaetfx.Equals(StringTable.CachedString100()))
+                        conversion = StringTable.GetString856();
+                    else if (qualitaetfx.Equals(StringTable.CachedString215()))
+                        conversion = StringTable.CachedString215();
+
+                    bool useOriginalFps = Singleton.Instanz.GetConfig().Settings.keepOriginalFps.Value;
+                    string bitrate = Singleton.Instanz.GetConfig().Settings.bitRate;
+                    int kbps = 4500;
+                    Int32.TryParse(bitrate, out kbps);
+                    if (kbps < 2000 || kbps > 20000)
+                        kbps = 4500;
+
+                    string fps = useOriginalFps ? StringTable.CachedString003() : StringTable.GetString857();
+                    string frameSlice = StringTable.CachedString003();
+
+                    Streams.TryAdd(Tuple.Create(url, streamType), restart);
+
+                    frameSlice = StringTable.GetString863() + fps + StringTable.GetString951() + conversion +
+                                 StringTable.GetString952() + Math.Min(4500, kbps).ToString() +
+                                 StringTable.GetString953() + kbps.ToString() + StringTable.GetString954() + urlLog + StringTable.GetString955() + number.ToString() + StringTable.GetString508();
+
+                    if (profile.Contains(StringTable.GetString956()))
+                    {
+                        if (url.Contains(StringTable.GetString362()))
+                        {
+                            frameSlice = StringTable.GetString957() + urlLog + StringTable.GetString955() + number.ToString() + StringTable.GetString508();
+                        }
+                        if (!streamType.Equals((byte)0))
+                        {
+                            frameSlice = StringTable.GetString863() + fps + StringTable.GetString958() + conversion +
+                                         StringTable.GetString959() + urlLog + StringTable.GetString955() + number.ToString() + StringTable.GetString508();
+                        }
+                    }
+
+                    string[] soutPrefix3 = { StringTable.GetString875(), StringTable.GetString876(), StringTable.GetString878(), StringTable.GetString880(), StringTable.GetString879(), StringTable.GetString877(), StringTable.GetString847(), StringTable.GetString519(), StringTable.GetString886(), StringTable.GetString883() + NetworkHelper.GetFreePort().ToString() };
+
+                    restart.SetLabel(url);
+                    using (Media media = new Media(GetLibVlc(), new Uri(url), soutPrefix3))
+                    {
+                        media.AddOption(StringTable.GetString874() + frameSlice);
+
+                        // Zusätzliche VLC-Optionen für HTTP-Streams
+                        if (url != null && (url.StartsWith(StringTable.GetString859()) || url.StartsWith(StringTable.GetString860())))
+                        {
+                            media.AddOption(StringTable.GetString881());
+                            media.AddOption(StringTable.GetString882());
+                            if (useTranscoder)
+                            {
+                                media.AddOption(StringTable.GetString884());
+                                media.AddOption(StringTable.GetString885());
+                            }
+                        }
+
+                        if (!restart.GetLocked())
+                        {
+                            restart.SetLocked(true);
+                            restart.Playing += (sender, e) =>
+                            {
+                                Singleton.Instanz.WriteLine(StringTable.GetString936() + restart.GetGroup());
+                                restart.SetFavorite(true);
+                                WriteVlcLogs();
+                            };
+                            restart.EncounteredError += (sender, e) =>
+                            {
+                                restart.SetAutoPlay(true);
+                                restart.SetFavorite(false);
+                                Singleton.Instanz.WriteLine(StringTable.GetString938() + restart.GetGroup());
+                                if (restart != null)
+                                {
+                                    restart.GetItems().ForEach(p => p.StopAsync(channelName));
+                                    restart.RemoveTag(channelName);
+                                    restart.RemoveItemsNamed(channelName);
+                                }
+                                WriteVlcLogs();
+                            };
+                            restart.EndReached += (sender, e) =>
+                            {
+                                Singleton.Instanz.WriteLine(StringTable.GetString939() + restart.GetGroup());
+                                restart.SetFavorite(false);
+                                restart.SetAutoPlay(true);
+                                Task.Run(async () =>
+                                {
+                                    if (restart.State != VLCState.Stopped)
+                                    {
+                                        Singleton.Instanz.WriteLine(StringTable.GetString1097() + restart.GetGroup());
+                                        await CleanUpStreamAsync(restart);
+                                        Singleton.Instanz.WriteLine(StringTable.GetString1098() + restart.GetGroup());
+                                    }
+                                });
+                            };
+                            restart.Stopped += (sender, e) =>
+                            {
+                                Singleton.Instanz.WriteLine(StringTable.GetString940() + restart.GetGroup());
+                                restart.SetFavorite(false);
+                                restart.SetPinned(true);
+                            };
+                            restart.Opening += (sender, e) =>
+                            {
+                                Singleton.Instanz.WriteLine(StringTable.GetString941() + restart.GetGroup());
+                                restart.SetFavorite(true);
+                            };
+                        }
+
+                        var server = Singleton.Instanz.GetSpecificServer(channelName);
+                        if (!useTranscoder && server != null && server.maxTuners > 0)
+                        {
+                            int cnt = 0;
+                            // Zähle laufende Streams
+                            foreach (var x in Streams.Values)
+                            {
+                                if (x != null && x.GetUrl() != null && !string.IsNullOrEmpty(server.ip) && x.GetUrl().Contains(server.ip))
+                                {
+                                    cnt++;
+                                }
+                            }
+                            if (cnt > server.maxTuners)
+                            {
+                                Singleton.Instanz.WriteLine($"{StringTable.GetString988()}{server.ip}{StringTable.GetString456()}{server.maxTuners}{StringTable.GetString989()}");
+                                restart.SetAutoPlay(true);
+                                Streams.TryRemove(Tuple.Create(url, streamType), out ChannelPlayer _);
+                                restart.GetItems().ForEach(p => p.StopAsync(channelName));
+                                media.Dispose();
+                                pauseWatchdog = false;
+                                if (datenpaket != null && datenpaket.IsListening())
+                                {
+                                    datenpaket.StopAsync(channelName);
+                                }
+                                return;
+                            }
+                        }
+
+                        restart.Play(media);
+                    }
+                    Singleton.Instanz.WriteLine(StringTable.GetString990() + channelName + StringTable.GetString522() + restart.GetGroup());
+                    pauseWatchdog = false;
+                }
+                else
+                {
+                    Hresource.Touch();
+                    Singleton.Instanz.WriteLine(StringTable.GetString991() + url);
+
+                    foreach (var datenpaket in Alle())
+                    {
+                        if (datenpaket.GetSessionKey().Equals(url) && datenpaket.IsListening() && datenpaket.GetClientId().Equals(channelName))
+                        {
+                            datenpaket.MarkActivity();
+                            pauseWatchdog = false;
+                            return;
+                        }
+                    }
+
+                    // Neuer Client für existierenden Stream
+                    List<ChannelPlayer> liste = new List<ChannelPlayer>();
+
+                    foreach (var stream in Streams.Values)
+                    {
+                        if (stream != null && stream.CountItems() > 0L)
+                        {
+                            stream.GetItems().ForEach(p => p.StopAsync(channelName));
+                            liste.Add(stream);
+                            stream.RemoveTag(channelName);
+                        }
+                    }
+
+                    liste.ForEach(h => h.RemoveItemsNamed(channelName));
+
+                    SatIpStreamRelay paket = new SatIpStreamRelay(channelName, url, streamType, Singleton.Instanz.GetSpecificServer(channelName), Hresource);
+                    Hresource.AddItem(paket);
+                    string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), Hresource.GetChannelIndex().ToString() ?? StringTable.CachedString003(), level.ToString() ?? StringTable.CachedString003() };
+                    paket.SetPlayer(Hresource);
+
+                    Hresource.AddTag(channelName);
+
+                    paket.StartAsync(options);
+
+                    Singleton.Instanz.WriteLine(StringTable.GetString948() + channelName + StringTable.GetString524() + Hresource.CountItems().ToString());
+
+                    pauseWatchdog = false;
+                }
+            }
+            finally
+            {
+                if (lockTaken)
+                    Monitor.Exit(channelLock);
+            }
+        }
+
+        private static void WriteVlcLogs()
+        {
+            if (Singleton.Instanz.GetConfig().Settings.writeVlcLogs.Value)
+            {
+                StringBuilder fullLog = new StringBuilder();
+                while (vlcLogQueue.TryDequeue(out string logEntry))
+                {
+                    fullLog.AppendLine(logEntry);
+                }
+                if (fullLog.Length > 0)
+                {
+                    Singleton.Instanz.WriteLine(StringTable.GetString937() + fullLog.ToString());
+                }
+            }
+            vlcLogQueue.Clear();
+        }
+
+        public static async Task CleanUpStreamAsync(ChannelPlayer neu)
+        {
+            if (neu == null || !IsNotUsedForRecording(neu))
+                return;
+            if (neu.IsMuted())
+                return;
+
+            neu.SetMuted(true);
+            if (neu.IsAutoPlay())
+            {
+                Streams.TryRemove(Tuple.Create(neu.GetUrl(), neu.GetVolume()), out ChannelPlayer _);
+            }
+            if (neu.IsFavorite())
+            {
+                neu.Stop();
+            }
+
+            int counter = 0;
+            while (neu.IsFavorite() && counter < 20)
+            {
+                if (neu.IsBusy())
+                    break;
+                await Task.Delay(100);
+                counter++;
+            }
+            await Task.Delay(1000);
+            if (!neu.IsBusy())
+            {
+                neu.Media?.Dispose();
+            }
+        }
+
+        private static async void StartIntern()
+        {
+            while (!breakthread && errorSignal)
+            {
+                Thread.Sleep(1000);
+                if (pauseWatchdog)
+                    continue;
+
+                try
+                {
+                    // Verarbeite inaktive Streams
+                    int size = processingQueue.Count;
+                    for (int i = 0; i < size; i++)
+                    {
+                        if (processingQueue.TryDequeue(out ChannelPlayer item))
+                        {
+                            var time = DateTime.UtcNow;
+                            var result = time.Subtract(item.GetLastUpdated());
+
+                            if (result.TotalSeconds > 20)
+                            {
+                                if (item != null && !item.IsBusy() && IsNotUsedForRecording(item))
+                                {
+                                    item?.Media?.Dispose();
+                                    item?.Dispose();
+                                    item?.SetBusy(true);
+                                }
+                            }
+                            else
+                            {
+                                processingQueue.Enqueue(item);
+                            }
+                        }
+                    }
+
+                    // Überwache Clients auf Timeout
+                    foreach (var item in Streams.Values)
+                    {
+                        List<SatIpStreamRelay> dels = new List<SatIpStreamRelay>();
+                        foreach (var bexy in item.GetItems())
+                        {
+                            var time = DateTime.UtcNow;
+                            var result = time.Subtract(bexy.GetLastActivity());
+                            if (result.TotalSeconds >= 14 || bexy.IsStopped())
+                            {
+                                dels.Add(bexy);
+                                item.RemoveTag(bexy.GetClientId());
+                            }
+                        }
+                        foreach (var bexy in dels)
+                        {
+                            bexy.StopAsync(bexy.GetClientId());
+                            item.RemoveItem(bexy);
+                        }
+                    }
+
+                    // Prüfe Streams ohne Verbindungen
+                    var dictionary2 = new Dictionary<Tuple<String, byte>, ChannelPlayer>(Streams);
+                    foreach (var entry in dictionary2)
+                    {
+                        bool expired = false;
+                        if (entry.Value.CountItems() < 1L)
+                        {
+                            var time = DateTime.UtcNow;
+                            var result = time.Subtract(entry.Value.GetLastUpdated());
+                            if (result.TotalSeconds > Singleton.Instanz.GetMaxRuntimeAfterPlaying()
+                                || (result.TotalSeconds > 4 && Streams.Count > 3))
+                            {
+                                expired = true;
+                            }
+                        }
+
+                        if (!expired)
+                        {
+                            if (entry.Value.CountItems() > 0L)
+                                entry.Value.Touch();
+                            continue;
+                        }
+
+                        Streams.TryGetValue(entry.Key, out ChannelPlayer values);
+                        if (values == null || values.CountItems() >= 1L || !IsNotUsedForRecording(values))
+                            continue;
+
+                        processingQueue.Enqueue(values);
+                        Streams.Remove(entry.Key, out ChannelPlayer _);
+                        Singleton.Instanz.WriteLine(StringTable.GetString943() + entry.Value.CountItems().ToString() + StringTable.GetString527() + entry.Key.Item2.ToString() + StringTable.CachedString224() + entry.Key.Item1);
+                        values.StopAllParallel();
+                        if (errorSignal && values.IsFavorite() && !values.IsAutoPlay())
+                        {
+                            await CleanUpStreamAsync(values);
+                        }
+                        if (!errorSignal)
+                            return;
+                    }
+
+                    // Entferne tote Streams
+                    var dictionary3 = new Dictionary<Tuple<String, byte>, ChannelPlayer>(Streams);
+                    foreach (var entry in dictionary3)
+                    {
+                        if (!entry.Value.IsAutoPlay())
+                            continue;
+
+                        Streams.TryGetValue(entry.Key, out ChannelPlayer values);
+                        if (values == null)
+                            continue;
+
+                        Singleton.Instanz.WriteLine(StringTable.GetString944() + entry.Value.CountItems().ToString() + StringTable.GetString527() + entry.Key.Item2.ToString() + StringTable.CachedString224() + entry.Key.Item1);
+                        processingQueue.Enqueue(values);
+                        Streams.Remove(entry.Key, out ChannelPlayer _);
+                        values.StopAllParallel();
+                        if (errorSignal && values.IsFavorite())
+                        {
+                            await CleanUpStreamAsync(values);
+                        }
+                        if (!errorSignal)
+                            return;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Singleton.Instanz.WriteLine(StringTable.GetString945() + e.Message);
+                }
+            }
+        }
+
+        private static List<SatIpStreamRelay> Alle()
+        {
+            List<SatIpStreamRelay> ress = new List<SatIpStreamRelay>();
+            foreach (var item in Streams)
+            {
+                ress.AddRange(item.Value.GetItems());
+            }
+            return ress;
+        }
+
+        private static bool IsNotUsedForRecording(ChannelPlayer resource)
+        {
+            if (resource != null && RecordingManager.GetInstance().Sessions != null)
+            {
+                string url = resource.GetGroup();
+                foreach (var kv in RecordingManager.GetInstance().Sessions)
+                {
+                    if (url.Equals(kv.Value.ChannelName))
+                    {
+                        Singleton.Instanz.WriteLine(StringTable.GetString538() + kv.Key);
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
+
+        public void ShutdownStreams()
+        {
+            errorSignal = false;
+            foreach (var item in Streams)
+            {
+                item.Value.StopAllParallel();
+                CleanUpStreamAsync(item.Value);
+            }
+        }
+
+        public void StopWatchdog()
+        {
+            // Thread zum Beenden signalisieren
+            breakthread = true;
+
+            // Warte kurz, damit der Watchdog-Thread mitbekommt, dass er sich beenden soll
+            Thread.Sleep(1000);
+
+            thread.Join();
+        }
+    }
+}
