@@ -1,7 +1,6 @@
 using HtmlAgilityPack;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SAT_IP_Transcoder.managers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,7 +18,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Linq;
 using System.Xml.Serialization;
-using static SAT_IP_Transcoder.managers.ServerManager;
 using SAT_IP_Transcoder.channels;
 
 namespace SAT_IP_Transcoder.main;
@@ -405,6 +403,17 @@ private void ChannelListBox_PreviewMouseLeftButtonDown(object sender, MouseButto
             obj = VisualTreeHelper.GetParent(obj);
         }
         return obj as T;
+    }
+
+    private void AddManualChannel_Click(object sender, RoutedEventArgs e)
+    {
+        var assignedServer = TranscoderList.SelectedItem as SavedServer;
+        var dialog = new Streaming.InputDialog { Owner = this };
+
+        if (assignedServer != null && dialog.ShowDialog() == true)
+        {
+            assignedServer.ChannelsObservable.Add(new SavedChannel(dialog.FirstValue, dialog.SecondValue, dialog.ThirdValue));
+        }
     }
 
     private void RemoveChannel_Click(object sender, RoutedEventArgs e)

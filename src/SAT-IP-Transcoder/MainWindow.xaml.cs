@@ -25,7 +25,6 @@ using SAT_IP_Transcoder.model;
 using SAT_IP_Transcoder.scan;
 using LibVLCSharp.Shared;
 using SAT_IP_Transcoder.lib;
-using SAT_IP_Transcoder.windows;
 using Streaming;
 
 namespace SAT_IP_Transcoder
@@ -827,7 +826,7 @@ namespace SAT_IP_Transcoder
                 foreach (var server in main.Singleton.Instanz.GetServers())
                 {
                     //release all reserved ports if exists
-                    main.Singleton.Instanz.GetPortGuard(int.Parse(server.port))?.ReleaseAllPorts();
+                    main.Singleton.Instanz.GetPortGuard(int.Parse(server.port))?.DisposeResources();
                 }
 
                 //close all opened WAN ports

@@ -1,6 +1,6 @@
 namespace SAT_IP_Transcoder.main
 {
-    using App.Resources;
+    using global::App.Resources;
     using SAT_IP_Transcoder.channels;
     using SAT_IP_Transcoder.model;
     using Newtonsoft.Json;
@@ -254,7 +254,7 @@ namespace SAT_IP_Transcoder.main
                 // Zielposition bestimmen
                 var hitTest = VisualTreeHelper.HitTest(AssignedChannelsList, e.GetPosition(AssignedChannelsList));
                 var visual = hitTest?.VisualHit;
-                ListBoxItem targetItem = FindAncestor<ListBoxItem>(visual);
+                ListBoxItem targetItem = ChannelsWindow.FindAncestor<ListBoxItem>(visual);
 
                 // Fallback: nichts verschieben, wenn Ziel nicht erkannt wird
                 if (targetItem == null)
@@ -269,6 +269,16 @@ namespace SAT_IP_Transcoder.main
                 {
                     channels.Move(oldIndex, targetIndex);
                 }
+            }
+        }
+        private void AddManualChannel_Click(object sender, RoutedEventArgs e)
+        {
+            var selectedServer = TranscoderList.SelectedItem as Servers;
+            var dialog = new Streaming.InputDialog { Owner = this };
+
+            if (selectedServer != null && dialog.ShowDialog() == true)
+            {
+                selectedServer.AssignedChannels.Add(new channelTableChannel { name = dialog.FirstValue, EPGName = dialog.SecondValue, url = dialog.ThirdValue });
             }
         }
         private void RemoveChannel_Click(object sender, RoutedEventArgs e)

@@ -2,8 +2,6 @@ using Open.Nat;
 using System.Diagnostics;
 using System.Data;
 using SAT_IP_Transcoder.main;
-using SAT_IP_Transcoder.controller;
-using SAT_IP_Transcoder.utils;
 
 using System.Windows;
 using System.Runtime.ConstrainedExecution;
