@@ -525,7 +525,7 @@ namespace SAT_IP_Transcoder.main
                     SettingsRoot c = GetConfig();
                     bool isUPnPEnabled = c.Settings.OpenPortsViaUPnP;
                     string strategy = Singleton.Instanz.GetConfig().Settings.SecureStreamingStrategy;
-                    bool isStreamingSecured = !string.IsNullOrEmpty(strategy) && strategy.Contains("Off");
+                    bool isStreamingSecured = !string.IsNullOrEmpty(strategy) && !strategy.Equals(SecureStreamingStrategies.KeepOriginal);
 
                     // UPnP should only open if the user wants it AND the stream is NOT secured
                     if (isUPnPEnabled && !isStreamingSecured)

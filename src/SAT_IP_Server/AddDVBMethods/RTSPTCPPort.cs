@@ -235,7 +235,7 @@ namespace Streaming
                 }
 
                 string testtoken = SAT_IP_Transcoder.main.Singleton.Instanz.GetToken(GetClientId());
-                if (!request.Contains(testtoken) && (secureStreamingStrategy == null || secureStreamingStrategy.Contains(StringTable.GetString1024())))
+                if (!request.Contains(testtoken) && (secureStreamingStrategy == null || secureStreamingStrategy.Contains(SAT_IP_Transcoder.model.SecureStreamingStrategies.KeepOriginal)))
                 {
                     byte[] errorBuffer = Encoding.UTF8.GetBytes(StringTable.GetString1058());
                     await inputStream.WriteAsync(errorBuffer, 0, errorBuffer.Length);
@@ -269,7 +269,7 @@ namespace Streaming
                     return;
                 }
 
-                if (secureStreamingStrategy == null || secureStreamingStrategy.Contains(StringTable.GetString1024()))
+                if (secureStreamingStrategy == null || secureStreamingStrategy.Contains(SAT_IP_Transcoder.model.SecureStreamingStrategies.KeepOriginal))
                 {
                     _ = Task.Run(RefreshTokenAsync);
                 }

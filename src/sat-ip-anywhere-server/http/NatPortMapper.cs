@@ -56,7 +56,7 @@ namespace SAT_IP_Transcoder.http
                 }
                 //Remove Secure-Streaming-Strategies
                 else if (!string.IsNullOrEmpty(secureStreamingStrategy) &&
-                        !secureStreamingStrategy.Equals("none"))
+                        !secureStreamingStrategy.Equals(SAT_IP_Transcoder.model.SecureStreamingStrategies.KeepOriginal))
                 {
                     portsToOpen.Remove(server.port);
                 }
