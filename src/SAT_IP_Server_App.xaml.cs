@@ -624,6 +624,7 @@ namespace SAT_IP_Transcoder
                 // Start the channel dispatcher and the stream watchdog
                 ChannelDispatcher.Start();
                 StreamManager.StartWatchdog();
+                RecordingManager.GetInstance().StartMonitoring();
 
                 // Initialize web server Builder
                 WebApplicationBuilder builder = WebApplication.CreateBuilder();

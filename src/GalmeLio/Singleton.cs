@@ -1424,13 +1424,13 @@ namespace SAT_IP_Transcoder.main
 
                 var channel = new XElement("channel",
                                 new XAttribute("x_xxx", "x0"),
-                                new XElement("freq", "12515000"),
+                                new XAttribute("number", "1"),
+                                new XElement("freq", "12515"),
                                 new XElement("pol", "H"),
-                                new XElement("sr", "27500000"),
+                                new XElement("sr", "27500"),
                                 new XElement("src", "1"),
-                                new XElement("number", "1"),
                                 new XElement("name", "ZDF HD"),
-                                new XElement("thumbnail", "True"),
+                                new XElement("thumbnail", "true"),
                                 new XElement("pids", "0,8191,2002,2003"),
                                 new XElement("tuneType", "DVBS2"),
                                 new XElement("ro", "0.35"),
@@ -1522,7 +1522,7 @@ namespace SAT_IP_Transcoder.main
                         string mrl;
                         if (i.model.ToLower().Contains("tvheadend"))
                         {
-                            mrl = "http://" + (i.httpPort == 0 ? 80 : i.httpPort)
+                            mrl = "http://" + i.ip + ":" + (i.httpPort == 0 ? 80 : i.httpPort)
                                             + "/stream/auto/"
                                             + c.tuneType                                                  // native TVH enum, eg "DVBS" or "DVBS2"
                                             + "?tts="
@@ -1546,8 +1546,8 @@ namespace SAT_IP_Transcoder.main
                         }
                         else if (isModelInvertedOctoMaxx)
                         {
-                             mrl = "rtsp://" + (i.rtspPort == 0 ? 554 : i.rtspPort)
-                                             + "?src=" + c.src
+                             mrl = "rtsp://" + i.ip + ":" + (i.rtspPort == 0 ? 554 : i.rtspPort)
+                                             + "/?src=" + c.src
                                              + "&freq=" + c.freq
                                              + (string.IsNullOrEmpty(c.bw)
                                                  ? ""
@@ -1574,7 +1574,7 @@ namespace SAT_IP_Transcoder.main
                         }
                         else if (modelLower.Contains("ctmaxx") && !modelLower.Contains("8p"))
                         {
-                             mrl = "rtsp://?src=" + c.src
+                             mrl = "rtsp://" + i.ip + "/?src=" + c.src
                                              + "&freq=" + c.freq
                                              + "&pol=" + c.pol
                                              + (string.IsNullOrEmpty(c.ro)
@@ -1598,7 +1598,7 @@ namespace SAT_IP_Transcoder.main
                         }
                         else if (modelLower.Contains("ctmaxx") && modelLower.Contains("8p"))
                         {
-                             mrl = "rtsp://?src=" + c.src
+                             mrl = "rtsp://" + i.ip + "/?src=" + c.src
                                              + "&freq=" + c.freq
                                              + "&pol=" + c.pol
                                              + (string.IsNullOrEmpty(c.ro)
@@ -1622,7 +1622,7 @@ namespace SAT_IP_Transcoder.main
                         }
                         else
                         {
-                         mrl = "rtsp://?src=" + c.src
+                         mrl = "rtsp://" + i.ip + "/?src=" + c.src
                                                       + "&freq=" + c.freq
                                                       + "&pol=" + c.pol
 
