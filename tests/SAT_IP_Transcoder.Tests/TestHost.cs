@@ -59,7 +59,8 @@ namespace SAT_IP_Transcoder.Tests
             builder.Services.AddAuthorization();
             builder.Services.AddCarter(new DependencyContextAssemblyCatalog(typeof(ChannelModule).Assembly), c => c
                 .WithModules(typeof(ChannelModule), typeof(EpgModule), typeof(StreamProxyModule), typeof(TranscodersStatusPage))
-                .WithEmptyResponseNegotiators());
+                .WithEmptyResponseNegotiators()
+                .WithEmptyValidators());
             WebApplication app = builder.Build();
             app.UseAuthentication();
             app.UseAuthorization();

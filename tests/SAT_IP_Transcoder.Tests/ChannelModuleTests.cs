@@ -1,0 +1,187 @@
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using App.Resources;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
+using SAT_IP_Transcoder.channels;
+using SAT_IP_Transcoder.lib;
+using SAT_IP_Transcoder.main;
+using Streaming;
+using Xunit;
+
+namespace SAT_IP_Transcoder.Tests
+{
+    public class ChannelModuleTests : IAsyncLifetime
+    {
+        private const string ServerId = "srv1";
+        private readonly int port = TestHost.FreePort();
+        private WebApplication app;
+        private HttpClient client;
+        private ConnectionAcceptor guard;
+
+        public async Task InitializeAsync()
+        {
+            TestHost.UseServer(ServerId, port);
+            Singleton.Instanz.SetChannels(new ConcurrentDictionary<string, Dictionary<int, ChannelItem>>
+            {
+                [ServerId] = new Dictionary<int, ChannelItem> { [1] = new ChannelItem(1, "ZDF HD", "rtsp://127.0.0.1:1/?src=1&freq=11953&pol=h&msys=dvbs&sr=27500&pids=0,6100", "", false, "") }
+            });
+            // as App.Main guards every server port
+            guard = new ConnectionAcceptor(port);
+            Assert.True(guard.Start());
+            Singleton.Instanz.AddPortGuard(port, guard);
+            while (Singleton.Instanz.GetQueueReader().TryRead(out _)) { }
+            (app, client) = await TestHost.StartAsync();
+        }
+
+        public async Task DisposeAsync()
+        {
+            guard.DisposeResources();
+            await app.StopAsync();
+            string folder = Path.Combine(Singleton.Instanz.ConfigDirectory, StringTable.Gf(), ServerId);
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
+
+        private Task<HttpResponseMessage> PostAsync(string body)
+        {
+            return client.PostAsync(StringTable.GetString763(), new StringContent(body, Encoding.UTF8, Constants.application_json));
+        }
+
+        private static Tuple<string, int, ChannelItem, string, string, string, long> SingleQueued()
+        {
+            Assert.True(Singleton.Instanz.GetQueueReader().TryRead(out var item));
+            Assert.False(Singleton.Instanz.GetQueueReader().TryRead(out _));
+            return item;
+        }
+
+        // hands a queue item to the dispatcher as its observer does
+        private static void Dispatch(Tuple<string, int, ChannelItem, string, string, string, long> item)
+        {
+            typeof(ChannelDispatcher).GetMethod("ProcessTunerActivity", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, new object[] { item });
+        }
+
+        private static async Task WaitUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++) await Task.Delay(100);
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public async Task Route_RefusesMissingAndWrongCredentials()
+        {
+            using var anonymous = new HttpClient { BaseAddress = client.BaseAddress };
+            var body = new StringContent(Constants.getTuner + ServerId + StringTable.GetString765(), Encoding.UTF8, Constants.application_json);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await anonymous.PostAsync(StringTable.GetString763(), body)).StatusCode);
+
+            anonymous.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(Constants.basic, Convert.ToBase64String(Encoding.UTF8.GetBytes(TestHost.User + ":wrong")));
+            Assert.Equal(HttpStatusCode.Unauthorized, (await anonymous.PostAsync(StringTable.GetString763(), body)).StatusCode);
+            Assert.Null(Singleton.Instanz.GetToken(ServerId + "-none"));
+        }
+
+        [Fact]
+        public async Task Token_IsTheOneTheRelayChecks()
+        {
+            // MainWindow's test-stream login body
+            HttpResponseMessage response = await PostAsync(Constants.getTuner + ServerId + StringTable.GetString765());
+            response.EnsureSuccessStatusCode();
+            string token = await response.Content.ReadAsStringAsync();
+            Assert.Equal(32, token.Length);
+            Assert.Equal(token, Singleton.Instanz.GetToken(ServerId));
+        }
+
+        [Fact]
+        public async Task Start_QueuesOneItemAndFreesTheServerPort()
+        {
+            // MainWindow's test-stream start body
+            (await PostAsync(Constants.getTuner + ServerId + Constants.secondPart)).EnsureSuccessStatusCode();
+
+            var item = SingleQueued();
+            Assert.Equal(ServerId, item.Item1);
+            Assert.Equal(port, item.Item2);
+            Assert.Equal("ZDF HD", item.Item3.getName());
+            Assert.Equal("start", item.Item4);
+            Assert.Equal("original", item.Item5);
+            Assert.Equal("", item.Item6);
+
+            var relayListener = new TcpListener(IPAddress.Any, port);
+            relayListener.Start();
+            relayListener.Stop();
+        }
+
+        [Fact]
+        public async Task UnknownServerChannelOrCommand_IsRefusedWithoutQueueItem()
+        {
+            Assert.Equal(HttpStatusCode.NotFound, (await PostAsync(Constants.getTuner + "nope" + Constants.secondPart)).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"start\",\"ChannelName\":\"Nirgendwo TV\"}")).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"dance\"}")).StatusCode);
+            Assert.False(Singleton.Instanz.GetQueueReader().TryRead(out _));
+        }
+
+        [Fact]
+        public async Task RecordAndStopRecording_ReachRecordingManager()
+        {
+            (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"" + StringTable.dR() + "\",\"ChannelName\":\"ZDF HD\",\"FileName\":\"news\",\"Duration\":\"600\"}")).EnsureSuccessStatusCode();
+            var record = SingleQueued();
+            Assert.Equal(600, record.Item7);
+            Dispatch(record);
+            await WaitUntil(() => RecordingManager.GetInstance().IsRecording(ServerId));
+            Assert.EndsWith(Path.Combine(StringTable.Gf(), ServerId, "news.ts"), RecordingManager.GetInstance().GetFilePath(ServerId));
+
+            (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"" + StringTable.dU() + "\"}")).EnsureSuccessStatusCode();
+            Dispatch(SingleQueued());
+            await WaitUntil(() => !RecordingManager.GetInstance().IsRecording(ServerId));
+        }
+
+        [Fact]
+        public async Task Recordings_AreListedAndDeleted_ButNotWhileRecorded()
+        {
+            string folder = Path.Combine(Singleton.Instanz.ConfigDirectory, StringTable.Gf(), ServerId);
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, "done.ts"), new byte[188]);
+            File.WriteAllBytes(Path.Combine(folder, "running.ts"), new byte[376]);
+
+            var list = JArray.Parse(await (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"recordings\"}")).Content.ReadAsStringAsync());
+            Assert.Equal(188, list.Single(r => (string)r["name"] == "done.ts")["size"]);
+            Assert.Equal(2, list.Count);
+
+            var deleted = JObject.Parse(await (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"delete\",\"FileName\":\"done.ts\"}")).Content.ReadAsStringAsync());
+            Assert.True((bool)deleted["success"]);
+            Assert.False(File.Exists(Path.Combine(folder, "done.ts")));
+
+            RecordingManager.GetInstance().Sessions[ServerId] = new RecordingManager.RecordingSession { ServerId = ServerId, FilePath = Path.Combine(folder, "running.ts") };
+            try
+            {
+                HttpResponseMessage refused = await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"delete\",\"FileName\":\"running.ts\"}");
+                Assert.Equal(HttpStatusCode.Conflict, refused.StatusCode);
+                Assert.True(File.Exists(Path.Combine(folder, "running.ts")));
+            }
+            finally
+            {
+                RecordingManager.GetInstance().Sessions.TryRemove(ServerId, out _);
+            }
+        }
+
+        [Fact]
+        public async Task EpgRoutes_AnswerWithTheSavedChannelsEpg()
+        {
+            var channel = new SavedChannel("ZDF HD", "ZDF HD", "");
+            channel.currentEpg = new List<EpgItem> { new EpgItem("ZDF HD", DateTime.Now.AddMinutes(-10), DateTime.Now.AddMinutes(20), "heute journal") };
+            Singleton.Instanz.savedChannels = new List<SavedServer> { new SavedServer { serverIp = "127.0.0.1", channels = new List<SavedChannel> { channel } } };
+            try
+            {
+                Assert.Contains("heute journal", await client.GetStringAsync("/epg/ZDF HD"));
+                Assert.Contains("EPG ZDF HD: heute journal", await client.GetStringAsync("/zdf"));
+
+                Singleton.Instanz.savedChannels = new List<SavedServer>();
+                Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/epg/zdf")).StatusCode);
+            }
+            finally
+            {
+                Singleton.Instanz.savedChannels = null;
+            }
+        }
+    }
+}
