@@ -136,7 +136,7 @@ public partial class ChannelsWindow : Window
         ConfiguredServers.Clear();
         var activeServers = Singleton.Instanz.GetServers().DistinctBy(t => t.ip).ToList();
         List<SavedServer> savedServersList = new List<SavedServer>();
-        string savedServersPath = System.IO.Path.Combine(Singleton.Instanz.ConfigDirectory, "Transcoder_Channels.json");
+        string savedServersPath = System.IO.Path.Combine(Singleton.Instanz.ConfigDirectory, "web_data_channelconfig.json");
 
         if (System.IO.File.Exists(savedServersPath))
         {
@@ -200,7 +200,7 @@ public partial class ChannelsWindow : Window
                 .ToList();
 
             // Serialize to JSON
-            string savedServersPath = System.IO.Path.Combine(Singleton.Instanz.ConfigDirectory, "Transcoder_Channels.json");
+            string savedServersPath = System.IO.Path.Combine(Singleton.Instanz.ConfigDirectory, "web_data_channelconfig.json");
             var options = new Newtonsoft.Json.JsonSerializerSettings { Formatting = Newtonsoft.Json.Formatting.Indented };
             string serializedJson = Newtonsoft.Json.JsonConvert.SerializeObject(serversToSave, options);
 

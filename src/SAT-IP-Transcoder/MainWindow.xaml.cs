@@ -158,7 +158,7 @@ namespace SAT_IP_Transcoder
                 _cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
                 _cpuCounter.NextValue(); // First call returns 0, so initialize
 
-                _memoryCounter = new PerformanceCounter("Memory", "Available MBytes");
+                _memoryCounter = new PerformanceCounter("Memory", "% Committed Bytes In Use");
                 _memoryCounter.NextValue();
 
                 _systemMonitorTimer = new DispatcherTimer

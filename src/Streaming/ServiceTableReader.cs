@@ -128,6 +128,15 @@ public static class ServiceTableReader
 			if (payloadStart)
 			{
 				int pointerField = data[i + offset];
+				// the bytes before the pointer's target are the tail of the section in progress
+				if (pointerField > 0 && offset + 1 + pointerField <= 188 && builders.TryGetValue(packetPid, out var previous))
+				{
+					previous.Add(data, i + offset + 1, pointerField);
+					while (previous.TryTakeSection(tableId, out var tail))
+					{
+						sections.Add(tail);
+					}
+				}
 				offset += 1 + pointerField;
 				payloadLength = 188 - offset;
 				if (payloadLength <= 0)

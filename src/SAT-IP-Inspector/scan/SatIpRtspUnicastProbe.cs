@@ -155,13 +155,15 @@ public sealed class SatIpRtspUnicastProbe
         using var fs = System.IO.File.Create(path);
         var buf = new byte[4096];
         var end = DateTime.UtcNow.AddSeconds(seconds);
-        rtpUdp.Client.ReceiveTimeout = 2000;
+        // ReceiveAsync does not heed ReceiveTimeout: the capture's own deadline ends a wait for a packet
+        using var deadline = CancellationTokenSource.CreateLinkedTokenSource(ct);
+        deadline.CancelAfter(TimeSpan.FromSeconds(seconds));
         while (DateTime.UtcNow < end)
         {
             ct.ThrowIfCancellationRequested();
             try
             {
-                var r = await rtpUdp.ReceiveAsync();
+                var r = await rtpUdp.ReceiveAsync(deadline.Token);
                 var data = r.Buffer;
                 var len = data.Length;
                 if (len <= 12) continue;
@@ -175,6 +177,7 @@ public sealed class SatIpRtspUnicastProbe
                 await fs.WriteAsync(data, hdr, len - hdr, ct);
             }
             catch (SocketException) { }
+            catch (OperationCanceledException) when (!ct.IsCancellationRequested) { break; }
         }
     }
 
