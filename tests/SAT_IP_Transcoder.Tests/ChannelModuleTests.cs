@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using App.Resources;
 using Microsoft.AspNetCore.Builder;
@@ -55,18 +54,6 @@ namespace SAT_IP_Transcoder.Tests
             Assert.True(Singleton.Instanz.GetQueueReader().TryRead(out var item));
             Assert.False(Singleton.Instanz.GetQueueReader().TryRead(out _));
             return item;
-        }
-
-        // hands a queue item to the dispatcher as its observer does
-        private static void Dispatch(Tuple<string, int, ChannelItem, string, string, string, long> item)
-        {
-            typeof(ChannelDispatcher).GetMethod("ProcessTunerActivity", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, new object[] { item });
-        }
-
-        private static async Task WaitUntil(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++) await Task.Delay(100);
-            Assert.True(condition());
         }
 
         [Fact]
@@ -126,13 +113,13 @@ namespace SAT_IP_Transcoder.Tests
             (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"" + StringTable.dR() + "\",\"ChannelName\":\"ZDF HD\",\"FileName\":\"news\",\"Duration\":\"600\"}")).EnsureSuccessStatusCode();
             var record = SingleQueued();
             Assert.Equal(600, record.Item7);
-            Dispatch(record);
-            await WaitUntil(() => RecordingManager.GetInstance().IsRecording(ServerId));
+            TestHost.Dispatch(record);
+            await TestHost.WaitUntil(() => RecordingManager.GetInstance().IsRecording(ServerId));
             Assert.EndsWith(Path.Combine(StringTable.Gf(), ServerId, "news.ts"), RecordingManager.GetInstance().GetFilePath(ServerId));
 
             (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"" + StringTable.dU() + "\"}")).EnsureSuccessStatusCode();
-            Dispatch(SingleQueued());
-            await WaitUntil(() => !RecordingManager.GetInstance().IsRecording(ServerId));
+            TestHost.Dispatch(SingleQueued());
+            await TestHost.WaitUntil(() => !RecordingManager.GetInstance().IsRecording(ServerId));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Reflection;
 using System.Net.Sockets;
 using Carter;
 using Microsoft.AspNetCore.Authentication;
@@ -33,6 +34,41 @@ namespace SAT_IP_Transcoder.Tests
             Singleton.Instanz.SetConfig(new SettingsRoot { Settings = settings });
             Singleton.Instanz.SetServers(settings.Servers);
             return server;
+        }
+
+        // the address of the tests' own network namespace (tests/run.sh), else loopback
+        public static string Address => Environment.GetEnvironmentVariable("SATIP_TEST_ADDRESS") ?? "127.0.0.1";
+
+        // SSDP multicast goes out only inside the tests' network namespace
+        public static void RequireTestNamespace()
+        {
+            Assert.True(Environment.GetEnvironmentVariable("SATIP_TEST_ADDRESS") != null,
+                "SSDP multicast would leave the machine: run the tests through tests/run.sh as root (test network namespace)");
+        }
+
+        // the SAT>IP tuner stand-in (stubs/SatIpTuner) with the test's TS file
+        public static System.Diagnostics.Process StartTuner(int httpPort, int rtspPort)
+        {
+            string tuner = typeof(TestHost).Assembly.GetCustomAttributes<System.Reflection.AssemblyMetadataAttribute>().Single(a => a.Key == "SatIpTuner").Value!;
+            var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet")
+            {
+                ArgumentList = { tuner, Path.Combine(AppContext.BaseDirectory, "standin.ts"), Address, httpPort.ToString(), rtspPort.ToString(), "2" },
+                RedirectStandardOutput = true,
+            })!;
+            Assert.Equal("ready", process.StandardOutput.ReadLine());
+            return process;
+        }
+
+        // hands a queue item to the dispatcher as its observer does
+        public static void Dispatch(Tuple<string, int, SAT_IP_Transcoder.channels.ChannelItem, string, string, string, long> item)
+        {
+            typeof(ChannelDispatcher).GetMethod("ProcessTunerActivity", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, new object[] { item });
+        }
+
+        public static async Task WaitUntil(Func<bool> condition, int seconds = 10)
+        {
+            for (int i = 0; i < seconds * 10 && !condition(); i++) await Task.Delay(100);
+            Assert.True(condition());
         }
 
         public static int FreePort()
