@@ -1,6 +1,6 @@
 // Stand-in for a SAT>IP tuner (a device), for the tests: only what the program talks to.
 // SSDP: answers an M-SEARCH for urn:ses-com:device:SatIPServer:1 with its LOCATION.
-// HTTP: serves that device description (friendly name, X_SATIPCAP with the tuner count).
+// HTTP: serves that device description (friendly name, X_SATIPCAP with the tuner count, its RTSP port).
 // RTSP: OPTIONS, SETUP (client_port), PLAY, TEARDOWN with Session and Transport headers; after PLAY it sends
 // the MPEG-TS file it is given over RTP/UDP to the client port, round and round, until TEARDOWN.
 // Usage: SatIpTuner <ts-file> <address> <http-port> <rtsp-port> [tuners]
@@ -72,7 +72,8 @@ async Task ServeHttpAsync(TcpClient client)
             "<specVersion><major>1</major><minor>1</minor></specVersion><device>" +
             "<deviceType>urn:ses-com:device:SatIPServer:1</deviceType><friendlyName>Stand-in SAT&gt;IP Tuner</friendlyName>" +
             "<manufacturer>SAT-IP Test</manufacturer><modelName>Stand-in Tuner</modelName>" +
-            $"<UDN>uuid:{uuid}</UDN><satip:X_SATIPCAP>DVBS2-{tuners}</satip:X_SATIPCAP></device></root>";
+            $"<UDN>uuid:{uuid}</UDN><satip:X_SATIPCAP>DVBS2-{tuners}</satip:X_SATIPCAP>" +
+            $"<satip:X_SATIPRTSPPORT>{rtspPort}</satip:X_SATIPRTSPPORT></device></root>";
         byte[] content = Encoding.UTF8.GetBytes(body);
         byte[] head = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: {content.Length}\r\nConnection: close\r\n\r\n");
         await stream.WriteAsync(head);

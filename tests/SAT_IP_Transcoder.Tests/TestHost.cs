@@ -29,7 +29,9 @@ namespace SAT_IP_Transcoder.Tests
             {
                 UseBasicAuth = true, Username = User, Password = Password, UseHttp = true, HttpPort = "48620",
                 SecureStreamingStrategy = SecureStreamingStrategies.KeepOriginal, StreamQuality = "medium",
-                keepOriginalFps = true, bitRate = "4500", Servers = new List<Servers> { server }
+                keepOriginalFps = true, bitRate = "4500", Servers = new List<Servers> { server },
+                // the defaults App.Main fills in
+                takeSnapshotsContinously = false, TranscoderCompatibilityMode = false, writeVlcLogs = false, doNotGenerateSnapshotsWhileWatching = false
             };
             Singleton.Instanz.SetConfig(new SettingsRoot { Settings = settings });
             Singleton.Instanz.SetServers(settings.Servers);
