@@ -125,7 +125,19 @@ namespace SAT_IP_Transcoder.Tests
             // MainWindow's stream URL: GetString762 + port + GetString768 + token
             byte[] ts = await RequestStream(new Uri(StringTable.GetString762() + serverPort + StringTable.GetString768() + token).PathAndQuery, 50000);
             Assert.True(ts.Length >= 50000, "received " + ts.Length + " bytes");
-            Assert.Contains("Stand-in TV", await client.GetStringAsync("/TranscoderStatus"));
+            string status = await client.GetStringAsync("/TranscoderStatus");
+            Assert.Contains("Stand-in TV", status);
+
+            // StreamProxyModule hands on the VLC output of the running player
+            string proxyPath = StringTable.GetString716().Replace("{internalStreamPort:int}", (string)JArray.Parse(status)[0]["internalStreamPort"]!);
+            using (HttpResponseMessage proxied = await client.GetAsync(proxyPath, HttpCompletionOption.ResponseHeadersRead))
+            {
+                proxied.EnsureSuccessStatusCode();
+                Stream body = await proxied.Content.ReadAsStreamAsync();
+                byte[] proxiedTs = new byte[20000];
+                await body.ReadExactlyAsync(proxiedTs).AsTask().WaitAsync(TimeSpan.FromSeconds(20));
+                Assert.Equal(0x47, proxiedTs[proxiedTs.AsSpan().IndexOf((byte)0x47) + 188]);
+            }
 
             string refused = Encoding.ASCII.GetString(await RequestStream("/", 1));
             Assert.Contains("403", refused);
