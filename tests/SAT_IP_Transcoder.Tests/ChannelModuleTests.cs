@@ -16,7 +16,7 @@ namespace SAT_IP_Transcoder.Tests
     public class ChannelModuleTests : IAsyncLifetime
     {
         private const string ServerId = "srv1";
-        private readonly int port = TestHost.FreePort();
+        private readonly int port = NetworkHelper.GetFreePort();
         private WebApplication app;
         private HttpClient client;
         private ConnectionAcceptor guard;
@@ -28,11 +28,7 @@ namespace SAT_IP_Transcoder.Tests
             {
                 [ServerId] = new Dictionary<int, ChannelItem> { [1] = new ChannelItem(1, "ZDF HD", "rtsp://127.0.0.1:1/?src=1&freq=11953&pol=h&msys=dvbs&sr=27500&pids=0,6100", "", false, "") }
             });
-            // as App.Main guards every server port
-            guard = new ConnectionAcceptor(port);
-            Assert.True(guard.Start());
-            Singleton.Instanz.AddPortGuard(port, guard);
-            while (Singleton.Instanz.GetQueueReader().TryRead(out _)) { }
+            guard = TestHost.GuardPort(port);
             (app, client) = await TestHost.StartAsync();
         }
 

@@ -23,7 +23,7 @@ namespace SAT_IP_Transcoder.Tests
     public class JobTests : IAsyncLifetime
     {
         private const string ServerId = "tuner1";
-        private readonly int httpPort = TestHost.FreePort(), rtspPort = TestHost.FreePort(), serverPort = TestHost.FreePort();
+        private readonly int httpPort = NetworkHelper.GetFreePort(), rtspPort = NetworkHelper.GetFreePort(), serverPort = NetworkHelper.GetFreePort();
         private Process tuner;
         private WebApplication app;
         private HttpClient client;
@@ -39,10 +39,7 @@ namespace SAT_IP_Transcoder.Tests
             {
                 [ServerId] = new Dictionary<int, ChannelItem> { [1] = new ChannelItem(1, "Stand-in TV", ChannelLink, "", false, "") }
             });
-            guard = new ConnectionAcceptor(serverPort);
-            Assert.True(guard.Start());
-            Singleton.Instanz.AddPortGuard(serverPort, guard);
-            while (Singleton.Instanz.GetQueueReader().TryRead(out _)) { }
+            guard = TestHost.GuardPort(serverPort);
             (app, client) = await TestHost.StartAsync();
         }
 
@@ -180,7 +177,7 @@ namespace SAT_IP_Transcoder.Tests
             foreach (string strategy in new[] { SecureStreamingStrategies.KeepOriginal, SecureStreamingStrategies.ProxyFfmpeg })
             {
                 Singleton.Instanz.GetConfig().Settings.SecureStreamingStrategy = strategy;
-                int port = TestHost.FreePort();
+                int port = NetworkHelper.GetFreePort();
                 var relay = new SatIpStreamRelay(ServerId, ChannelLink, 0, Singleton.Instanz.GetSpecificServer(ServerId), new ChannelPlayer(StreamManager.GetLibVlc()));
                 await relay.StartAsync(new[] { "127.0.0.1", "9", port.ToString() });
                 using var player = new TcpClient("127.0.0.1", port);

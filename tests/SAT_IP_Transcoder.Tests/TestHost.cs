@@ -1,6 +1,4 @@
-using System.Net;
 using System.Reflection;
-using System.Net.Sockets;
 using Carter;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
@@ -73,13 +71,14 @@ namespace SAT_IP_Transcoder.Tests
             Assert.True(condition());
         }
 
-        public static int FreePort()
+        // a server port held by a guard, as App.Main holds every server port; the queue starts empty
+        public static ConnectionAcceptor GuardPort(int port)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            var guard = new ConnectionAcceptor(port);
+            Assert.True(guard.Start());
+            Singleton.Instanz.AddPortGuard(port, guard);
+            while (Singleton.Instanz.GetQueueReader().TryRead(out _)) { }
+            return guard;
         }
 
         // Carter's catalog over the program's assembly; the modules are named, since scanning
