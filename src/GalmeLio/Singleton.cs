@@ -661,7 +661,6 @@ namespace SAT_IP_Transcoder.main
                 "4",
 
                 // --- STRICT MDT / DRM REJECTION ---
-                "--no-mdt",
                 "--no-drop-late-frames",
                 "--no-skip-frames",
 
@@ -684,7 +683,6 @@ namespace SAT_IP_Transcoder.main
                 "4",
 
                 // --- STRICT MDT / DRM REJECTION ---
-                "--no-mdt",
                 "--no-drop-late-frames",
                 "--no-skip-frames",
 

@@ -239,7 +239,7 @@ namespace Streaming
                     }
                 }
 
-                var sanitizedName = friendlyName + StringTable.CachedString329();
+                var sanitizedName = friendlyName + ".xml";
                 var outputPath = Path.Combine(SAT_IP_Transcoder.main.Singleton.Instanz.ConfigDirectory, sanitizedName);
                 var doc = new System.Xml.Linq.XDocument(
                     new System.Xml.Linq.XDeclaration(StringTable.CachedString382(), StringTable.CachedString383(), StringTable.CachedString384()), root

@@ -150,11 +150,14 @@ namespace SAT_IP_Transcoder.Tests
         [Fact]
         public async Task EpgRoutes_AnswerWithTheSavedChannelsEpg()
         {
-            var channel = new SavedChannel("ZDF HD", "ZDF HD", "");
-            channel.currentEpg = new List<EpgItem> { new EpgItem("ZDF HD", DateTime.Now.AddMinutes(-10), DateTime.Now.AddMinutes(20), "heute journal") };
-            Singleton.Instanz.savedChannels = new List<SavedServer> { new SavedServer { serverIp = "127.0.0.1", channels = new List<SavedChannel> { channel } } };
+            // the channels window's file, loaded by the thumbnail task as App.Main starts it (on Linux it ends at CreateWindowEx)
+            string file = Path.Combine(Singleton.Instanz.ConfigDirectory, "web_data_channelconfig.json");
+            File.WriteAllText(file, "[{\"serverNumber\":1,\"serverIp\":\"127.0.0.1\",\"maxTuners\":4,\"channels\":[{\"name\":\"ZDF HD\"}]}]");
             try
             {
+                _ = Task.Run(() => Singleton.Instanz.GenerateAllThumbnails());
+                await TestHost.WaitUntil(() => Singleton.Instanz.savedChannels != null, 30);
+                Singleton.Instanz.savedChannels.Single().channels.Single().currentEpg = new List<EpgItem> { new EpgItem("ZDF HD", DateTime.Now.AddMinutes(-10), DateTime.Now.AddMinutes(20), "heute journal") };
                 Assert.Contains("heute journal", await client.GetStringAsync("/epg/ZDF HD"));
                 Assert.Contains("EPG ZDF HD: heute journal", await client.GetStringAsync("/zdf"));
 
@@ -164,6 +167,7 @@ namespace SAT_IP_Transcoder.Tests
             finally
             {
                 Singleton.Instanz.savedChannels = null;
+                File.Delete(file);
             }
         }
     }
