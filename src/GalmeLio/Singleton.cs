@@ -1176,10 +1176,18 @@ namespace SAT_IP_Transcoder.main
 
             int currentServiceId = -1;
             TempEpgEvent currentEvt = null;
+            int sdtServiceId = -1;
 
             foreach (var line in lines)
             {
-                var svcMatch = Regex.Match(line, @"Service ID: (\d+)");
+                var sdtMatch = Regex.Match(line, @"\* service id=(\d+) eit");
+                if (sdtMatch.Success)
+                {
+                    sdtServiceId = int.Parse(sdtMatch.Groups[1].Value);
+                    continue;
+                }
+
+                var svcMatch = Regex.Match(line, @"new EIT service_id=(\d+)");
                 if (svcMatch.Success)
                 {
                     if (currentEvt != null) SaveEvent(currentEvt, currentServiceId, tempEvents);
@@ -1188,7 +1196,7 @@ namespace SAT_IP_Transcoder.main
                     continue;
                 }
 
-                var dateMatch = Regex.Match(line, @"a new event to '([\d\-]+ [\d:]+)' \((\d+)\)\. Duration is (\d+)s");
+                var dateMatch = Regex.Match(line, @"event id=(\d+) start_time:(\d+) duration=(\d+)");
                 if (dateMatch.Success)
                 {
                     if (currentEvt != null) SaveEvent(currentEvt, currentServiceId, tempEvents);
@@ -1206,18 +1214,18 @@ namespace SAT_IP_Transcoder.main
                     continue;
                 }
 
-                var titleMatch = Regex.Match(line, @"short event: '(.*?)' - '(.*?)'");
+                var titleMatch = Regex.Match(line, @"short event lang=\w* '(.*?)' : '(.*?)'");
                 if (titleMatch.Success && currentEvt != null)
                 {
                     currentEvt.Title = titleMatch.Groups[1].Value;
-                    if (titleMatch.Groups[2].Success && titleMatch.Groups[2].Value != "- -")
+                    if (titleMatch.Groups[2].Success && titleMatch.Groups[2].Value != "(null)")
                     {
                         currentEvt.Title += " - " + titleMatch.Groups[2].Value;
                     }
                     continue;
                 }
 
-                var descMatch = Regex.Match(line, @"extended event: '(.*?)'");
+                var descMatch = Regex.Match(line, @"- text='(.*?)'");
                 if (descMatch.Success && currentEvt != null)
                 {
                     string chunk = descMatch.Groups[1].Value.TrimEnd('\'');
@@ -1225,13 +1233,13 @@ namespace SAT_IP_Transcoder.main
                     continue;
                 }
 
-                var nameMatch = Regex.Match(line, @"VCT updated service: program_number=(\d+) name='([^']+)'");
+                var nameMatch = Regex.Match(line, @"- type=\d+ provider=(.*?) name=(.+)");
                 if (nameMatch.Success)
                 {
                     if (currentEvt != null) SaveEvent(currentEvt, currentServiceId, tempEvents);
                     currentEvt = null;
 
-                    int pNum = int.Parse(nameMatch.Groups[1].Value);
+                    int pNum = sdtServiceId;
                     string name = nameMatch.Groups[2].Value.Trim(); // Trims whitespace
                     channelNames[pNum] = name;
                     continue;

@@ -152,14 +152,42 @@ namespace SAT_IP_Transcoder.Tests
         {
             // the channels window's file, loaded by the thumbnail task as App.Main starts it (on Linux it ends at CreateWindowEx)
             string file = Path.Combine(Singleton.Instanz.ConfigDirectory, "web_data_channelconfig.json");
-            File.WriteAllText(file, "[{\"serverNumber\":1,\"serverIp\":\"127.0.0.1\",\"maxTuners\":4,\"channels\":[{\"name\":\"ZDF HD\"}]}]");
+            File.WriteAllText(file, "[{\"serverNumber\":1,\"serverIp\":\"127.0.0.1\",\"maxTuners\":4,\"channels\":[{\"name\":\"ZDF HD\"},{\"name\":\"Das Erste\"}]}]");
             try
             {
                 _ = Task.Run(() => Singleton.Instanz.GenerateAllThumbnails());
                 await TestHost.WaitUntil(() => Singleton.Instanz.savedChannels != null, 30);
-                Singleton.Instanz.savedChannels.Single().channels.Single().currentEpg = new List<EpgItem> { new EpgItem("ZDF HD", DateTime.Now.AddMinutes(-10), DateTime.Now.AddMinutes(20), "heute journal") };
-                Assert.Contains("heute journal", await client.GetStringAsync("/epg/ZDF HD"));
-                Assert.Contains("EPG ZDF HD: heute journal", await client.GetStringAsync("/zdf"));
+
+                // libvlc 3's ts demux log, drained as the thumbnail task hands it on; EIT only for ZDF HD's service
+                long start = DateTimeOffset.UtcNow.AddMinutes(-10).ToUnixTimeSeconds();
+                var log = new StringBuilder();
+                foreach (string line in new[] {
+                    "new SDT ts_id=1079 version=3 current_next=1 network_id=1",
+                    "  * service id=28006 eit schedule=1 present=1 running=4 free_ca=0",
+                    "    - type=25 provider=ZDFvision name=ZDF HD",
+                    "  * service id=28106 eit schedule=1 present=1 running=4 free_ca=0",
+                    "    - type=25 provider=ARD name=Das Erste",
+                    "new EIT service_id=28006 version=0 current_next=1 ts_id=1079 network_id=1 segment_last_section_number=1 last_table_id=78",
+                    $"  * event id=1 start_time:{start} duration=1800 running=4 free_ca=0",
+                    "    - short event lang=deu 'heute journal' : 'Nachrichten'",
+                    "    - extended event lang=deu [0/1]",
+                    "       - text='mit Wetter'",
+                    $"  * event id=2 start_time:{start + 1800} duration=5400 running=1 free_ca=0",
+                    "    - short event lang=deu 'Der Film' : '(null)'" })
+                {
+                    log.AppendLine("[Debug] " + line);
+                }
+                foreach (var channel in Singleton.Instanz.savedChannels.Single().channels)
+                {
+                    Singleton.Instanz.ParseEpgBlock(log.ToString(), channel);
+                }
+
+                string epg = await client.GetStringAsync("/epg/ZDF HD");
+                Assert.Contains("heute journal - Nachrichten | ", epg);
+                Assert.Contains("mit Wetter", epg);
+                Assert.Contains("Der Film | ", epg);
+                Assert.Contains("EPG ZDF HD: heute journal - Nachrichten", await client.GetStringAsync("/zdf"));
+                Assert.Contains("EPG Das Erste nicht gefunden.", await client.GetStringAsync("/epg/Das Erste"));
 
                 Singleton.Instanz.savedChannels = new List<SavedServer>();
                 Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/epg/zdf")).StatusCode);
