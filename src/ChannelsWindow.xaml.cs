@@ -356,9 +356,10 @@ private void ChannelListBox_PreviewMouseLeftButtonDown(object sender, MouseButto
     ListBox listBox = sender as ListBox;
     if (listBox != null)
     {
-        channelTableChannel selectedItem = listBox.SelectedItem as channelTableChannel;
+        channelTableChannel selectedItem = FindAncestor<ListBoxItem>(e.OriginalSource as DependencyObject)?.Content as channelTableChannel;
         if (selectedItem != null)
         {
+            listBox.SelectedItem = selectedItem;
             DataObject dragData = new DataObject("myChannelTableChannelFormat", selectedItem);
             DragDrop.DoDragDrop(listBox, dragData, DragDropEffects.Copy);
         }
@@ -495,7 +496,7 @@ public class SavedChannel
     [JsonProperty("epgName")]
     public string epgName
     {
-        get => name;
+        get => _epgName;
         set => _epgName = value;
     }
 

@@ -44,7 +44,7 @@ public partial class InputWindow : Window
         else
         {
             DdnsResult = InputTextBox.Text.Trim().ToLower();
-            PasswordResult = InputPassBox.Text.Trim().ToLower();
+            PasswordResult = InputPassBox.Text.Trim();
             DialogResult = true;
         }
     }

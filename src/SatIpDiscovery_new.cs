@@ -186,7 +186,7 @@ public class SatIpDiscovery_new
             return new SatIpDevice
             {
                 Location = locationUrl,
-                BaseUrl = locationUrl.Contains(StringTable.CachedString017()) ? locationUrl.Substring(0, locationUrl.LastIndexOf(':')) : locationUrl.Substring(0, locationUrl.LastIndexOf('/')),
+                BaseUrl = locationUrl.Substring(0, locationUrl.LastIndexOf('/')),
                 IpAddress = uri.Host,
                 HttpPort = httpPort,
                 RtspPort = rtspPort,

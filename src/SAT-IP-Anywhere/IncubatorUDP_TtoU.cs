@@ -91,7 +91,7 @@ namespace Streaming
             }
             _stopping = true;
 
-            while (_closed == false)
+            while (_closed == false && _relayThread != null)
             {
                 Thread.Sleep(1);
             }
@@ -152,7 +152,7 @@ namespace Streaming
                     SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(ex?.ToString() ?? StringTable.CachedString003());
                 }
             }
-            if (_relayThread != null)
+            if (_relayThread != null && _relayThread != Thread.CurrentThread)
             {
                 _relayThread.Join();
             }
@@ -355,6 +355,7 @@ namespace Streaming
             }
             catch (Exception)
             {
+                CloseSockets();
                 Stop(_channelId);
                 return;
             }
@@ -375,18 +376,18 @@ namespace Streaming
                 
                 if (_clientSocket.Available > 0 && num < 1000)
                 {
-                    int bytes = _clientSocket.Receive(array);
-
-                    if (bytes != 0)
+                    try
                     {
-                        try
+                        int bytes = _clientSocket.Receive(array);
+
+                        if (bytes != 0)
                         {
                             _serverSocket.Send(array, bytes, SocketFlags.None);
                         }
-                        catch (SocketException)
-                        {
-                            num2++;
-                        }
+                    }
+                    catch (SocketException)
+                    {
+                        num2++;
                     }
                 }
                 else
@@ -408,19 +409,20 @@ namespace Streaming
 
                 if (_serverSocket.Available > 0)
                 {
-                    int bytes2 = _serverSocket.Receive(array);
-
-                    if (bytes2 != 0)
+                    try
                     {
-                        try
+                        int bytes2 = _serverSocket.Receive(array);
+
+                        if (bytes2 != 0)
                         {
                             _clientSocket.Send(array, bytes2, SocketFlags.None);
                             _lastActivity = DateTime.UtcNow; //Inaktivitäts-Timer für KF_0035 => nur in dieser Richtung zu Prüfzwecken
+                            num = 0; //Stream läuft => kein Streamverlust
                         }
-                        catch (SocketException)
-                        {
-                            num2++;
-                        }
+                    }
+                    catch (SocketException)
+                    {
+                        num2++;
                     }
                 }
 
@@ -546,7 +548,7 @@ namespace Streaming
             }
             _stopping = true;
 
-            while (_closed == false)
+            while (_closed == false && _relayThread != null)
             {
                 Thread.Sleep(1);
             }
@@ -574,7 +576,7 @@ namespace Streaming
                     SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(ex2?.ToString() ?? StringTable.CachedString003());
                 }
             }
-            if (_relayThread != null)
+            if (_relayThread != null && _relayThread != Thread.CurrentThread)
             {
                 _relayThread.Join();
             }
@@ -723,8 +725,17 @@ namespace Streaming
             _clientStream = _client.GetStream();
 
             //TCP Client (=Player) zu Server
-            TcpClient tcpClient = new(StringTable.CachedString221(), _endpoint.RemotePort);
-            _serverStream = tcpClient.GetStream();
+            try
+            {
+                TcpClient tcpClient = new(StringTable.CachedString221(), _endpoint.RemotePort);
+                _serverStream = tcpClient.GetStream();
+            }
+            catch (Exception)
+            {
+                CloseStreams();
+                Stop(_channelId);
+                return;
+            }
 
             SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.GetString711());
             byte[] array = new byte[4096];
@@ -740,30 +751,30 @@ namespace Streaming
                 num++;
 
                 int bytes;
-                if (_clientStream.CanRead && _clientStream.DataAvailable && (bytes = _clientStream.Read(array)) != 0)
+                try
                 {
-                    try
+                    if (_clientStream.CanRead && _clientStream.DataAvailable && (bytes = _clientStream.Read(array)) != 0)
                     {
                         _serverStream.Write(array, 0, bytes);
                     }
-                    catch (SocketException)
-                    {
-                        num2++;
-                    }
+                }
+                catch (IOException)
+                {
+                    num2++;
                 }
 
                 int bytes2;
-                if (_serverStream.CanRead && _serverStream.DataAvailable && (bytes2 = _serverStream.Read(array)) != 0)
+                try
                 {
-                    try
+                    if (_serverStream.CanRead && _serverStream.DataAvailable && (bytes2 = _serverStream.Read(array)) != 0)
                     {
                         _clientStream.Write(array, 0, bytes2);
                         _lastActivity = DateTime.UtcNow; //Inaktivitäts-Timer für KF_0035 => nur in dieser Richtung zu Prüfzwecken
                     }
-                    catch (SocketException)
-                    {
-                        num2++;
-                    }
+                }
+                catch (IOException)
+                {
+                    num2++;
                 }
 
                 if (_running)

@@ -16,6 +16,7 @@ namespace Streaming
         {
             if (queueTask == null || queueTask.IsCompleted)
             {              
+                if (cancellationSource.IsCancellationRequested) cancellationSource = new CancellationTokenSource();
                 queueTask = Task.Run(() => StartObserver(cancellationSource.Token));
             }
         }
@@ -30,7 +31,14 @@ namespace Streaming
             {
                 await foreach (var u in SAT_IP_Transcoder.main.Singleton.Instanz.GetQueueReader().ReadAllAsync(token))
                 {
-                    ProcessTunerActivity(u);
+                    try
+                    {
+                        ProcessTunerActivity(u);
+                    }
+                    catch (Exception e)
+                    {
+                        SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine("[Dispatcher] Error while processing the queue item: " + e.Message);
+                    }
                 }
             }
             catch (OperationCanceledException) { }

@@ -1,6 +1,7 @@
 #region
 
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -20,11 +21,11 @@ internal class TranscoderManager
 
     private static LibVLC libVlc = new(Array.Empty<string>());
 
-    private static Dictionary<Tuple<string, byte>, ChannelPlayer> players = new();
+    private static ConcurrentDictionary<Tuple<string, byte>, ChannelPlayer> players = new();
 
-    private static Dictionary<string, SocketStreamRelay> relays = new();
+    private static ConcurrentDictionary<string, SocketStreamRelay> relays = new();
 
-    private static Dictionary<string, byte> qualities = [];
+    private static ConcurrentDictionary<string, byte> qualities = new();
 
     private static TranscoderManager? instance;
 
@@ -34,7 +35,7 @@ internal class TranscoderManager
 
     private static SocketStreamRelay? lastRelay;
 
-    public Dictionary<Tuple<string, byte>, ChannelPlayer> GetPlayers() => players;
+    public ConcurrentDictionary<Tuple<string, byte>, ChannelPlayer> GetPlayers() => players;
 
     public static void StartWorkers()
     {
@@ -58,7 +59,7 @@ internal class TranscoderManager
             relay.Stop(StringTable.dO());
 
             lastRelay = relay;
-            relays.Remove(clientId);
+            relays.TryRemove(clientId, out _);
         }
     }
 
@@ -189,7 +190,7 @@ internal class TranscoderManager
                 hashSet.Add(text);
             }
 
-            foreach (var item in hashSet) relays.Remove(item);
+            foreach (var item in hashSet) relays.TryRemove(item, out _);
         }
     }
 
@@ -212,7 +213,7 @@ internal class TranscoderManager
                     Singleton.Instanz.WriteLine((NetworkHelper.FormatTimestamp(DateTime.Now) ?? StringTable.CachedString003()) + StringTable.FD() +
                                                 keyValuePair2.Value + StringTable.Fd() + keyValuePair2.Key.Item2 + StringTable.CachedString224() +
                                                 keyValuePair2.Key.Item1);
-                    players.Remove(keyValuePair2.Key);
+                    players.TryRemove(keyValuePair2.Key, out _);
                     player.Stop();
                     Thread.Sleep(500);
                     player.Dispose();
@@ -283,14 +284,14 @@ internal class TranscoderManager
                                         StringTable.FB() +
                                         handler.player.GetGroup());
             // remember that this proxy controls that transcoder
-            players.Add(qualityTuple, handler.player);
+            players[qualityTuple] = handler.player;
             relays.TryGetValue(clientId, out var previous);
             if (previous != null)
             {
                 // remove the other proxy since only one is playing
                 lastRelay = previous;
                 previous.Stop(clientId);
-                relays.Remove(clientId);
+                relays.TryRemove(clientId, out _);
 
                 players.TryGetValue(Tuple.Create(previous.GetTargetName(), previous.GetIndex()), out _);
             }
@@ -303,7 +304,8 @@ internal class TranscoderManager
                 Singleton.Instanz.GetSpecificServer(clientId).port ?? StringTable.CachedString003()
             };
             // Remember that client is receiving that transcoder 
-            relays.Add(clientId, relay);
+            relays[clientId] = relay;
+            relay.SetPlayer(handler.player);
             relay.Start(array2);
             handler.player.SetVolume(qualityValue);
             Singleton.Instanz.WriteLine(NetworkHelper.FormatTimestamp(DateTime.Now) + StringTable.Fb() + clientId + StringTable.FC() + handler.player.CountItems());
@@ -318,7 +320,7 @@ internal class TranscoderManager
             {
                 lastRelay = previous;
                 previous.Stop(clientId);
-                relays.Remove(clientId);
+                relays.TryRemove(clientId, out _);
                 players.TryGetValue(Tuple.Create(previous.GetTargetName(), previous.GetIndex()), out _);
             }
 
@@ -329,7 +331,8 @@ internal class TranscoderManager
                 (existing.GetChannelIndex()).ToString() ?? StringTable.CachedString003(),
                 Singleton.Instanz.GetSpecificServer(clientId).port ?? StringTable.CachedString003()
             };
-            relays.Add(clientId, relay);
+            relays[clientId] = relay;
+            relay.SetPlayer(existing);
             relay.Start(array2);
             Singleton.Instanz.WriteLine(NetworkHelper.FormatTimestamp(DateTime.Now) + StringTable.Fb() + clientId + StringTable.FC() + existing.CountItems());
         }

@@ -148,11 +148,30 @@ namespace SAT_IP_Transcoder.Tests
         }
 
         [Fact]
+        public async Task Dispatcher_GoesOnAfterAFaultyItemAndAfterARestart()
+        {
+            ChannelDispatcher.Start();
+            ChannelDispatcher.Stop();
+            ChannelDispatcher.Start();
+            try
+            {
+                // a channel without a link, then a stop-recording command through the route
+                await Singleton.Instanz.GetQueueWriter().WriteAsync(Tuple.Create(ServerId, port, new ChannelItem(2, "No Link", null, "", false, ""), "start", "", "", 0L));
+                (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"" + StringTable.dU() + "\"}")).EnsureSuccessStatusCode();
+                await TestHost.WaitUntil(() => !Singleton.Instanz.GetQueueReader().TryPeek(out _));
+            }
+            finally
+            {
+                ChannelDispatcher.Stop();
+            }
+        }
+
+        [Fact]
         public async Task EpgRoutes_AnswerWithTheSavedChannelsEpg()
         {
             // the channels window's file, loaded by the thumbnail task as App.Main starts it (on Linux it ends at CreateWindowEx)
             string file = Path.Combine(Singleton.Instanz.ConfigDirectory, "web_data_channelconfig.json");
-            File.WriteAllText(file, "[{\"serverNumber\":1,\"serverIp\":\"127.0.0.1\",\"maxTuners\":4,\"channels\":[{\"name\":\"ZDF HD\"},{\"name\":\"Das Erste\"}]}]");
+            File.WriteAllText(file, "[{\"serverNumber\":1,\"serverIp\":\"127.0.0.1\",\"maxTuners\":4,\"channels\":[{\"name\":\"ZDF HD\",\"epgName\":\"Zweites Deutsches Fernsehen\"},{\"name\":\"Das Erste\"}]}]");
             try
             {
                 _ = Task.Run(() => Singleton.Instanz.GenerateAllThumbnails());
@@ -188,6 +207,9 @@ namespace SAT_IP_Transcoder.Tests
                 Assert.Contains("Der Film | ", epg);
                 Assert.Contains("EPG ZDF HD: heute journal - Nachrichten", await client.GetStringAsync("/zdf"));
                 Assert.Contains("EPG Das Erste nicht gefunden.", await client.GetStringAsync("/epg/Das Erste"));
+                Assert.Contains("heute journal - Nachrichten", await client.GetStringAsync("/epg/Zweites Deutsches"));
+                Assert.Contains("EPG Tom &amp; Jerry nicht gefunden.", await client.GetStringAsync("/epg/Tom & Jerry"));
+                Assert.Contains("EPG Tom &amp; Jerry nicht gefunden.", await client.GetStringAsync("/Tom & Jerry"));
 
                 Singleton.Instanz.savedChannels = new List<SavedServer>();
                 Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/epg/zdf")).StatusCode);

@@ -87,6 +87,7 @@ namespace SAT_IP_Transcoder.Tests
             var device = Assert.Single(devices, d => d.HttpPort == httpPort);
             Assert.Equal("Stand-in SAT>IP Tuner", device.FriendlyName);
             Assert.Equal(TestHost.Address, device.IpAddress);
+            Assert.Equal($"http://{TestHost.Address}:{httpPort}", device.BaseUrl);
             Assert.Equal(rtspPort, device.RtspPort);
             Assert.Equal(2, device.MaxTuners);
         }

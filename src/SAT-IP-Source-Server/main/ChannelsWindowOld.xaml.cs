@@ -151,9 +151,10 @@ namespace SAT_IP_Transcoder.main
         private void ChannelListBox_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             var listBox = sender as ListBox;
-            if (listBox?.SelectedItem != null)
+            var selectedChannel = ChannelsWindow.FindAncestor<ListBoxItem>(e.OriginalSource as DependencyObject)?.Content as channelTableChannel;
+            if (listBox != null && selectedChannel != null)
             {
-                var selectedChannel = (channelTableChannel)listBox.SelectedItem;
+                listBox.SelectedItem = selectedChannel;
                 DataObject data = new DataObject(StringTable.CachedString337(), selectedChannel);
                 DragDrop.DoDragDrop(listBox, data, DragDropEffects.Copy);
             }

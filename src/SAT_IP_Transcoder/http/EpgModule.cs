@@ -93,7 +93,7 @@ namespace SAT_IP_Transcoder.http
             }
             else
             {
-                ret = "EPG " + channel + " nicht gefunden.";
+                ret = "EPG " + System.Net.WebUtility.HtmlEncode(channel) + " nicht gefunden.";
             }
 
             string result = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>EPG</title></head><body>" + ret + "</body></html>";
@@ -174,12 +174,12 @@ namespace SAT_IP_Transcoder.http
                 }
                 else
                 {
-                    result = "EPG " + channel + " nicht gefunden.";
+                    result = "EPG " + System.Net.WebUtility.HtmlEncode(channel) + " nicht gefunden.";
                 }
             }
             else
             {
-                result = "EPG " + channel + " nicht gefunden.";
+                result = "EPG " + System.Net.WebUtility.HtmlEncode(channel) + " nicht gefunden.";
             }
 
             return result;

@@ -245,7 +245,15 @@ namespace Streaming
             SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.GetString711());
             using (NetworkStream clientStream = this.client.GetStream())
             {
-                this.target = new TcpClient(StringTable.CachedString221(), (int)listenerConfig.ListenPort);
+                try
+                {
+                    this.target = new TcpClient(StringTable.CachedString221(), (int)listenerConfig.ListenPort);
+                }
+                catch (SocketException)
+                {
+                    this.running = false;
+                    return;
+                }
                 this.target.Client.LingerState = new LingerOption(true, 0);
                 using (NetworkStream targetStream = this.target.GetStream())
                 {

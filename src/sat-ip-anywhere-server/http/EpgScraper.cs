@@ -77,7 +77,7 @@ namespace Streaming
                                 }
 
                                 // 2. AceStream-Link suchen
-                                if (rowText.Contains("AceStream using Shells"))
+                                if (rowText.Contains("ACESTREAM USING SHELLS"))
                                 {
                                     var nextNode = row.NextSibling;
                                     while (nextNode != null && nextNode.Name != "tr") nextNode = nextNode.NextSibling;

@@ -63,13 +63,14 @@ namespace SAT_IP_Transcoder.main
                     var cts = new CancellationTokenSource(TimeSpan.FromSeconds(15));
                     try
                     {
+                        var receiveTask = client.ReceiveAsync();
                         while (!cts.IsCancellationRequested)
                         {
-                            var receiveTask = client.ReceiveAsync();
                             var completedTask = await Task.WhenAny(receiveTask, Task.Delay(1000, cts.Token));
                             if (completedTask != receiveTask) continue;
 
                             var result = await receiveTask;
+                            receiveTask = client.ReceiveAsync();
                             var response = Encoding.UTF8.GetString(result.Buffer);
 
                             if (response.Contains(SatIpServerDeviceType) || response.Contains("SatIPServer:1"))
@@ -80,8 +81,16 @@ namespace SAT_IP_Transcoder.main
                                     using var httpClient = new HttpClient();
                                     httpClient.Timeout = TimeSpan.FromSeconds(3);
 
-                                    var xmlContent = await httpClient.GetStringAsync(location);
-                                    var xmlDoc = XDocument.Parse(xmlContent);
+                                    XDocument xmlDoc;
+                                    try
+                                    {
+                                        var xmlContent = await httpClient.GetStringAsync(location);
+                                        xmlDoc = XDocument.Parse(xmlContent);
+                                    }
+                                    catch (Exception)
+                                    {
+                                        continue; // Description not readable, keep listening for other servers
+                                    }
 
                                     // Define namespaces from UPnP specification
                                     XNamespace ns = "urn:schemas-upnp-org:device-1-0";
@@ -146,7 +155,7 @@ namespace SAT_IP_Transcoder.main
                                         }
                                     }
 
-                                    var dev = await ParseDeviceFromLocationAsync(location, usedTuners, totalTuners, maxTuners);
+                                    var dev = await ParseDeviceFromLocationAsync(location, new Uri(location).Port, 0, maxTuners);
 
                                     if (dev != null) devices.Add(dev);
                                 }
@@ -179,7 +188,7 @@ namespace SAT_IP_Transcoder.main
                 var device = new SatIpDeviceNewer
                 {
                     Location = locationUrl,
-                    BaseUrl = locationUrl.Contains(":") ? locationUrl.Substring(0, locationUrl.LastIndexOf(':')) : locationUrl.Substring(0, locationUrl.LastIndexOf('/')),
+                    BaseUrl = locationUrl.Substring(0, locationUrl.LastIndexOf('/')),
                     IpAddress = new Uri(locationUrl).Host,
                     HttpPort = httpPort,
                     RtspPort = rtspPort,

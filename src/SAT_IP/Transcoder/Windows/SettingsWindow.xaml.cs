@@ -115,7 +115,7 @@ namespace SAT_IP_Transcoder
             TxtHttpPort.Background = useHttp ? System.Windows.Media.Brushes.White : System.Windows.Media.Brushes.LightGray;
 
             // Re-validate transcoder port whenever an HTTP/SSL checkbox changes
-            ValidatePortHttp(TxtFirstStreamPort, ErrFirstStreamPort);
+            ValidatePortHttp(TxtFirstStreamPort, ErrFirstStreamPort, true);
 
             // Reset borders if readonly
             if (useHttp) ValidatePortHttp(TxtHttpPort, ErrHttpPort);
@@ -215,7 +215,7 @@ namespace SAT_IP_Transcoder
             bool valid = true;
             valid &= ValidatePortSsl(TxtHttpsPort, ErrHttpsPort);
             valid &= ValidatePortHttp(TxtHttpPort, ErrHttpPort);
-            valid &= ValidatePortHttp(TxtFirstStreamPort, ErrFirstStreamPort);
+            valid &= ValidatePortHttp(TxtFirstStreamPort, ErrFirstStreamPort, true);
             valid &= ValidateHttpSsl();
             valid &= ValidateUsername();
             valid &= ValidatePassword();
@@ -284,9 +284,9 @@ namespace SAT_IP_Transcoder
             return true;
         }
 
-        private bool ValidatePortHttp(TextBox txt, TextBlock err)
+        private bool ValidatePortHttp(TextBox txt, TextBlock err, bool orSsl = false)
         {
-            bool httpSelected = ChkHttp.IsChecked == true;
+            bool httpSelected = ChkHttp.IsChecked == true || (orSsl && ChkSsl.IsChecked == true);
             if (!httpSelected)
             {
                 return true;

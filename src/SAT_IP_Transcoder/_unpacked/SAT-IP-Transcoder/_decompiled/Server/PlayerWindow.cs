@@ -127,6 +127,7 @@ public partial class PlayerWindow : Window
 			mediaPlayer?.Stop();
 			await Task.Delay(1000);
 			mediaPlayer?.Dispose();
+			mediaPlayer = null;
 			videoView?.Dispose();
 		}
 		catch (Exception ex)

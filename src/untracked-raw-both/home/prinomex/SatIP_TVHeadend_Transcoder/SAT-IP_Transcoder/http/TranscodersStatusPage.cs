@@ -44,9 +44,13 @@ namespace SAT_IP_Transcoder.http
                     <script>
                         function refreshTranscoderStatusSection() {{
                           fetch('/TranscoderStatus')
-                            .then(response => response.text()) // HTML-Fragment abrufen
-                            .then(html => {{
-                              document.getElementById('transcoderStatusSection').innerHTML = html; // Inhalt austauschen
+                            .then(response => response.json()) // Status als JSON abrufen
+                            .then(infos => {{
+                              const table = document.createElement('table');
+                              [['Channel', 'Transcoder', 'Quality', 'Proxies', 'Viewers', 'Internal Port']]
+                                .concat(infos.map(i => [i.channelName, i.transcoder, i.quality, i.proxiesNumber, i.viewerIds, i.internalStreamPort]))
+                                .forEach(values => {{ const row = table.insertRow(); values.forEach(v => row.insertCell().textContent = v); }});
+                              document.getElementById('transcoderStatusSection').replaceChildren(table); // Inhalt austauschen
                             }})
                             .catch(error => console.error('Fehler beim Aktualisieren des Abschnitts:', error));
                         }}
