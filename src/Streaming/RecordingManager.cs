@@ -56,7 +56,7 @@ namespace Streaming
 
         private void OnTimer(object state)
         {
-            state = RunCheckAsync();
+            _ = RunCheckAsync();
         }
 
         public void SetQualityFlag(string serverId, string quality)
@@ -96,8 +96,8 @@ namespace Streaming
                 return;
             }
             await StopRecordingAsync(serverId);
-            byte value = 0;
-            qualityFlags.TryGetValue(serverId, out value);
+            byte quality = 0;
+            qualityFlags.TryGetValue(serverId, out quality);
             string path = Path.Combine(main.Singleton.Instanz.ConfigDirectory, StringTable.Gf(), serverId);
             Directory.CreateDirectory(path);
             string filePath = Path.Combine(path, Path.GetFileName(fileName));
@@ -134,25 +134,25 @@ namespace Streaming
                     }
                 }
             }
-            string options_media = ((!value.Equals((byte)0))
+            string options_media = ((!quality.Equals((byte)0))
                 ? (StringTable.GetString863() + fpsOption + StringTable.GetString864() + streaming_Codec + StringTable.GetString865() + muxer + StringTable.GetString866() + mrl + StringTable.GetString845())
                 : (StringTable.GetString863() + fpsOption + StringTable.GetString867() + streaming_Codec + StringTable.GetString868() + muxer + StringTable.GetString866() + mrl + StringTable.GetString845()));
             int channelIndex = 0;
-            StreamManager.Streams.TryGetValue(Tuple.Create(streamUrl, value), out var player);
+            StreamManager.Streams.TryGetValue(Tuple.Create(streamUrl, quality), out var player);
             if (player != null && player.GetLabel() != null)
             {
                 streamUrl = player.GetLabel();
                 channelIndex = player.GetChannelIndex();
             }
-            bool flag2 = false;
+            bool isStreamRoute = false;
             if (streamUrl != null && streamUrl.Contains(StringTable.DZ()))
             {
-                flag2 = true;
+                isStreamRoute = true;
             }
             if (channelIndex != 0)
             {
                 streamUrl = StringTable.GetString762() + channelIndex + StringTable.GetString869();
-                if (!flag2)
+                if (!isStreamRoute)
                 {
                     options_media = StringTable.GetString870() + muxer + StringTable.GetString866() + mrl + StringTable.GetString845();
                     main.Singleton.Instanz.WriteLine(StringTable.GetString871() + streamUrl + StringTable.GetString872() + options_media);
@@ -188,7 +188,7 @@ namespace Streaming
                 media.AddOption(StringTable.GetString886());
             }
             CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
-            RecordingSession value6 = new RecordingSession
+            RecordingSession session = new RecordingSession
             {
                 ServerId = serverId,
                 FilePath = filePath,
@@ -196,31 +196,31 @@ namespace Streaming
                 MediaPlayer = mediaPlayer,
                 Media = media,
                 Cts = cancellationTokenSource,
-                Quality = value
+                Quality = quality
             };
             mediaPlayer.Playing += delegate
             {
-                value6.IsPlaying = true;
-                main.Singleton.Instanz.WriteLine(StringTable.GetString838() + channelName + StringTable.GetString839() + value + StringTable.GetString840() + filePath);
+                session.IsPlaying = true;
+                main.Singleton.Instanz.WriteLine(StringTable.GetString838() + channelName + StringTable.GetString839() + quality + StringTable.GetString840() + filePath);
             };
             mediaPlayer.EncounteredError += delegate
             {
-                value6.IsPlaying = false;
-                value6.HasError = true;
+                session.IsPlaying = false;
+                session.HasError = true;
                 main.Singleton.Instanz.WriteLine(StringTable.GetString841() + channelName);
             };
             mediaPlayer.EndReached += delegate
             {
-                value6.IsPlaying = false;
+                session.IsPlaying = false;
                 main.Singleton.Instanz.WriteLine(StringTable.GetString842() + channelName);
                 _ = StopRecordingAsync(serverId);
             };
             mediaPlayer.Stopped += delegate
             {
-                value6.IsPlaying = false;
+                session.IsPlaying = false;
                 main.Singleton.Instanz.WriteLine(StringTable.GetString843() + channelName);
             };
-            if (!Sessions.TryAdd(serverId, value6))
+            if (!Sessions.TryAdd(serverId, session))
             {
                 media.Dispose();
                 mediaPlayer.Dispose();
@@ -245,39 +245,39 @@ namespace Streaming
             }, cancellationTokenSource.Token);
             mediaPlayer.Play(media);
             await Task.Yield();
-            main.Singleton.Instanz.WriteLine(StringTable.GetString888() + serverId + StringTable.GetString839() + value + StringTable.dt() + filePath);
+            main.Singleton.Instanz.WriteLine(StringTable.GetString888() + serverId + StringTable.GetString839() + quality + StringTable.dt() + filePath);
         }
 
         public async Task StopRecordingAsync(string serverId)
         {
-            if (!string.IsNullOrEmpty(serverId) && Sessions.TryRemove(serverId, out var value))
+            if (!string.IsNullOrEmpty(serverId) && Sessions.TryRemove(serverId, out var session))
             {
                 activeSchedules.TryRemove(serverId, out var _);
                 try
                 {
-                    value.Cts?.Cancel();
+                    session.Cts?.Cancel();
                 }
                 catch
                 {
                 }
                 try
                 {
-                    if (value.MediaPlayer != null)
+                    if (session.MediaPlayer != null)
                     {
-                        if (value.IsPlaying || value.MediaPlayer.IsPlaying)
+                        if (session.IsPlaying || session.MediaPlayer.IsPlaying)
                         {
-                            value.MediaPlayer.Stop();
+                            session.MediaPlayer.Stop();
                         }
-                        int num = 0;
-                        while (value.MediaPlayer.State != VLCState.Stopped && num < 30)
+                        int waitCount = 0;
+                        while (session.MediaPlayer.State != VLCState.Stopped && waitCount < 30)
                         {
                             await Task.Delay(100);
-                            num++;
+                            waitCount++;
                         }
                         await Task.Delay(3000);
-                        value.MediaPlayer.Media?.Dispose();
-                        value.Media?.Dispose();
-                        value.MediaPlayer.Dispose();
+                        session.MediaPlayer.Media?.Dispose();
+                        session.Media?.Dispose();
+                        session.MediaPlayer.Dispose();
                     }
                 }
                 catch (Exception ex)
@@ -288,28 +288,28 @@ namespace Streaming
                 {
                     try
                     {
-                        value.Cts?.Dispose();
+                        session.Cts?.Dispose();
                     }
                     catch
                     {
                     }
                 }
-                long value2 = 0L;
+                long fileSize = 0L;
                 try
                 {
-                    if (File.Exists(value.FilePath))
+                    if (File.Exists(session.FilePath))
                     {
-                        value2 = new FileInfo(value.FilePath).Length;
+                        fileSize = new FileInfo(session.FilePath).Length;
                     }
                 }
                 catch
                 {
                 }
-                if (value.FilePath.EndsWith(StringTable.CachedString241(), StringComparison.OrdinalIgnoreCase) && value2 > 0)
+                if (session.FilePath.EndsWith(StringTable.CachedString241(), StringComparison.OrdinalIgnoreCase) && fileSize > 0)
                 {
-                    await RemuxFileAsync(value.FilePath);
+                    await RemuxFileAsync(session.FilePath);
                 }
-                main.Singleton.Instanz.WriteLine(StringTable.GetString890() + serverId + StringTable.GetString891() + value.FilePath + StringTable.GetString809() + value2);
+                main.Singleton.Instanz.WriteLine(StringTable.GetString890() + serverId + StringTable.GetString891() + session.FilePath + StringTable.GetString809() + fileSize);
             }
         }
 
@@ -329,18 +329,18 @@ namespace Streaming
 
         public string GetFilePath(string serverId)
         {
-            if (!Sessions.TryGetValue(serverId, out var value))
+            if (!Sessions.TryGetValue(serverId, out var session))
             {
                 return null;
             }
-            return value.FilePath;
+            return session.FilePath;
         }
 
         public async Task StopAllAsync()
         {
-            foreach (string item in Sessions.Keys)
+            foreach (string serverId in Sessions.Keys)
             {
-                await StopRecordingAsync(item);
+                await StopRecordingAsync(serverId);
             }
         }
 
@@ -390,14 +390,14 @@ namespace Streaming
             }
             DateTime now = DateTime.UtcNow;
             string[] directories = Directory.GetDirectories(path);
-            foreach (string text in directories)
+            foreach (string directory in directories)
             {
-                string name = Path.GetFileName(text);
+                string name = Path.GetFileName(directory);
                 if (string.IsNullOrWhiteSpace(name))
                 {
                     continue;
                 }
-                string schedule_path = Path.Combine(text, StringTable.fG());
+                string schedule_path = Path.Combine(directory, StringTable.fG());
                 if (!File.Exists(schedule_path))
                 {
                     continue;
@@ -413,12 +413,12 @@ namespace Streaming
                     continue;
                 }
                 scheduleDocument.Items = scheduleDocument.Items ?? new List<ScheduleItem>();
-                List<ScheduleItem> list = scheduleDocument.Items.Where((ScheduleItem r) => r != null && r.Enabled).ToList();
-                bool flag = GetInstance().IsRecording(name);
+                List<ScheduleItem> enabledItems = scheduleDocument.Items.Where((ScheduleItem r) => r != null && r.Enabled).ToList();
+                bool isRecording = GetInstance().IsRecording(name);
                 string activeId = activeSchedules.TryGetValue(name, out var storedId) ? storedId : null;
-                if (flag && activeId != null)
+                if (isRecording && activeId != null)
                 {
-                    ScheduleItem activeItem = list.FirstOrDefault((ScheduleItem x) => string.Equals(x.Id, activeId, StringComparison.OrdinalIgnoreCase));
+                    ScheduleItem activeItem = enabledItems.FirstOrDefault((ScheduleItem x) => string.Equals(x.Id, activeId, StringComparison.OrdinalIgnoreCase));
                     if (activeItem != null && IsDue(activeItem, now, out var _))
                     {
                         continue;
@@ -426,28 +426,28 @@ namespace Streaming
                     main.Singleton.Instanz.WriteLine(StringTable.GetString893() + name + StringTable.GetString894() + activeId);
                     await GetInstance().StopRecordingAsync(name);
                     activeSchedules.TryRemove(name, out var _);
-                    flag = false;
+                    isRecording = false;
                 }
-                if (flag)
+                if (isRecording)
                 {
                     continue;
                 }
-                foreach (ScheduleItem item in list.OrderBy((ScheduleItem r) => r.StartUtc))
+                foreach (ScheduleItem item in enabledItems.OrderBy((ScheduleItem r) => r.StartUtc))
                 {
                     if (!IsDue(item, now, out var timeout_sec))
                     {
                         continue;
                     }
-                    if (!TryResolveChannel(name, item.ChannelName, out var value, out var value2))
+                    if (!TryResolveChannel(name, item.ChannelName, out var streamUrl, out var channelName))
                     {
                         main.Singleton.Instanz.WriteLine(StringTable.GetString895() + name + StringTable.GetString896() + item.ChannelName);
                         continue;
                     }
-                    if (!string.IsNullOrWhiteSpace(item.Title) && !TitleMatches(GetTitleText(value2) ?? StringTable.CachedString003(), item.Title, item.MatchMode))
+                    if (!string.IsNullOrWhiteSpace(item.Title) && !TitleMatches(GetTitleText(channelName) ?? StringTable.CachedString003(), item.Title, item.MatchMode))
                     {
                         continue;
                     }
-                    string text2 = BuildFileName(value2, item.Title, now);
+                    string fileName = BuildFileName(channelName, item.Title, now);
                     if (timeout_sec < 60)
                     {
                         timeout_sec = 60L;
@@ -456,87 +456,86 @@ namespace Streaming
                     {
                         timeout_sec = 10800L;
                     }
-                    main.Singleton.Instanz.WriteLine(StringTable.GetString897() + name + StringTable.GetString898() + value2 + StringTable.dt() + text2 + StringTable.GetString899() + timeout_sec + StringTable.GetString900());
+                    main.Singleton.Instanz.WriteLine(StringTable.GetString897() + name + StringTable.GetString898() + channelName + StringTable.dt() + fileName + StringTable.GetString899() + timeout_sec + StringTable.GetString900());
                     activeSchedules[name] = item.Id ?? Guid.NewGuid().ToString(StringTable.EO());
-                    await GetInstance().StartRecordingAsync(name, value, value2, text2, timeout_sec);
+                    await GetInstance().StartRecordingAsync(name, streamUrl, channelName, fileName, timeout_sec);
                     break;
                 }
             }
         }
 
-        private static bool IsDue(ScheduleItem r, DateTime s, out long t)
+        private static bool IsDue(ScheduleItem item, DateTime now, out long secondsLeft)
         {
-            t = 0L;
-            if (r.StartUtc > s)
+            secondsLeft = 0L;
+            if (item.StartUtc > now)
             {
                 return false;
             }
-            if (r.EndUtc.HasValue)
+            if (item.EndUtc.HasValue)
             {
-                if (s >= r.EndUtc.Value)
+                if (now >= item.EndUtc.Value)
                 {
                     return false;
                 }
-                long num = (long)(r.EndUtc.Value - s).TotalSeconds;
-                t = num;
-                return t > 0;
+                secondsLeft = (long)(item.EndUtc.Value - now).TotalSeconds;
+                return secondsLeft > 0;
             }
-            t = 10800L;
+            secondsLeft = 10800L;
             return true;
         }
 
-        private static bool TitleMatches(string r, string s, string t)
+        private static bool TitleMatches(string title, string wanted, string matchMode)
         {
-            if (string.IsNullOrWhiteSpace(s))
+            if (string.IsNullOrWhiteSpace(wanted))
             {
                 return true;
             }
-            if (string.IsNullOrWhiteSpace(r))
+            if (string.IsNullOrWhiteSpace(title))
             {
                 return false;
             }
-            string strA = r.Trim();
-            string strB = s.Trim();
-            string text = (t ?? StringTable.Ed()).Trim().ToLowerInvariant();
-            if (text == StringTable.EE())
+            string titleText = title.Trim();
+            string wantedText = wanted.Trim();
+            string mode = (matchMode ?? StringTable.Ed()).Trim().ToLowerInvariant();
+            if (mode == StringTable.EE())
             {
-                return string.Equals(strA, strB, StringComparison.OrdinalIgnoreCase);
+                return string.Equals(titleText, wantedText, StringComparison.OrdinalIgnoreCase);
             }
-            return strA.IndexOf(strB, StringComparison.OrdinalIgnoreCase) >= 0;
+            return titleText.IndexOf(wantedText, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        private static bool TryResolveChannel(string r, string s, out string t, out string u)
+        private static bool TryResolveChannel(string serverId, string channelName, out string streamUrl, out string resolvedName)
         {
-            t = null;
-            u = s;
+            streamUrl = null;
+            resolvedName = channelName;
             ConcurrentDictionary<string, Dictionary<int, ChannelItem>> channels = main.Singleton.Instanz.GetChannels();
-            if (channels == null || !channels.TryGetValue(r, out var value) || value == null)
+            if (channels == null || !channels.TryGetValue(serverId, out var serverChannels) || serverChannels == null)
             {
                 return false;
             }
-            foreach (KeyValuePair<int, ChannelItem> item in value)
+            foreach (KeyValuePair<int, ChannelItem> item in serverChannels)
             {
-                ChannelItem value2 = item.Value;
-                if (value2 == null)
+                ChannelItem channel = item.Value;
+                if (channel == null)
                 {
                     continue;
                 }
-                string text = value2.getName() ?? StringTable.CachedString003();
-                if (string.Equals(text, s, StringComparison.OrdinalIgnoreCase))
+                string name = channel.getName() ?? StringTable.CachedString003();
+                if (string.Equals(name, channelName, StringComparison.OrdinalIgnoreCase))
                 {
-                    t = value2.getLink();
-                    u = text;
-                    return !string.IsNullOrWhiteSpace(t);
+                    streamUrl = channel.getLink();
+                    resolvedName = name;
+                    return !string.IsNullOrWhiteSpace(streamUrl);
                 }
             }
             try
             {
-                KeyValuePair<double, int> keyValuePair = ChannelNameMatcher.FindBestChannel(s, value);
-                if (value.TryGetValue(keyValuePair.Value, out var value3) && value3 != null)
+                KeyValuePair<double, int> bestMatch = ChannelNameMatcher.FindBestChannel(channelName, serverChannels);
+                if (serverChannels.TryGetValue(bestMatch.Value, out var bestChannel) && bestChannel != null)
                 {
-                    t = value3.getLink();
-                    u = value3.getName() ?? s;
-                    return !string.IsNullOrWhiteSpace(t);
+                    streamUrl = bestChannel.getLink();
+                    resolvedName = bestChannel.getName() ?? channelName;
+                    return !string.IsNullOrWhiteSpace(streamUrl);
                 }
                 return false;
             }
@@ -546,11 +545,11 @@ namespace Streaming
             }
         }
 
-        private static string GetTitleText(string r)
+        private static string GetTitleText(string channelName)
         {
             try
             {
-                return r;
+                return channelName;
             }
             catch
             {
@@ -558,30 +557,30 @@ namespace Streaming
             }
         }
 
-        private static string BuildFileName(string r, string s, DateTime t)
+        private static string BuildFileName(string channelName, string title, DateTime time)
         {
-            string str = SanitizeFileName(string.IsNullOrWhiteSpace(s) ? r : (r + StringTable.CachedString239() + s));
-            string text = t.ToString(StringTable.Ee());
-            return str + StringTable.CachedString239() + text + StringTable.CachedString241();
+            string baseName = SanitizeFileName(string.IsNullOrWhiteSpace(title) ? channelName : (channelName + StringTable.CachedString239() + title));
+            string timestamp = time.ToString(StringTable.Ee());
+            return baseName + StringTable.CachedString239() + timestamp + StringTable.CachedString241();
         }
 
-        private static string SanitizeFileName(string r)
+        private static string SanitizeFileName(string name)
         {
-            if (string.IsNullOrWhiteSpace(r))
+            if (string.IsNullOrWhiteSpace(name))
             {
                 return StringTable.EF();
             }
-            string text = Regex.Replace(r.Trim(), StringTable.Ef(), StringTable.CachedString003());
-            text = Regex.Replace(text, StringTable.EG(), StringTable.CachedString224()).Trim();
-            if (text.Length > 80)
+            string cleaned = Regex.Replace(name.Trim(), StringTable.Ef(), StringTable.CachedString003());
+            cleaned = Regex.Replace(cleaned, StringTable.EG(), StringTable.CachedString224()).Trim();
+            if (cleaned.Length > 80)
             {
-                text = text.Substring(0, 80).Trim();
+                cleaned = cleaned.Substring(0, 80).Trim();
             }
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(cleaned))
             {
                 return StringTable.EF();
             }
-            return text;
+            return cleaned;
         }
 
         private async Task RemuxFileAsync(string sourcePath)
@@ -609,9 +608,9 @@ namespace Streaming
             };
             main.Singleton.Instanz.WriteLine(StringTable.GetString848() + sourcePath + StringTable.GetString849());
             transcode_player.Play(media);
-            bool flag = await done.Task;
+            bool success = await done.Task;
             transcode_player.Stop();
-            if (flag && File.Exists(mp4) && new FileInfo(mp4).Length > 0)
+            if (success && File.Exists(mp4) && new FileInfo(mp4).Length > 0)
             {
                 main.Singleton.Instanz.WriteLine(StringTable.GetString850());
                 try
