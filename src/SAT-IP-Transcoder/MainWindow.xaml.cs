@@ -400,7 +400,7 @@ namespace SAT_IP_Transcoder
             catch (Exception ex)
             {
                 MessageBox.Show($"Error opening documentation: {ex.Message}",
-                              Constants.documentation,
+                              Constants.appName,
                               MessageBoxButton.OK,
                               MessageBoxImage.Error);
             }
@@ -458,7 +458,7 @@ namespace SAT_IP_Transcoder
 
                 // Start streaming
                 var port = int.Parse(config.Settings.HttpPort);
-                var streamPayload = $"{Constants.getTuner + config.Settings.Servers.First().id}{Constants.secondPart}";
+                var streamPayload = $"{Constants.getTuner + config.Settings.Servers.First().id}{Constants.startCommandBody}";
 
                 using (var streamClient = new HttpClient())
                 {
@@ -473,7 +473,7 @@ namespace SAT_IP_Transcoder
                 // Create player window
                 _activeVlcWindow = new PlayerWindow(channelUrl,
                     config.Settings.Servers.First().id,
-                    Constants.temporary_timedata,
+                    Constants.menu_StreamTestTranscoder,
                     commandUrl);
 
                 _activeVlcWindow.Closed += async (s, args) =>
@@ -509,7 +509,7 @@ namespace SAT_IP_Transcoder
             {
                 IsStreamViewerOpen = false;
                 MessageBox.Show($"{Constants.menu_StreamTestError}{ex.Message}",
-                    Constants.documentation,
+                    Constants.appName,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
             }
@@ -559,14 +559,14 @@ namespace SAT_IP_Transcoder
                 Process.Start(new ProcessStartInfo
                 {
                     FileName = Constants.explorer,
-                    Arguments = Constants.argument + configDirectory + Constants.argument,
+                    Arguments = Constants.quote + configDirectory + Constants.quote,
                     UseShellExecute = true
                 });
             }
             catch (Exception ex)
             {
                 MessageBox.Show($"Error opening config folder: {ex.Message}",
-                                Constants.documentation,
+                                Constants.appName,
                                 MessageBoxButton.OK,
                                 MessageBoxImage.Error);
             }
@@ -621,11 +621,11 @@ namespace SAT_IP_Transcoder
 
             // Dynamische URL basierend auf aktuellen Settings
             string statusUrl = $"{Constants.httpStart}" +
-                              $"{(useSsl ? Constants.sslModifier : Constants.secondModifier)}" +
+                              $"{(useSsl ? Constants.sslModifier : Constants.plainModifier)}" +
                               $"{(useSsl && !string.IsNullOrEmpty(main.Singleton.Instanz.GetConfig().Settings.DnsEntry) ? main.Singleton.Instanz.GetConfig().Settings.DnsEntry : Constants.localhost)}" +
                               $":" +
-                              $"{(useSsl && !string.IsNullOrEmpty(main.Singleton.Instanz.GetConfig().Settings.HttpsPort) ? main.Singleton.Instanz.GetConfig().Settings.HttpsPort : (!string.IsNullOrEmpty(main.Singleton.Instanz.GetConfig().Settings.HttpPort) ? main.Singleton.Instanz.GetConfig().Settings.HttpPort : Constants.defaultInput))}" +
-                              $"{Constants.tsChannelURL}";
+                              $"{(useSsl && !string.IsNullOrEmpty(main.Singleton.Instanz.GetConfig().Settings.HttpsPort) ? main.Singleton.Instanz.GetConfig().Settings.HttpsPort : (!string.IsNullOrEmpty(main.Singleton.Instanz.GetConfig().Settings.HttpPort) ? main.Singleton.Instanz.GetConfig().Settings.HttpPort : Constants.defaultHttpPort))}" +
+                              $"{Constants.transcoderStatusPath}";
 
             //initiate the new hyperlink
             StatusHyperlink.NavigateUri = new Uri(statusUrl);
@@ -648,8 +648,8 @@ namespace SAT_IP_Transcoder
             if (cfg?.Settings == null)
             {
                 MessageBox.Show(
-                    Constants.menu_eyeHTTPSSettingsError,
-                    Constants.menu_eyeHTTPS,
+                    Constants.menu_RegisterHttpsAclSettingsError,
+                    Constants.menu_RegisterHttpsAcl,
                     MessageBoxButton.OK,
                     MessageBoxImage.Warning);
                 return;
@@ -658,8 +658,8 @@ namespace SAT_IP_Transcoder
             if (!cfg.Settings.UseSsl)
             {
                 MessageBox.Show(
-                    Constants.menu_eyeHTTPSSSLOffError,
-                    Constants.menu_eyeHTTPS,
+                    Constants.menu_RegisterHttpsAclSSLOffError,
+                    Constants.menu_RegisterHttpsAcl,
                     MessageBoxButton.OK,
                     MessageBoxImage.Information);
                 return;
@@ -669,8 +669,8 @@ namespace SAT_IP_Transcoder
             if (string.IsNullOrWhiteSpace(httpsPort))
             {
                 MessageBox.Show(
-                    Constants.menu_eyeHTTPSHttpsPortMissing,
-                    Constants.menu_eyeHTTPS,
+                    Constants.menu_RegisterHttpsAclHttpsPortMissing,
+                    Constants.menu_RegisterHttpsAcl,
                     MessageBoxButton.OK,
                     MessageBoxImage.Warning);
                 return;
@@ -681,16 +681,16 @@ namespace SAT_IP_Transcoder
                 if (IsUrlAclPresent(httpsPort))
                 {
                     MessageBox.Show(
-                        Constants.menu_eyeHTTPSAlreadyPresentPt1 + httpsPort + Constants.menu_eyeHTTPSAlreadyPresentPt2,
-                        Constants.menu_eyeHTTPS,
+                        Constants.menu_RegisterHttpsAclAlreadyPresentPt1 + httpsPort + Constants.menu_RegisterHttpsAclAlreadyPresentPt2,
+                        Constants.menu_RegisterHttpsAcl,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information);
                     return;
                 }
 
                 var result = MessageBox.Show(
-                    Constants.menu_eyeHTTPSAskPt1 + httpsPort + Constants.menu_eyeHTTPSAskPt2,
-                    Constants.menu_eyeHTTPS,
+                    Constants.menu_RegisterHttpsAclAskPt1 + httpsPort + Constants.menu_RegisterHttpsAclAskPt2,
+                    Constants.menu_RegisterHttpsAcl,
                     MessageBoxButton.YesNo,
                     MessageBoxImage.Question);
 
@@ -706,8 +706,8 @@ namespace SAT_IP_Transcoder
             catch (Exception ex)
             {
                 MessageBox.Show(
-                    Constants.menu_eyeHTTPSAclError + ex.Message,
-                    Constants.menu_eyeHTTPS,
+                    Constants.menu_RegisterHttpsAclError + ex.Message,
+                    Constants.menu_RegisterHttpsAcl,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
 
@@ -755,7 +755,7 @@ namespace SAT_IP_Transcoder
                 return;
 
             // DNS-Eintrag verwenden, falls vorhanden
-            var dns = string.IsNullOrWhiteSpace(settings.DnsEntry) ? Constants.routeGroup : settings.DnsEntry;
+            var dns = string.IsNullOrWhiteSpace(settings.DnsEntry) ? Constants.defaultDnsEntry : settings.DnsEntry;
             var httpsPort = settings.HttpsPort ?? StringTable.CachedString046();
 
             string url = $"{StringTable.GetString752()}{dns}:{httpsPort}{StringTable.CachedString189()}";
@@ -789,7 +789,7 @@ namespace SAT_IP_Transcoder
 
                 MessageBox.Show(
                     $"{StringTable.GetString753()}{url}{StringTable.GetString754()}{(int)response.StatusCode}{StringTable.CachedString224()}{response.ReasonPhrase}",
-                    Constants.menu_eyeNetworkHTTPS,
+                    Constants.menu_CheckSslConnection,
                     MessageBoxButton.OK,
                     MessageBoxImage.Information);
             }
@@ -797,7 +797,7 @@ namespace SAT_IP_Transcoder
             {
                 MessageBox.Show(
                     $"{StringTable.GetString756()}{url}{StringTable.CachedString136()}{ex.Message}{StringTable.CachedString136()}" + StringTable.GetString757(),
-                    Constants.menu_eyeNetworkHTTPS,
+                    Constants.menu_CheckSslConnection,
                     MessageBoxButton.OK,
                     MessageBoxImage.Warning);
             }
@@ -835,7 +835,7 @@ namespace SAT_IP_Transcoder
                     var portMapper = new NatPortMapper();
                     Task.Run(async () =>
                     {
-                        try { await portMapper.ClosePortRange(Open.Nat.Protocol.Tcp, Constants.minPortForTranscodersRange); } catch (Exception exUPnP) { }
+                        try { await portMapper.ClosePortRange(Open.Nat.Protocol.Tcp, Constants.portRangeMappingDescription); } catch (Exception exUPnP) { }
                     }).Wait(TimeSpan.FromSeconds(10));
                 }
 

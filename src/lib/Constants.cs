@@ -5,7 +5,7 @@ namespace SAT_IP_Transcoder.lib
         public const string directory_ssl = "ssl";
         public const string certificate_name = "certificate.pfx";
         public const string error = "Error";
-        public const string documentation = "SAT>IP Anywhere Server";
+        public const string appName = "SAT>IP Anywhere Server";
         public const string documentationURL = "https://www.satip-anywhere.example/documentation";
 
         public const string menu_About = "About SAT>IP Anywhere Server";
@@ -17,36 +17,36 @@ namespace SAT_IP_Transcoder.lib
 
         // JSON bodies of the command route (ChannelModule): getTuner + server id + the rest of the body
         public const string getTuner = "{\"Id\":\"";
-        public const string secondPart = "\",\"Command\":\"start\",\"ChannelName\":\"ZDF HD\",\"Quality\":\"original\"}";
+        public const string startCommandBody = "\",\"Command\":\"start\",\"ChannelName\":\"ZDF HD\",\"Quality\":\"original\"}";
         public const string application_json = "application/json";
         public const string basic = "Basic";
-        public const string temporary_timedata = "Test stream";
+        public const string menu_StreamTestTranscoder = "Test stream";
 
         public const string httpStart = "http";
         public const string sslModifier = "s://";
-        public const string secondModifier = "://";
+        public const string plainModifier = "://";
         public const string localhost = "localhost";
-        public const string defaultInput = "48620";
-        public const string tsChannelURL = "/TranscoderStatus";
-        public const string routeGroup = "localhost";
+        public const string defaultHttpPort = "48620";
+        public const string transcoderStatusPath = "/TranscoderStatus";
+        public const string defaultDnsEntry = "localhost";
         public const string explorer = "explorer.exe";
-        public const string argument = "\"";
+        public const string quote = "\"";
 
         public const string ChannelScanNoServers = "No SAT>IP server is configured. Please add a server in the settings first.";
         public const string ChannelScanTitle = "Channel scan";
 
-        public const string menu_eyeHTTPS = "Register HTTPS URL ACL";
-        public const string menu_eyeHTTPSSettingsError = "The settings could not be loaded.";
-        public const string menu_eyeHTTPSSSLOffError = "SSL is not enabled in the settings.";
-        public const string menu_eyeHTTPSHttpsPortMissing = "No HTTPS port is set in the settings.";
-        public const string menu_eyeHTTPSAlreadyPresentPt1 = "The URL reservation https://+:";
-        public const string menu_eyeHTTPSAlreadyPresentPt2 = "/ is already present.";
-        public const string menu_eyeHTTPSAskPt1 = "Reserve the URL https://+:";
-        public const string menu_eyeHTTPSAskPt2 = "/ for the current user?\nWindows will ask for administrator rights.";
-        public const string menu_eyeHTTPSAclError = "Registering the HTTPS URL ACL failed: ";
-        public const string menu_eyeNetworkHTTPS = "Check HTTPS connection";
+        public const string menu_RegisterHttpsAcl = "Register HTTPS URL ACL";
+        public const string menu_RegisterHttpsAclSettingsError = "The settings could not be loaded.";
+        public const string menu_RegisterHttpsAclSSLOffError = "SSL is not enabled in the settings.";
+        public const string menu_RegisterHttpsAclHttpsPortMissing = "No HTTPS port is set in the settings.";
+        public const string menu_RegisterHttpsAclAlreadyPresentPt1 = "The URL reservation https://+:";
+        public const string menu_RegisterHttpsAclAlreadyPresentPt2 = "/ is already present.";
+        public const string menu_RegisterHttpsAclAskPt1 = "Reserve the URL https://+:";
+        public const string menu_RegisterHttpsAclAskPt2 = "/ for the current user?\nWindows will ask for administrator rights.";
+        public const string menu_RegisterHttpsAclError = "Registering the HTTPS URL ACL failed: ";
+        public const string menu_CheckSslConnection = "Check HTTPS connection";
 
         // UPnP mapping description, the same as the one the port range is opened with
-        public const string minPortForTranscodersRange = "SAT-IP Transcoder";
+        public const string portRangeMappingDescription = "SAT-IP Transcoder";
     }
 }

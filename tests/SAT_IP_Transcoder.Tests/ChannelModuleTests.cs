@@ -79,7 +79,7 @@ namespace SAT_IP_Transcoder.Tests
         public async Task Start_QueuesOneItemAndFreesTheServerPort()
         {
             // MainWindow's test-stream start body
-            (await PostAsync(Constants.getTuner + ServerId + Constants.secondPart)).EnsureSuccessStatusCode();
+            (await PostAsync(Constants.getTuner + ServerId + Constants.startCommandBody)).EnsureSuccessStatusCode();
 
             var item = SingleQueued();
             Assert.Equal(ServerId, item.Item1);
@@ -97,7 +97,7 @@ namespace SAT_IP_Transcoder.Tests
         [Fact]
         public async Task UnknownServerChannelOrCommand_IsRefusedWithoutQueueItem()
         {
-            Assert.Equal(HttpStatusCode.NotFound, (await PostAsync(Constants.getTuner + "nope" + Constants.secondPart)).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await PostAsync(Constants.getTuner + "nope" + Constants.startCommandBody)).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"start\",\"ChannelName\":\"Nirgendwo TV\"}")).StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"dance\"}")).StatusCode);
             Assert.False(Singleton.Instanz.GetQueueReader().TryRead(out _));

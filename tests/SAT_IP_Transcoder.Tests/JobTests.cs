@@ -204,13 +204,13 @@ namespace SAT_IP_Transcoder.Tests
             Singleton.Instanz.GetServers().Add(new Servers { id = "tuner2", ip = TestHost.Address, port = "51112", portClosingStrategy = "killatvlcdisconnect" });
             var mapper = new NatPortMapper();
 
-            Assert.True(await mapper.OpenPortRange(Open.Nat.Protocol.Tcp, Constants.minPortForTranscodersRange));
+            Assert.True(await mapper.OpenPortRange(Open.Nat.Protocol.Tcp, Constants.portRangeMappingDescription));
             Assert.Equal(new[] { "AddPortMapping " + serverPort, "AddPortMapping 48630" }.OrderBy(m => m), mappings.OrderBy(m => m));
 
             // with secure streaming the stream ports stay closed: in the port range and for a started stream
             mappings.Clear();
             settings.SecureStreamingStrategy = SecureStreamingStrategies.ProxyFfmpeg;
-            Assert.True(await mapper.OpenPortRange(Open.Nat.Protocol.Tcp, Constants.minPortForTranscodersRange));
+            Assert.True(await mapper.OpenPortRange(Open.Nat.Protocol.Tcp, Constants.portRangeMappingDescription));
             Singleton.Instanz.StartPortMappingOpen(51113);
             await Task.Delay(1500);
             Assert.Equal(new[] { "AddPortMapping 48630" }, mappings);
@@ -220,7 +220,7 @@ namespace SAT_IP_Transcoder.Tests
             await TestHost.WaitUntil(() => mappings.Contains("AddPortMapping 51113"));
 
             mappings.Clear();
-            Assert.True(await mapper.ClosePortRange(Open.Nat.Protocol.Tcp, Constants.minPortForTranscodersRange));
+            Assert.True(await mapper.ClosePortRange(Open.Nat.Protocol.Tcp, Constants.portRangeMappingDescription));
             Assert.Equal(new[] { "DeletePortMapping 48630", "DeletePortMapping 51112", "DeletePortMapping " + serverPort }.OrderBy(m => m), mappings.OrderBy(m => m));
         }
 
