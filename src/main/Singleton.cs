@@ -302,7 +302,7 @@ namespace SAT_IP_Transcoder.main
 
         public void InitializePaths()
         {
-            // 1. Where is the EXE actually sitting right now?
+            // Where is the EXE actually sitting right now?
             this.InstallDirectory = AppContext.BaseDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
 
             // If it is in C:\Program Files, OR if we don't have permission to write to the folder, we move config to AppData.
@@ -490,8 +490,8 @@ namespace SAT_IP_Transcoder.main
                 {
                     try
                     {
-                        SettingsRoot c = GetConfig();
-                        if (c.Settings.OpenPortsViaUPnP)
+                        SettingsRoot settingsRoot = GetConfig();
+                        if (settingsRoot.Settings.OpenPortsViaUPnP)
                         {
                             NatPortMapper npm = new NatPortMapper();
                             await npm.OpenPortRange(global::Open.Nat.Protocol.Tcp, StringTable.GetString833());
@@ -522,8 +522,8 @@ namespace SAT_IP_Transcoder.main
             {
                 try
                 {
-                    SettingsRoot c = GetConfig();
-                    bool isUPnPEnabled = c.Settings.OpenPortsViaUPnP;
+                    SettingsRoot settingsRoot = GetConfig();
+                    bool isUPnPEnabled = settingsRoot.Settings.OpenPortsViaUPnP;
                     string strategy = Singleton.Instanz.GetConfig().Settings.SecureStreamingStrategy;
                     bool isStreamingSecured = !string.IsNullOrEmpty(strategy) && !strategy.Equals(SecureStreamingStrategies.KeepOriginal);
 
@@ -545,8 +545,8 @@ namespace SAT_IP_Transcoder.main
             {
                 try
                 {
-                    SettingsRoot c = GetConfig();
-                    if (c.Settings.OpenPortsViaUPnP)
+                    SettingsRoot settingsRoot = GetConfig();
+                    if (settingsRoot.Settings.OpenPortsViaUPnP)
                     {
                         NatPortMapper npm = new NatPortMapper();
                         await npm.CloseSinglePort(global::Open.Nat.Protocol.Tcp, "10070", port);
@@ -569,12 +569,12 @@ namespace SAT_IP_Transcoder.main
             }
 
             // 2. Release the actual UPnP port if the guard exists
-            ConnectionAcceptor g = GetPortGuard(localPort);
-            if (g != null)
+            ConnectionAcceptor guard = GetPortGuard(localPort);
+            if (guard != null)
             {
                 try
                 {
-                    await g.StopAsync();
+                    await guard.StopAsync();
                 }
                 catch (Exception)
                 {
@@ -767,7 +767,7 @@ namespace SAT_IP_Transcoder.main
                 {
                     foreach (SavedServer oneServerAsInChannelConfig in this.savedChannels)
                     {
-                        foreach (SavedChannel channelName in oneServerAsInChannelConfig.channels)
+                        foreach (SavedChannel savedChannel in oneServerAsInChannelConfig.channels)
                         {
                             if (shuttingDown)
                             {
@@ -832,24 +832,24 @@ namespace SAT_IP_Transcoder.main
                                 }
                                 else
                                 {
-                                    Instanz.WriteLine("[Snapshot] Getting a snapshot of " + channelName.name + " from server " + mappedToServer.ip);
+                                    Instanz.WriteLine("[Snapshot] Getting a snapshot of " + savedChannel.name + " from server " + mappedToServer.ip);
 
                                     ChannelPlayer mediaPlayer = null;
-                                    string channelNameWithoutHd = Regex.Replace(channelName.name, "\\s+HD|HD\\+|HD-\\+", string.Empty, RegexOptions.IgnoreCase).Trim();
+                                    string channelNameWithoutHd = Regex.Replace(savedChannel.name, "\\s+HD|HD\\+|HD-\\+", string.Empty, RegexOptions.IgnoreCase).Trim();
 
-                                    ChannelItem mrl = availableChannels.Values.FirstOrDefault(c => c.getName().Replace("+","").Equals(channelNameWithoutHd));
+                                    ChannelItem channel = availableChannels.Values.FirstOrDefault(c => c.getName().Replace("+","").Equals(channelNameWithoutHd));
 
-                                    if (mrl == null)
+                                    if (channel == null)
                                     {
-                                        mrl = availableChannels.Values.FirstOrDefault(c => (c.getName().Replace("+", "")).Contains(channelName.name));
-                                        if (mrl == null)
+                                        channel = availableChannels.Values.FirstOrDefault(c => (c.getName().Replace("+", "")).Contains(savedChannel.name));
+                                        if (channel == null)
                                         {
-                                            Instanz.WriteLine("[Snapshot] " + channelName.name + " not found on server " + mappedToServer.ip);
+                                            Instanz.WriteLine("[Snapshot] " + savedChannel.name + " not found on server " + mappedToServer.ip);
                                             continue;
                                         }
                                     }
 
-                                    string fileName = mrl.getName() ?? string.Empty;
+                                    string fileName = channel.getName() ?? string.Empty;
                                     fileName = Regex.Replace(fileName.ToLower(), @"[\\/:*?""<>|\s]", "");
 
                                     var cleanFilename = Regex.Replace(fileName.ToLower(), @"[\\/:*?""<>|\s]", "");
@@ -868,9 +868,9 @@ namespace SAT_IP_Transcoder.main
                                         ":rtp-timeout=5000"
                                     ];
 
-                                    var media = new Media(thumbVlc, new Uri(mrl.getLink().Replace("localhost", mappedToServer.ip) + "?snapshotGuid=" + Guid.NewGuid().ToString().GetHashCode().ToString()), options);
+                                    var media = new Media(thumbVlc, new Uri(channel.getLink().Replace("localhost", mappedToServer.ip) + "?snapshotGuid=" + Guid.NewGuid().ToString().GetHashCode().ToString()), options);
                                     mediaPlayer = new ChannelPlayer(thumbVlc);
-                                    mediaPlayer.SetGroup(mrl.getName());
+                                    mediaPlayer.SetGroup(channel.getName());
 
                                     // Allocate the hidden window
                                     IntPtr hiddenHwnd = CreateWindowEx(0, "Static", "VLC_Hidden", 0, 0, 0, 1, 1, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
@@ -880,7 +880,7 @@ namespace SAT_IP_Transcoder.main
 
                                     mediaPlayer.Media = media;
 
-                                    currentChannelNameThumbnails = mrl.getName();
+                                    currentChannelNameThumbnails = channel.getName();
 
                                     mediaPlayer.Playing += (sender, e) => 
                                     {
@@ -930,7 +930,7 @@ namespace SAT_IP_Transcoder.main
                                         await Task.Delay(10000, Singleton.abortToken); //timeshift
 
                                         
-                                        if (mrl.getLink().Contains("rtp") && mrl.getLink().Contains("mcast"))
+                                        if (channel.getLink().Contains("rtp") && channel.getLink().Contains("mcast"))
                                         {
                                             await Task.Delay(5000, Singleton.abortToken); // RTP
                                         }
@@ -942,7 +942,7 @@ namespace SAT_IP_Transcoder.main
                                     }
                                     catch (Exception ex)
                                     {
-                                        Instanz.WriteLine($"[Snapshot Error] Failed to start stream or save file for {mrl.getName()}: {ex.Message}");
+                                        Instanz.WriteLine($"[Snapshot Error] Failed to start stream or save file for {channel.getName()}: {ex.Message}");
                                     }
                                     finally
                                     {
@@ -966,7 +966,7 @@ namespace SAT_IP_Transcoder.main
                                         string fullLogText = sb.ToString();
 
                                         // Parse the block while it is still in memory
-                                        ParseEpgBlock(fullLogText, channelName);
+                                        ParseEpgBlock(fullLogText, savedChannel);
                                     }
 
                                     // --- COPY SUCCESSFUL SNAPSHOT TO FOLDER ---
@@ -1148,9 +1148,9 @@ namespace SAT_IP_Transcoder.main
             Process.Start(psi);
         }
 
-        public void SetVlcPluginPath(string v)
+        public void SetVlcPluginPath(string path)
         {
-            this.pluginsPath = v;
+            this.pluginsPath = path;
         }
 
         public String GetVlcPluginPath()
@@ -1239,9 +1239,8 @@ namespace SAT_IP_Transcoder.main
                     if (currentEvt != null) SaveEvent(currentEvt, currentServiceId, tempEvents);
                     currentEvt = null;
 
-                    int pNum = sdtServiceId;
                     string name = nameMatch.Groups[2].Value.Trim(); // Trims whitespace
-                    channelNames[pNum] = name;
+                    channelNames[sdtServiceId] = name;
                     continue;
                 }
             }
@@ -1294,16 +1293,16 @@ namespace SAT_IP_Transcoder.main
             }
         }
 
-        internal void ShuttingDown(bool v)
+        internal void ShuttingDown(bool isShuttingDown)
         {
-            if (v) 
+            if (isShuttingDown) 
             { 
                 WriteLine("Shutting application down");
                 _ctsMinute.Cancel();
                 _ctsSecond.Cancel();
                 StopPortMappingRefresh(); // Shut down UPnP
             }
-            shuttingDown = v;
+            shuttingDown = isShuttingDown;
         }
 
         internal void setApp(WebApplication app)
@@ -1365,7 +1364,7 @@ namespace SAT_IP_Transcoder.main
                 return;
             }
 
-            // 3. Deduplicate servers by IP to prevent redundant JSON blocks
+            // Deduplicate servers by IP to prevent redundant JSON blocks
             List<Servers> uniqueServers = mappedServers.DistinctBy(t => t.ip).ToList();
             List<SavedServer> newServers = new List<SavedServer>();
 
@@ -1388,7 +1387,7 @@ namespace SAT_IP_Transcoder.main
                 newServers.Add(srv);
             }
 
-            // 4. Save to file with clean formatting
+            // Save to file with clean formatting
             try
             {
                 var settings = new Newtonsoft.Json.JsonSerializerSettings { Formatting = Newtonsoft.Json.Formatting.Indented };
@@ -1424,7 +1423,7 @@ namespace SAT_IP_Transcoder.main
         {
             try
             {
-                // 2. Generate Channel Table
+                // Generate Channel Table
                 var root = new XElement("channelTable",
                     new XAttribute(XNamespace.Xmlns + "xsi", @"http://www.w3.org/2001/XMLSchema-instance"));
 
@@ -1446,7 +1445,7 @@ namespace SAT_IP_Transcoder.main
 
                 root.Add(channel);
 
-                // 3. Save to disk
+                // Save to disk
                 XDocument doc = new XDocument(new XDeclaration("1.0", "utf-8", null), root);
                 doc.Save(outputPath);
             }
@@ -1459,11 +1458,11 @@ namespace SAT_IP_Transcoder.main
         {
 
             ConcurrentDictionary<string, Dictionary<int, ChannelItem>> allChannels = new ConcurrentDictionary<string, Dictionary<int, ChannelItem>>();
-            foreach (Servers i in Instanz.GetServers())
+            foreach (Servers server in Instanz.GetServers())
             {
                 channelTable channelTable = null;
                 FileStream fileStream = null;
-                string expectedFilename = i.ip + ".xml";
+                string expectedFilename = server.ip + ".xml";
 
                 try
                 {
@@ -1508,11 +1507,11 @@ namespace SAT_IP_Transcoder.main
                 if (channelTable != null)
                 {
                     Dictionary<int, ChannelItem> channelDictPerServer = new Dictionary<int, ChannelItem>();
-                    allChannels.TryAdd(i.id, channelDictPerServer);
+                    allChannels.TryAdd(server.id, channelDictPerServer);
 
                     foreach (channelTableChannel c in channelTable.channel)
                     {
-                        string modelLower = i.model?.ToLowerInvariant() ?? string.Empty;
+                        string modelLower = server.model?.ToLowerInvariant() ?? string.Empty;
                         bool isModelInvertedOctoMaxx = modelLower.Contains("octomaxx") || modelLower.Contains("octotune");
 
                         // Ensure the final channel item includes the required PIDs for SAT>IP server optimal functionality
@@ -1526,9 +1525,9 @@ namespace SAT_IP_Transcoder.main
                         }
 
                         string mrl;
-                        if (i.model.ToLower().Contains("tvheadend"))
+                        if (server.model.ToLower().Contains("tvheadend"))
                         {
-                            mrl = "http://" + i.ip + ":" + (i.httpPort == 0 ? 80 : i.httpPort)
+                            mrl = "http://" + server.ip + ":" + (server.httpPort == 0 ? 80 : server.httpPort)
                                             + "/stream/auto/"
                                             + c.tuneType                                                  // native TVH enum, eg "DVBS" or "DVBS2"
                                             + "?tts="
@@ -1552,7 +1551,7 @@ namespace SAT_IP_Transcoder.main
                         }
                         else if (isModelInvertedOctoMaxx)
                         {
-                             mrl = "rtsp://" + i.ip + ":" + (i.rtspPort == 0 ? 554 : i.rtspPort)
+                             mrl = "rtsp://" + server.ip + ":" + (server.rtspPort == 0 ? 554 : server.rtspPort)
                                              + "/?src=" + c.src
                                              + "&freq=" + c.freq
                                              + (string.IsNullOrEmpty(c.bw)
@@ -1580,7 +1579,7 @@ namespace SAT_IP_Transcoder.main
                         }
                         else if (modelLower.Contains("ctmaxx") && !modelLower.Contains("8p"))
                         {
-                             mrl = "rtsp://" + i.ip + "/?src=" + c.src
+                             mrl = "rtsp://" + server.ip + "/?src=" + c.src
                                              + "&freq=" + c.freq
                                              + "&pol=" + c.pol
                                              + (string.IsNullOrEmpty(c.ro)
@@ -1604,7 +1603,7 @@ namespace SAT_IP_Transcoder.main
                         }
                         else if (modelLower.Contains("ctmaxx") && modelLower.Contains("8p"))
                         {
-                             mrl = "rtsp://" + i.ip + "/?src=" + c.src
+                             mrl = "rtsp://" + server.ip + "/?src=" + c.src
                                              + "&freq=" + c.freq
                                              + "&pol=" + c.pol
                                              + (string.IsNullOrEmpty(c.ro)
@@ -1628,7 +1627,7 @@ namespace SAT_IP_Transcoder.main
                         }
                         else
                         {
-                         mrl = "rtsp://" + i.ip + "/?src=" + c.src
+                         mrl = "rtsp://" + server.ip + "/?src=" + c.src
                                                       + "&freq=" + c.freq
                                                       + "&pol=" + c.pol
 
