@@ -161,7 +161,7 @@ namespace SAT_IP_Transcoder
                     {
                         if (MessageBox.Show("FIRST TIME SETUP...\n\nDo you want to also create the unencrypted port HTTP port ? Select YES to create a non Secure (unencrypted) port. If you select NO, NO port will be created and you will need to revert the configuration to create it...", "SAT>IP Anywhere Server, First Time Run", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                         {
-                            newSettings.HttpPort = "48620";
+                            newSettings.HttpPort = lib.Constants.defaultHttpPort;
                             newSettings.UseHttp = true;
                             MessageBox.Show("You Selected also using a second unencrypted port.\nIt adds automatically an http port and the server initializes both on startup.\nIt will default to port 48620.\nIt can be changed later through the reverted configuration.", "SAT>IP Anywhere Server, First Time Run", MessageBoxButton.OK, MessageBoxImage.None);
 
@@ -174,7 +174,7 @@ namespace SAT_IP_Transcoder
                     }
                     else
                     {
-                        newSettings.HttpPort = "48620";
+                        newSettings.HttpPort = lib.Constants.defaultHttpPort;
                         newSettings.UseHttp = true;
                     }
 
@@ -262,9 +262,9 @@ namespace SAT_IP_Transcoder
                         {
 
                             // force secure streaming strategy to 1 (No Secure stream) if SSL is not enabled
-                            if (string.IsNullOrWhiteSpace(newSettings.SecureStreamingStrategy) || (!newSettings.SecureStreamingStrategy.Equals("1")))
+                            if (string.IsNullOrWhiteSpace(newSettings.SecureStreamingStrategy) || (!newSettings.SecureStreamingStrategy.Equals(SecureStreamingStrategies.KeepOriginal)))
                             {
-                                newSettings.SecureStreamingStrategy = "1";
+                                newSettings.SecureStreamingStrategy = SecureStreamingStrategies.KeepOriginal;
                             }
                         }
 
@@ -500,7 +500,7 @@ namespace SAT_IP_Transcoder
                 // Set default SecureStreamingStrategy if not set (for backward compatibility)
                 if (string.IsNullOrWhiteSpace(config.Settings.SecureStreamingStrategy))
                 {
-                    config.Settings.SecureStreamingStrategy = config.Settings.UseSsl ? "3" : "1";
+                    config.Settings.SecureStreamingStrategy = config.Settings.UseSsl ? SecureStreamingStrategies.ProxyFfmpeg : SecureStreamingStrategies.KeepOriginal;
                     settingsDirty = true;
                 }
 
