@@ -128,12 +128,12 @@ namespace Streaming
         internal static int GetInterfacePriority(NetworkInterface networkInterface)
         {
             var type = networkInterface.NetworkInterfaceType;
-            string text = (networkInterface.Name + StringTable.CachedString224() + networkInterface.Description).ToLowerInvariant();
+            string nameAndDescription = (networkInterface.Name + StringTable.CachedString224() + networkInterface.Description).ToLowerInvariant();
 
-            if (text.Contains(StringTable.CachedString225()) || text.Contains(StringTable.CachedString226()) || text.Contains(StringTable.CachedString227())
-                || text.Contains(StringTable.CachedString228()) || text.Contains(StringTable.CachedString229()) || text.Contains(StringTable.CachedString230())
-                || text.Contains(StringTable.CachedString231()) || text.Contains(StringTable.CachedString232()) || text.Contains(StringTable.CachedString233())
-                || text.Contains(StringTable.CachedString234()) || text.Contains(StringTable.CachedString235()))
+            if (nameAndDescription.Contains(StringTable.CachedString225()) || nameAndDescription.Contains(StringTable.CachedString226()) || nameAndDescription.Contains(StringTable.CachedString227())
+                || nameAndDescription.Contains(StringTable.CachedString228()) || nameAndDescription.Contains(StringTable.CachedString229()) || nameAndDescription.Contains(StringTable.CachedString230())
+                || nameAndDescription.Contains(StringTable.CachedString231()) || nameAndDescription.Contains(StringTable.CachedString232()) || nameAndDescription.Contains(StringTable.CachedString233())
+                || nameAndDescription.Contains(StringTable.CachedString234()) || nameAndDescription.Contains(StringTable.CachedString235()))
             {
                 return 100;
             }
