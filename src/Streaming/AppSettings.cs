@@ -20,7 +20,7 @@ internal sealed class AppSettings : ApplicationSettingsBase
 	[ApplicationScopedSetting]
 	[DebuggerNonUserCode]
 	[DefaultSettingValue("")]
-	public string SettingValue
+	public string ConfigValue
 	{
 		get
 		{
