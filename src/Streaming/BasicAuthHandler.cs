@@ -23,10 +23,10 @@ public class BasicAuthHandler : AuthenticationHandler<AuthenticationSchemeOption
 		{
 			return AuthenticateResult.Fail(StringTable.GetString994());
 		}
-		System.Net.Http.Headers.AuthenticationHeaderValue authenticationHeaderValue;
+		AuthenticationHeaderValue authenticationHeaderValue;
 		try
 		{
-			authenticationHeaderValue = System.Net.Http.Headers.AuthenticationHeaderValue.Parse((string)base.Request.Headers[StringTable.GetString993()]);
+			authenticationHeaderValue = AuthenticationHeaderValue.Parse(base.Request.Headers[StringTable.GetString993()]);
 		}
 		catch (FormatException ex)
 		{
@@ -36,29 +36,29 @@ public class BasicAuthHandler : AuthenticationHandler<AuthenticationSchemeOption
 		{
 			return AuthenticateResult.Fail(StringTable.GetString996());
 		}
-		string text;
+		string credentials;
 		try
 		{
 			byte[] bytes = Convert.FromBase64String(authenticationHeaderValue.Parameter);
-			text = System.Text.Encoding.UTF8.GetString(bytes);
+			credentials = System.Text.Encoding.UTF8.GetString(bytes);
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			return AuthenticateResult.Fail(StringTable.GetString997() + ex2.Message);
+			return AuthenticateResult.Fail(StringTable.GetString997() + ex.Message);
 		}
-		string[] array = text.Split(':', 2);
-		if (array.Length != 2)
+		string[] credentialParts = credentials.Split(':', 2);
+		if (credentialParts.Length != 2)
 		{
 			return AuthenticateResult.Fail(StringTable.GetString998());
 		}
-		string text2 = array[0];
-		string b = array[1];
-		if (text2 == Singleton.Instanz.GetConfig().Settings.Username && b == Singleton.Instanz.GetConfig().Settings.Password)
+		string username = credentialParts[0];
+		string password = credentialParts[1];
+		if (username == Singleton.Instanz.GetConfig().Settings.Username && password == Singleton.Instanz.GetConfig().Settings.Password)
 		{
 			Claim[] claims = new Claim[2]
 			{
-				new Claim(StringTable.GetString999(), text2),
-				new Claim(StringTable.GetString1000(), text2)
+				new Claim(StringTable.GetString999(), username),
+				new Claim(StringTable.GetString1000(), username)
 			};
 			ClaimsIdentity identity = new ClaimsIdentity(claims, base.Scheme.Name);
 			ClaimsPrincipal principal = new ClaimsPrincipal(identity);
