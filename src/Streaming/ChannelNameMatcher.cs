@@ -70,8 +70,6 @@ namespace Streaming
                     bestScore = score;
                     bestId = entry.Key;
 
-                    entry.Value.getName();
-
                     if (bestScore > 0.9)
                     {
                         break;
