@@ -139,7 +139,6 @@ namespace SAT_IP_Transcoder.http
             {
                 try
                 {
-                    var x = int.Parse(port);
                     var mapping = new Mapping(protocol, int.Parse(port), int.Parse(port), timeoutInSeconds, description);
                     await _device.DeletePortMapAsync(mapping);
                 }
