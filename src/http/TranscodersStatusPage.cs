@@ -37,7 +37,7 @@ namespace SAT_IP_Transcoder.http
 
         private string GetHtmlContent()
         {
-            string html = $@"
+            return $@"
                 <html>
                     <head>
                         <title>SAT>IP-Anywhere Transcoder Status Page</title>
@@ -68,27 +68,25 @@ namespace SAT_IP_Transcoder.http
                     </section>
                 </body>
             </html>";
-            return html;
         }
 
         public IResult GetTranscoderData()
         {
-            List<TranscoderInfo> infos = new List<TranscoderInfo>(); ;
+            List<TranscoderInfo> infos = new List<TranscoderInfo>();
             var pairs = StreamManager.GetInstance().GetStreams();
             foreach (KeyValuePair<Tuple<string, byte>, ChannelPlayer> pair in pairs)
             {
                 infos.Add(new TranscoderInfo()
                 {
                     channelName = pair.Value.GetGroup(),
-                    viewerIds = (string.Join(",", pair.Value.GetTags())),
+                    viewerIds = string.Join(",", pair.Value.GetTags()),
                     quality = pair.Key.Item2,
                     transcoder = pair.Key.Item1,
                     proxiesNumber = pair.Value.CountItems(),
                     internalStreamPort = pair.Value.GetChannelIndex()
                 });
             }
-            var json = Results.Json(infos);
-            return json;
+            return Results.Json(infos);
         }
     }
 }
