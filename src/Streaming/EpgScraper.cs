@@ -95,7 +95,7 @@ namespace Streaming
                         catch (Exception) { }
                     }
 
-                    var linkUrls = Regex.Matches(linksText, @"https?://\S+").Cast<Match>().Select(_ => _.Value).ToList();
+                    var linkUrls = Regex.Matches(linksText, @"https?://\S+").Cast<Match>().Select(m => m.Value).ToList();
                     if (linkUrls.Count > 0) urls.Add(linkUrls[0]);
                     if (linkUrls.Count > 1)
                     {
