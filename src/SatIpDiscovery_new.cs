@@ -132,27 +132,27 @@ public class SatIpDiscovery_new
             }
 
             var uri = new Uri(locationUrl);
-            string? allowedTransfers = GetTagValue(StringTable.CachedString002()) ?? StringTable.CachedString003();
+            string? capabilities = GetTagValue(StringTable.CachedString002()) ?? StringTable.CachedString003();
 
             int httpPort = uri.Port;
             int rtspPort = 0;
             int maxTuners = 0;
 
-            var checkMaxStr = GetTagValue(StringTable.CachedString004()) ?? GetTagValue(StringTable.CachedString005()) ?? GetTagValue(StringTable.CachedString006());
-            if (!string.IsNullOrEmpty(checkMaxStr) && int.TryParse(checkMaxStr, out int parsedMax))
+            var rtspPortText = GetTagValue(StringTable.CachedString004()) ?? GetTagValue(StringTable.CachedString005()) ?? GetTagValue(StringTable.CachedString006());
+            if (!string.IsNullOrEmpty(rtspPortText) && int.TryParse(rtspPortText, out int parsedRtspPort))
             {
-                rtspPort = parsedMax;
+                rtspPort = parsedRtspPort;
             }
 
-            var customDataStr = GetTagValue(StringTable.CachedString007()) ?? GetTagValue(StringTable.CachedString008());
-            if (!string.IsNullOrEmpty(customDataStr) && int.TryParse(customDataStr, out int parsedCustomPort))
+            var httpPortText = GetTagValue(StringTable.CachedString007()) ?? GetTagValue(StringTable.CachedString008());
+            if (!string.IsNullOrEmpty(httpPortText) && int.TryParse(httpPortText, out int parsedHttpPort))
             {
-                httpPort = parsedCustomPort;
+                httpPort = parsedHttpPort;
             }
 
-            if (!string.IsNullOrEmpty(allowedTransfers))
+            if (!string.IsNullOrEmpty(capabilities))
             {
-                var parts = allowedTransfers.Split(',');
+                var parts = capabilities.Split(',');
                 foreach (var part in parts)
                 {
                     var clean = part.Trim();
@@ -178,9 +178,9 @@ public class SatIpDiscovery_new
             }
 
             string? presentationUrl = GetTagValue(StringTable.CachedString016());
-            if (!string.IsNullOrEmpty(presentationUrl) && Uri.TryCreate(presentationUrl, UriKind.Absolute, out var pUri))
+            if (!string.IsNullOrEmpty(presentationUrl) && Uri.TryCreate(presentationUrl, UriKind.Absolute, out var presentationUri))
             {
-                httpPort = pUri.Port;
+                httpPort = presentationUri.Port;
             }
 
             return new SatIpDevice
