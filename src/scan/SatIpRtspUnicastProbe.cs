@@ -55,8 +55,8 @@ public sealed class SatIpRtspUnicastProbe
                 throw new InvalidOperationException($"{StringTable.GetString783()}{status}{StringTable.GetString784()}{resp}");
 
             session = Regex.Match(resp, StringTable.GetString785(), RegexOptions.IgnoreCase).Groups[1].Value.Trim();
-            var m = Regex.Match(resp, StringTable.GetString786(), RegexOptions.IgnoreCase);
-            if (m.Success) streamId = m.Groups[1].Value;
+            var streamIdMatch = Regex.Match(resp, StringTable.GetString786(), RegexOptions.IgnoreCase);
+            if (streamIdMatch.Success) streamId = streamIdMatch.Groups[1].Value;
             var playUrl = !string.IsNullOrEmpty(streamId)
                 ? $"{StringTable.CachedString285()}{Host}{StringTable.CachedString017()}{RtspPort}{StringTable.GetString787()}{streamId}"
                 : setupUrl;
@@ -71,12 +71,12 @@ public sealed class SatIpRtspUnicastProbe
         }
         finally
         {
-            if (stream != null && !string.IsNullOrEmpty(session) && session != null)
+            if (stream != null && !string.IsNullOrEmpty(session))
             {
                 try
                 {
                     var teardownUrl = string.IsNullOrEmpty(streamId) ? $"{StringTable.CachedString285()}{Host}{StringTable.CachedString017()}{RtspPort}{StringTable.CachedString286()}{TuneQuery}" : $"{StringTable.CachedString285()}{Host}{StringTable.CachedString017()}{RtspPort}{StringTable.GetString787()}{streamId}";
-                    await RtspAsync(stream!,
+                    await RtspAsync(stream,
                         $"{StringTable.GetString791()}{teardownUrl}{StringTable.GetString780()}{StringTable.GetString777()}{cseq++}{StringTable.CachedString028()}" +
                         $"{StringTable.GetString789()}{session}{StringTable.GetString774()}", CancellationToken.None);
                 }
@@ -115,8 +115,8 @@ public sealed class SatIpRtspUnicastProbe
             var status = ParseRtspStatus(resp);
             if (status != 200) throw new InvalidOperationException($"{StringTable.GetString779()}{status}{StringTable.GetString792()}{resp.Trim()}");
             session = Regex.Match(resp, StringTable.GetString785(), RegexOptions.IgnoreCase).Groups[1].Value.Trim();
-            var m = Regex.Match(resp, StringTable.GetString786(), RegexOptions.IgnoreCase);
-            if (m.Success) streamId = m.Groups[1].Value;
+            var streamIdMatch = Regex.Match(resp, StringTable.GetString786(), RegexOptions.IgnoreCase);
+            if (streamIdMatch.Success) streamId = streamIdMatch.Groups[1].Value;
             var playUrl = !string.IsNullOrEmpty(streamId)
                 ? $"{StringTable.CachedString285()}{Host}{StringTable.CachedString017()}{RtspPort}{StringTable.GetString787()}{streamId}"
                 : setupUrl;
@@ -146,14 +146,13 @@ public sealed class SatIpRtspUnicastProbe
     private static int ParseRtspStatus(string resp)
     {
         if (string.IsNullOrEmpty(resp)) return 0;
-        var m = Regex.Match(resp, StringTable.CachedString242(), RegexOptions.Multiline);
-        return m.Success && int.TryParse(m.Groups[1].Value, out var n) ? n : 0;
+        var match = Regex.Match(resp, StringTable.CachedString242(), RegexOptions.Multiline);
+        return match.Success && int.TryParse(match.Groups[1].Value, out var status) ? status : 0;
     }
 
     private static async Task CaptureRtpToFileAsync(UdpClient rtpUdp, string path, int seconds, CancellationToken ct)
     {
         using var fs = System.IO.File.Create(path);
-        var buf = new byte[4096];
         var end = DateTime.UtcNow.AddSeconds(seconds);
         // ReceiveAsync does not heed ReceiveTimeout: the capture's own deadline ends a wait for a packet
         using var deadline = CancellationTokenSource.CreateLinkedTokenSource(ct);
@@ -163,8 +162,8 @@ public sealed class SatIpRtspUnicastProbe
             ct.ThrowIfCancellationRequested();
             try
             {
-                var r = await rtpUdp.ReceiveAsync(deadline.Token);
-                var data = r.Buffer;
+                var packet = await rtpUdp.ReceiveAsync(deadline.Token);
+                var data = packet.Buffer;
                 var len = data.Length;
                 if (len <= 12) continue;
                 var hdr = 12;
@@ -186,14 +185,14 @@ public sealed class SatIpRtspUnicastProbe
         for (var attempt = 0; attempt < 50; attempt++)
         {
             using var probe = new UdpClient(0);
-            var p = ((IPEndPoint)probe.Client.LocalEndPoint!).Port;
-            var rtp = (p % 2 == 0) ? p : p + 1;
+            var freePort = ((IPEndPoint)probe.Client.LocalEndPoint!).Port;
+            var rtp = (freePort % 2 == 0) ? freePort : freePort + 1;
             var rtcp = rtp + 1;
             try
             {
-                var a = new UdpClient(new IPEndPoint(IPAddress.Any, rtp));
-                var b = new UdpClient(new IPEndPoint(IPAddress.Any, rtcp));
-                return (rtp, rtcp, a, b);
+                var rtpUdp = new UdpClient(new IPEndPoint(IPAddress.Any, rtp));
+                var rtcpUdp = new UdpClient(new IPEndPoint(IPAddress.Any, rtcp));
+                return (rtp, rtcp, rtpUdp, rtcpUdp);
             }
             catch { continue; }
         }
@@ -212,9 +211,9 @@ public sealed class SatIpRtspUnicastProbe
             ct.ThrowIfCancellationRequested();
             if (stream.DataAvailable)
             {
-                var n = await stream.ReadAsync(buf, 0, buf.Length, ct);
-                if (n <= 0) break;
-                ms.Write(buf, 0, n);
+                var read = await stream.ReadAsync(buf, 0, buf.Length, ct);
+                if (read <= 0) break;
+                ms.Write(buf, 0, read);
                 var txt = Encoding.ASCII.GetString(ms.ToArray());
                 if (txt.Contains(StringTable.GetString774())) return txt;
             }
