@@ -184,9 +184,7 @@ public static class ServiceTableReader
 			}
 			if (!services.TryGetValue(programNumber, out var service))
 			{
-				ServiceRecord created = new ServiceRecord();
-				created.ProgramNumber = programNumber;
-				service = created;
+				service = new ServiceRecord { ProgramNumber = programNumber };
 				services[programNumber] = service;
 			}
 			service.PmtPid = pmtPid;
@@ -240,9 +238,7 @@ public static class ServiceTableReader
 			pos = descriptorsEnd;
 			if (!services.TryGetValue(serviceId, out var service))
 			{
-				ServiceRecord created = new ServiceRecord();
-				created.ProgramNumber = serviceId;
-				service = created;
+				service = new ServiceRecord { ProgramNumber = serviceId };
 				services[serviceId] = service;
 			}
 			if (!string.IsNullOrEmpty(serviceName))

@@ -185,7 +185,7 @@ namespace SAT_IP_Transcoder.main
 
                 var xmlContent = await client.GetStringAsync(locationUrl);
 
-                var device = new SatIpDeviceNewer
+                return new SatIpDeviceNewer
                 {
                     Location = locationUrl,
                     BaseUrl = locationUrl.Substring(0, locationUrl.LastIndexOf('/')),
@@ -199,8 +199,6 @@ namespace SAT_IP_Transcoder.main
                     Uuid = ExtractXmlValue(xmlContent, "UDN").Replace("uuid:", ""),
                     MaxTuners = maxTuners
                 };
-
-                return device;
             }
             catch
             {
