@@ -5,11 +5,11 @@ namespace Streaming
 {
 	public partial class InputDialog : Window
 	{
-		public string FirstValue { get; private set; }
+		public string ChannelName { get; private set; }
 
-		public string SecondValue { get; private set; }
+		public string EpgName { get; private set; }
 
-		public string ThirdValue { get; private set; }
+		public string Url { get; private set; }
 
 		public InputDialog()
 		{
@@ -23,9 +23,9 @@ namespace Streaming
 				System.Windows.MessageBox.Show(StringTable.CachedString324(), StringTable.CachedString325(), MessageBoxButton.OK, MessageBoxImage.Warning);
 				return;
 			}
-			FirstValue = FirstTextBox.Text;
-			SecondValue = SecondTextBox.Text;
-			ThirdValue = ThirdTextBox.Text;
+			ChannelName = FirstTextBox.Text;
+			EpgName = SecondTextBox.Text;
+			Url = ThirdTextBox.Text;
 			base.DialogResult = true;
 		}
 	}

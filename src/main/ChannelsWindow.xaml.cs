@@ -413,7 +413,7 @@ private void ChannelListBox_PreviewMouseLeftButtonDown(object sender, MouseButto
 
         if (assignedServer != null && dialog.ShowDialog() == true)
         {
-            assignedServer.ChannelsObservable.Add(new SavedChannel(dialog.FirstValue, dialog.SecondValue, dialog.ThirdValue));
+            assignedServer.ChannelsObservable.Add(new SavedChannel(dialog.ChannelName, dialog.EpgName, dialog.Url));
         }
     }
 

@@ -279,7 +279,7 @@ namespace SAT_IP_Transcoder.main
 
             if (selectedServer != null && dialog.ShowDialog() == true)
             {
-                selectedServer.AssignedChannels.Add(new channelTableChannel { name = dialog.FirstValue, EPGName = dialog.SecondValue, url = dialog.ThirdValue });
+                selectedServer.AssignedChannels.Add(new channelTableChannel { name = dialog.ChannelName, EPGName = dialog.EpgName, url = dialog.Url });
             }
         }
         private void RemoveChannel_Click(object sender, RoutedEventArgs e)
