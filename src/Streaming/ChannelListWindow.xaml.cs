@@ -85,9 +85,7 @@ public partial class ChannelListWindow : Window
 					{
 						return base.Dispatcher.Invoke(delegate
 						{
-							object content = originalContent;
-							button.Content = content;
-							return content;
+							return button.Content = originalContent;
 						});
 					});
 				}
