@@ -42,7 +42,7 @@ namespace Streaming
             }
 
             dynamic selectedItem = ServerComboBox.SelectedItem;
-            string friendlyName = (string)selectedItem.ip;
+            string serverIp = (string)selectedItem.ip;
 
             string playlistDirectory = Path.Combine(SAT_IP_Transcoder.main.Singleton.Instanz.ConfigDirectory, StringTable.CachedString040());
             try
@@ -64,11 +64,11 @@ namespace Streaming
 
             if (openFileDialog.ShowDialog() == true)
             {
-                ProcessM3UFile(openFileDialog.FileName, friendlyName);
+                ProcessM3UFile(openFileDialog.FileName, serverIp);
             }
         }
 
-        private void ProcessM3UFile(string filePath, string friendlyName)
+        private void ProcessM3UFile(string filePath, string serverIp)
         {
             try
             {
@@ -120,7 +120,7 @@ namespace Streaming
                         string? sr = null;
                         string? pids = null;
                         string? trs = null;
-                        string? bokeh = null;
+                        string? tunerType = null;
                         string? a3 = null;
                         string? bs = null;
 
@@ -149,15 +149,15 @@ namespace Streaming
                                 {
                                     if (adapterTuner.Equals(StringTable.CachedString245(), StringComparison.OrdinalIgnoreCase))
                                     {
-                                        bokeh = StringTable.CachedString366();
+                                        tunerType = StringTable.CachedString366();
                                     }
                                     else if (adapterTuner.Equals(StringTable.CachedString248(), StringComparison.OrdinalIgnoreCase))
                                     {
-                                        bokeh = StringTable.CachedString367();
+                                        tunerType = StringTable.CachedString367();
                                     }
                                     else if (adapterTuner.Equals(StringTable.CachedString368(), StringComparison.OrdinalIgnoreCase))
                                     {
-                                        bokeh = StringTable.CachedString369();
+                                        tunerType = StringTable.CachedString369();
                                     }
 
                                 }
@@ -176,9 +176,9 @@ namespace Streaming
                                                                                 new System.Xml.Linq.XElement(StringTable.CachedString377(), currentTitle),
                                                                                 new System.Xml.Linq.XElement(StringTable.CachedString378(), StringTable.CachedString379())
                                                                                );
-                        if (!string.IsNullOrEmpty(bokeh))
+                        if (!string.IsNullOrEmpty(tunerType))
                         {
-                            channelEl.Add(new System.Xml.Linq.XElement(StringTable.CachedString380(), bokeh));
+                            channelEl.Add(new System.Xml.Linq.XElement(StringTable.CachedString380(), tunerType));
                         }
 
                         if (!string.IsNullOrEmpty(a3))
@@ -239,8 +239,8 @@ namespace Streaming
                     }
                 }
 
-                var sanitizedName = friendlyName + ".xml";
-                var outputPath = Path.Combine(SAT_IP_Transcoder.main.Singleton.Instanz.ConfigDirectory, sanitizedName);
+                var fileName = serverIp + ".xml";
+                var outputPath = Path.Combine(SAT_IP_Transcoder.main.Singleton.Instanz.ConfigDirectory, fileName);
                 var doc = new System.Xml.Linq.XDocument(
                     new System.Xml.Linq.XDeclaration(StringTable.CachedString382(), StringTable.CachedString383(), StringTable.CachedString384()), root
                 );
@@ -248,7 +248,7 @@ namespace Streaming
                 doc.Save(outputPath);
 
                 int finalCount = root.Elements(StringTable.CachedString370()).Count();
-                StatusText.Text = StringTable.CachedString385() + finalCount + StringTable.CachedString386() + sanitizedName;
+                StatusText.Text = StringTable.CachedString385() + finalCount + StringTable.CachedString386() + fileName;
                 StatusText.Foreground = System.Windows.Media.Brushes.Green;
 
                 MessageBox.Show(
