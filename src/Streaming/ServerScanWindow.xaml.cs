@@ -441,7 +441,7 @@ namespace Streaming
             };
         }
 
-        private async void btnScan_Click(object sender, RoutedEventArgs e)
+        private async void ScanButton_Click(object sender, RoutedEventArgs e)
         {
             if (!(serverListBox.SelectedItem is ServerChoice selected))
             {
@@ -496,7 +496,7 @@ namespace Streaming
                     {
                         var tp = transponders[i];
                         var step = i + 1;
-                        SetSummary(StringTable.GetString802() + step + StringTable.GetString803() + count + StringTable.CachedString133() + tp.FreqMhz + StringTable.CachedString224() + tp.Pol.ToUpperInvariant() + StringTable.GetString804());
+                        SetStatusText(StringTable.GetString802() + step + StringTable.GetString803() + count + StringTable.CachedString133() + tp.FreqMhz + StringTable.CachedString224() + tp.Pol.ToUpperInvariant() + StringTable.GetString804());
 
                         var scanQuery = BuildServerTuneQuery(selected, tp.FreqMhz, tp.Pol, tp.Msys, tp.Mtype, tp.Sr, tp.Fec, source, StringTable.GetString805());
                         var safeIp = selected.Ip.Replace('.', '_');
@@ -621,7 +621,7 @@ namespace Streaming
                         await Task.Delay(800);
                     }
 
-                    SetSummary(StringTable.GetString823() + found.Count);
+                    SetStatusText(StringTable.GetString823() + found.Count);
 
                     summary.AppendLine();
                     summary.AppendLine(StringTable.GetString824() + found.Count + StringTable.GetString825());
@@ -652,7 +652,7 @@ namespace Streaming
                 }
                 catch (Exception ex)
                 {
-                    SetSummary(StringTable.CachedString003());
+                    SetStatusText(StringTable.CachedString003());
                     MessageBox.Show(StringTable.GetString831() + selected.Ip + StringTable.GetString784() + ex.Message, StringTable.CachedString257(), MessageBoxButton.OK, MessageBoxImage.Error);
                     Singleton.Instanz.WriteLine(StringTable.GetString832() + ex);
                 }
@@ -695,7 +695,7 @@ namespace Streaming
             return candidate;
         }
 
-        private void SetSummary(string text)
+        private void SetStatusText(string text)
         {
             if (statusText == null)
             {
@@ -760,30 +760,30 @@ namespace Streaming
         private int? SelectedSource()
         {
             if (sourceComboBox?.SelectedItem is ComboBoxItem item &&
-                item.Tag != null && int.TryParse(item.Tag.ToString(), out var n) && n >= 1)
+                item.Tag != null && int.TryParse(item.Tag.ToString(), out var sourceNumber) && sourceNumber >= 1)
             {
-                return n;
+                return sourceNumber;
             }
             return null;
         }
 
-        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
             Close();
         }
 
-        private void LbServers_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void ServerListBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             if (serverListBox.SelectedItem is ServerChoice)
             {
-                btnScan_Click(sender, e);
+                ScanButton_Click(sender, e);
             }
         }
 
         private static string BuildChannelUrl(string ip, int port, Transponder tp, int? src, ServiceRecord service, List<int> elementaryPids)
         {
-            var rt = port > 0 ? port : 554;
+            var rtspPort = port > 0 ? port : 554;
             var parts = new List<string>();
             if (src.HasValue && src.Value >= 1) parts.Add(StringTable.CachedString275() + src.Value);
             parts.Add(StringTable.CachedString268() + tp.FreqMhz);
@@ -807,7 +807,7 @@ namespace Streaming
             }
             parts.Add(StringTable.CachedString274() + string.Join(StringTable.CachedString284(), pidSet));
 
-            return StringTable.CachedString285() + ip + StringTable.CachedString017() + rt + StringTable.CachedString286() + string.Join(StringTable.CachedString276(), parts);
+            return StringTable.CachedString285() + ip + StringTable.CachedString017() + rtspPort + StringTable.CachedString286() + string.Join(StringTable.CachedString276(), parts);
         }
 
         private string WriteTransponderSchedulesJson(string outputRoot, string sourceIp, int sourcePort, IEnumerable<ScannedChannel> channels)
@@ -849,7 +849,7 @@ namespace Streaming
             return fileName;
         }
 
-        public string BuildChannelsWeGotJsonLine(ScannedChannel ch, string serverIp, int serverPort)
+        public string BuildScannedChannelJsonLine(ScannedChannel ch, string serverIp, int serverPort)
         {
             var pol = ch.Polarization.ToString().ToUpper();
             var pidSet = new SortedSet<int> { 0, 17, 18 };
