@@ -24,19 +24,19 @@ namespace Streaming
         // Observable collection shown in the ListBox — each device is ONE entry
         private readonly ObservableCollection<DeviceEntry> devices = new ObservableCollection<DeviceEntry>();
 
-        public DeviceListWindow(SettingsRoot r)
+        public DeviceListWindow(SettingsRoot settingsRoot)
         {
             InitializeComponent();
-            settings = r;
+            settings = settingsRoot;
             firstStreamPort = 51111;
 
-            if (r?.Settings != null && int.TryParse(r.Settings.FirstStreamPort, out int s) && s > 0)
-                firstStreamPort = s;
+            if (settingsRoot?.Settings != null && int.TryParse(settingsRoot.Settings.FirstStreamPort, out int configuredPort) && configuredPort > 0)
+                firstStreamPort = configuredPort;
 
             DeviceListBox.ItemsSource = devices;
 
             // Populate existing entries (one device entry per distinct IP)
-            LoadExistingEntries(r);
+            LoadExistingEntries(settingsRoot);
         }
 
         public List<Servers> GetServers()
@@ -51,10 +51,10 @@ namespace Streaming
 
         // ── Load existing config ──────────────────────────────────────────
 
-        private void LoadExistingEntries(SettingsRoot r)
+        private void LoadExistingEntries(SettingsRoot settingsRoot)
         {
             devices.Clear();
-            var servers = r?.Settings?.Servers;
+            var servers = settingsRoot?.Settings?.Servers;
             if (servers == null || servers.Count == 0) return;
 
             // Group by IP so each unique server = one DeviceEntry
@@ -62,17 +62,17 @@ namespace Streaming
                 .Where(s => !string.IsNullOrWhiteSpace(s.ip))
                 .GroupBy(s => s.ip.Trim(), StringComparer.OrdinalIgnoreCase);
 
-            foreach (var g in grouped)
+            foreach (var group in grouped)
             {
-                var first = g.First();
+                var first = group.First();
                 int maxTuners = first.maxTuners > 0 ? first.maxTuners : 2;
-                int actual = g.Count();
+                int actual = group.Count();
 
                 // SlotCount = virtual ports to generate (min 4, max 32)
                 int slotCount = Math.Min(Math.Max(actual, 4), 32);
                 devices.Add(new DeviceEntry
                 {
-                    Ip = g.Key,
+                    Ip = group.Key,
                     Model = string.IsNullOrWhiteSpace(first.model) ? StringTable.CachedString191() : first.model,
                     MaxTuners = maxTuners,
                     HttpPort = first.httpPort,
@@ -86,23 +86,23 @@ namespace Streaming
 
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
-            string v = (IpTextBox.Text ?? StringTable.CachedString003()).Trim();
-            if (!IPAddress.TryParse(v, out _))
+            string ip = (IpTextBox.Text ?? StringTable.CachedString003()).Trim();
+            if (!IPAddress.TryParse(ip, out _))
             {
                 MessageBox.Show(StringTable.CachedString192(), StringTable.CachedString193(),
                         MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
-            if (devices.Any(s => s.Ip.Equals(v, StringComparison.OrdinalIgnoreCase)))
+            if (devices.Any(s => s.Ip.Equals(ip, StringComparison.OrdinalIgnoreCase)))
             {
                 MessageBox.Show(StringTable.CachedString194(), StringTable.CachedString193(),
                         MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
 
-            string mod = (ModelTextBox.Text ?? StringTable.CachedString003()).Trim();
-            if (string.IsNullOrEmpty(mod)) mod = StringTable.CachedString195();
+            string model = (ModelTextBox.Text ?? StringTable.CachedString003()).Trim();
+            if (string.IsNullOrEmpty(model)) model = StringTable.CachedString195();
 
             int maxTuners;
             if (!int.TryParse(MaxTunersTextBox.Text, out maxTuners) || maxTuners < 1) maxTuners = 4;
@@ -117,8 +117,8 @@ namespace Streaming
 
             devices.Add(new DeviceEntry
             {
-                Ip = v,
-                Model = mod,
+                Ip = ip,
+                Model = model,
                 MaxTuners = maxTuners,
                 HttpPort = httpPort,
                 RtspPort = rtspPort,
@@ -128,7 +128,7 @@ namespace Streaming
 
         private void BtnRemove_Click(object sender, RoutedEventArgs e)
         {
-            if (DeviceListBox.SelectedItem is DeviceEntry s) devices.Remove(s);
+            if (DeviceListBox.SelectedItem is DeviceEntry device) devices.Remove(device);
         }
 
         private void BtnOk_Click(object sender, RoutedEventArgs e)
@@ -158,23 +158,23 @@ namespace Streaming
             var result = new List<Servers>();
             int portIndex = 0;
 
-            foreach (DeviceEntry d in devices)
+            foreach (DeviceEntry device in devices)
             {
-                for (int i = 0; i < d.SlotCount; i++)
+                for (int i = 0; i < device.SlotCount; i++)
                 {
                     result.Add(new Servers
                     {
                         id = (portIndex + 1).ToString(),
-                        ip = d.Ip,
-                        model = d.Model,
+                        ip = device.Ip,
+                        model = device.Model,
                         port = (firstStreamPort + portIndex).ToString(),
                         portClosingStrategy = StringTable.CachedString092(),
                         tokenStrategy = StringTable.CachedString092(),
                         protocol = StringTable.CachedString070(),
                         command = StringTable.CachedString071(),
-                        httpPort = d.HttpPort,
-                        rtspPort = d.RtspPort,
-                        maxTuners = d.MaxTuners,
+                        httpPort = device.HttpPort,
+                        rtspPort = device.RtspPort,
+                        maxTuners = device.MaxTuners,
                     });
                     portIndex++;
                 }
