@@ -233,8 +233,8 @@ namespace SAT_IP_Transcoder
             bool sslSelected = ChkSsl.IsChecked == true;
             if (!sslSelected)
             {
-                bool htppSelected = ChkHttp.IsChecked == true;
-                if (!htppSelected)
+                bool httpSelected = ChkHttp.IsChecked == true;
+                if (!httpSelected)
                 {
                     ChkHttp.BorderBrush = System.Windows.Media.Brushes.Red;
                     ChkSsl.BorderBrush = System.Windows.Media.Brushes.Red;
@@ -263,7 +263,7 @@ namespace SAT_IP_Transcoder
                 return false;
             }
 
-            if (!Regex.IsMatch(port, @"^\d+$") || !int.TryParse(port, out int num) || num < 1 || num > 65535)
+            if (!Regex.IsMatch(port, @"^\d+$") || !int.TryParse(port, out int portNumber) || portNumber < 1 || portNumber > 65535)
             {
                 err.Text = StringTable.CachedString208();
                 err.Visibility = System.Windows.Visibility.Visible;
@@ -271,7 +271,7 @@ namespace SAT_IP_Transcoder
                 return false;
             }
 
-            if (num < 1024 && num != 80 && num != 443)
+            if (portNumber < 1024 && portNumber != 80 && portNumber != 443)
             {
                 err.Text = StringTable.CachedString209();
                 err.Visibility = System.Windows.Visibility.Visible;
@@ -301,7 +301,7 @@ namespace SAT_IP_Transcoder
                 return false;
             }
 
-            if (!Regex.IsMatch(port, @"^\d+$") || !int.TryParse(port, out int num) || num < 1 || num > 65535)
+            if (!Regex.IsMatch(port, @"^\d+$") || !int.TryParse(port, out int portNumber) || portNumber < 1 || portNumber > 65535)
             {
                 err.Text = StringTable.CachedString208();
                 err.Visibility = System.Windows.Visibility.Visible;
@@ -310,7 +310,7 @@ namespace SAT_IP_Transcoder
             }
 
             // Privileged ports only produce a warning here
-            if (num < 1024 && num != 80 && num != 443)
+            if (portNumber < 1024 && portNumber != 80 && portNumber != 443)
             {
                 err.Text = StringTable.CachedString209();
                 err.Visibility = System.Windows.Visibility.Visible;
