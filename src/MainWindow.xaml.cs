@@ -295,18 +295,18 @@ namespace SAT_IP_Transcoder
 
             IsQrWindowOpen = true;
 
-            var configDirectory = System.IO.Path.Combine(main.Singleton.Instanz.ConfigDirectory, Constants.directory_ssl); ;
-            var certPath = System.IO.Path.Combine(configDirectory, Constants.certificate_name); // Store certs in config directory
+            var sslDirectory = System.IO.Path.Combine(main.Singleton.Instanz.ConfigDirectory, Constants.directory_ssl);
+            var certPath = System.IO.Path.Combine(sslDirectory, Constants.certificate_name); // Store certs in config directory
 
             var config = main.Singleton.Instanz.GetConfig();
             if (config != null)
             {
-                string b64Cert = config.Settings.CertPass;
+                string certPassword = config.Settings.CertPass;
 
                 X509Certificate2 cert;
                 try
                 {
-                    cert = new X509Certificate2(certPath, b64Cert, X509KeyStorageFlags.EphemeralKeySet);
+                    cert = new X509Certificate2(certPath, certPassword, X509KeyStorageFlags.EphemeralKeySet);
                 }
                 catch (Exception ex)
                 {
