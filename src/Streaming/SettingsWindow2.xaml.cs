@@ -29,14 +29,14 @@ namespace Streaming
         {
             rootObject = value;
         }
-        public SettingsWindow2(SettingsRoot tempRootObject)
+        public SettingsWindow2(SettingsRoot settingsRoot)
         {
             InitializeComponent();           
-            SetSettings(tempRootObject);
-            List<Servers>? tempServers = GetSettings().Settings.Servers;
-            if (tempServers  != null)
+            SetSettings(settingsRoot);
+            List<Servers>? servers = GetSettings().Settings.Servers;
+            if (servers  != null)
             {
-                SetServers(new ObservableCollection<Servers>(tempServers));
+                SetServers(new ObservableCollection<Servers>(servers));
                 this.serverListView.ItemsSource = GetServers();
             }
         }
