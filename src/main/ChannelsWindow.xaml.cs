@@ -466,7 +466,7 @@ public class SavedServer
 
     // A temporary ObservableCollection for fast data binding in the UI.
     // The [JsonIgnore] tag ensures this temporary object is NOT accidentally written 
-    // to your JSON file, keeping your 'Transcoder_Channels.json' clean and free of bloat!
+    // to your JSON file, keeping your 'web_data_channelconfig.json' clean and free of bloat!
     [JsonIgnore]
     public ObservableCollection<SavedChannel> ChannelsObservable { get; set; }
 }
