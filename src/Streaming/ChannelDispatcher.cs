@@ -9,8 +9,8 @@ namespace Streaming
     internal class ChannelDispatcher
     {
         static string lastTunerName = StringTable.CachedString003();
-        static string lastFrequency = StringTable.CachedString003();
-        static string lastModulation = StringTable.CachedString003();
+        static string lastStreamUrl = StringTable.CachedString003();
+        static string lastQuality = StringTable.CachedString003();
         private static Task queueTask;
         public static void Start()
         {
@@ -29,11 +29,11 @@ namespace Streaming
         {
             try
             {
-                await foreach (var u in SAT_IP_Transcoder.main.Singleton.Instanz.GetQueueReader().ReadAllAsync(token))
+                await foreach (var item in SAT_IP_Transcoder.main.Singleton.Instanz.GetQueueReader().ReadAllAsync(token))
                 {
                     try
                     {
-                        ProcessTunerActivity(u);
+                        ProcessTunerActivity(item);
                     }
                     catch (Exception e)
                     {
@@ -51,15 +51,15 @@ namespace Streaming
                 return;
             SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.@do() + tuple.Item3.getName());
             string name = tuple.Item1;
-            string frequency = tuple.Item3.getLink();
-            int serviceId = tuple.Item2;
+            string streamUrl = tuple.Item3.getLink();
+            int serverPort = tuple.Item2;
             string channelName = tuple.Item3.getName();
-            string requestedUrl = tuple.Item4;
-            string modulation = tuple.Item5;
-            string symbolrate = tuple.Item6;
-            long bitrate = tuple.Item7;
+            string command = tuple.Item4;
+            string quality = tuple.Item5;
+            string fileName = tuple.Item6;
+            long durationSeconds = tuple.Item7;
             bool isVirtualChannel = tuple.Item3.getId() < 0;
-            if (requestedUrl.Equals(StringTable.CachedString003()))
+            if (command.Equals(StringTable.CachedString003()))
             {
                 if (channelName.Contains(StringTable.dP()) || channelName.Contains(StringTable.dp()) || channelName.Contains(StringTable.dQ()))
                 {
@@ -69,75 +69,75 @@ namespace Streaming
                 {
                     StreamManager.GetInstance().SetChannelFlag(name, channelName);
                 }
-                else if (!frequency.Equals(StringTable.CachedString003()))
+                else if (!streamUrl.Equals(StringTable.CachedString003()))
                 {
-                    if (lastTunerName.Equals(name) && lastFrequency != null && frequency != null && !lastFrequency.Equals(StringTable.CachedString003()) && !frequency.Equals(StringTable.CachedString003()))
+                    if (lastTunerName.Equals(name) && lastStreamUrl != null && streamUrl != null && !lastStreamUrl.Equals(StringTable.CachedString003()) && !streamUrl.Equals(StringTable.CachedString003()))
                     {
-                        if (lastFrequency.Equals(frequency))
+                        if (lastStreamUrl.Equals(streamUrl))
                         {
                             System.Threading.Thread.Sleep(200);
                         }
                     }
-                    StreamManager.GetInstance().StartStreamAsync(name, frequency, NetworkHelper.GetFreePort(), serviceId, channelName, requestedUrl, isVirtualChannel);
+                    StreamManager.GetInstance().StartStreamAsync(name, streamUrl, NetworkHelper.GetFreePort(), serverPort, channelName, command, isVirtualChannel);
                     lastTunerName = name;
-                    lastFrequency = frequency;
+                    lastStreamUrl = streamUrl;
                 }
             }
             else
             {
-                if (requestedUrl.Equals(StringTable.dR(), StringComparison.OrdinalIgnoreCase))
+                if (command.Equals(StringTable.dR(), StringComparison.OrdinalIgnoreCase))
                 {
-                    if (string.IsNullOrWhiteSpace(frequency))
+                    if (string.IsNullOrWhiteSpace(streamUrl))
                     {
                         SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.dr());
                         return;
                     }
-                    if (string.IsNullOrWhiteSpace(symbolrate))
+                    if (string.IsNullOrWhiteSpace(fileName))
                     {
                         SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.dS());
                         return;
                     }
-                    if (!string.IsNullOrEmpty(modulation))
+                    if (!string.IsNullOrEmpty(quality))
                     {
-                        RecordingManager.GetInstance().SetQualityFlag(name, modulation);
+                        RecordingManager.GetInstance().SetQualityFlag(name, quality);
                     }
 
-                    SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.ds() + name + StringTable.dT() + channelName + StringTable.dt() + symbolrate);
-                    Task.Run(async () => await RecordAsync(name, frequency, symbolrate, channelName, bitrate));
+                    SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.ds() + name + StringTable.dT() + channelName + StringTable.dt() + fileName);
+                    Task.Run(async () => await RecordAsync(name, streamUrl, fileName, channelName, durationSeconds));
                     return;
                 }
-                else if (requestedUrl.Equals(StringTable.dU(), StringComparison.OrdinalIgnoreCase))
+                else if (command.Equals(StringTable.dU(), StringComparison.OrdinalIgnoreCase))
                 {
                     SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.du() + name);
                     Task.Run(async () => await StopAsync(name));
                     return;
                 }
-                else if (requestedUrl.Contains(StringTable.dP()) || requestedUrl.Contains(StringTable.dp()) || requestedUrl.Contains(StringTable.dQ()))
+                else if (command.Contains(StringTable.dP()) || command.Contains(StringTable.dp()) || command.Contains(StringTable.dQ()))
                 {
-                    StreamManager.GetInstance().StopStreamAsync(name, requestedUrl);
+                    StreamManager.GetInstance().StopStreamAsync(name, command);
                 }
-                else if (!frequency.Equals(StringTable.CachedString003()))
+                else if (!streamUrl.Equals(StringTable.CachedString003()))
                 {
-                    if (lastTunerName.Equals(name) && !string.IsNullOrEmpty(lastFrequency) && !string.IsNullOrEmpty(frequency))
+                    if (lastTunerName.Equals(name) && !string.IsNullOrEmpty(lastStreamUrl) && !string.IsNullOrEmpty(streamUrl))
                     {
-                        if (lastFrequency.Equals(frequency) && modulation.Equals(lastModulation))
+                        if (lastStreamUrl.Equals(streamUrl) && quality.Equals(lastQuality))
                         {
                             System.Threading.Thread.Sleep(200);
                         }
                     }
 
-                    StreamManager.GetInstance().SetChannelFlag(name, modulation);
-                    StreamManager.GetInstance().StartStreamAsync(name, frequency, NetworkHelper.GetFreePort(), serviceId, channelName, requestedUrl, isVirtualChannel);
+                    StreamManager.GetInstance().SetChannelFlag(name, quality);
+                    StreamManager.GetInstance().StartStreamAsync(name, streamUrl, NetworkHelper.GetFreePort(), serverPort, channelName, command, isVirtualChannel);
                     lastTunerName = name;
-                    lastFrequency = frequency;
+                    lastStreamUrl = streamUrl;
                 }
 
             }
-            static async Task RecordAsync(string name, string frequency, string symbolrate, string channelName, long bitrate)
+            static async Task RecordAsync(string name, string streamUrl, string fileName, string channelName, long durationSeconds)
             {
                 try
                 {
-                    await RecordingManager.GetInstance().StartRecordingAsync(name, frequency, channelName, symbolrate, bitrate);
+                    await RecordingManager.GetInstance().StartRecordingAsync(name, streamUrl, channelName, fileName, durationSeconds);
                 }
                 catch (Exception e)
                 {
