@@ -47,7 +47,7 @@ namespace Streaming
 
         public int? FindRecordingNumber(string name)
         {
-            foreach (SatIpStreamRelay element in Alle())
+            foreach (SatIpStreamRelay element in AllRelays())
             {
                 if (element.GetClientId().Equals(name))
                 {
@@ -108,7 +108,7 @@ namespace Streaming
             if (keyword.Contains(StringTable.GetString394()))
             {
                 ChannelPlayer resource = null;
-                foreach (var item in Alle())
+                foreach (var item in AllRelays())
                 {
                     if (item.GetClientId().Equals(channelKey))
                     {
@@ -172,24 +172,24 @@ namespace Streaming
                 byte streamType = 0;
                 dictionary_streamtyp.TryGetValue(channelName, out streamType);
 
-                ChannelPlayer Hresource = null;
+                ChannelPlayer existing = null;
 
                 // Prüfe ob bereits ein Stream für diesen Channel existiert
-                Streams.TryGetValue(Tuple.Create(url, streamType), out Hresource);
+                Streams.TryGetValue(Tuple.Create(url, streamType), out existing);
 
                 Singleton.Instanz.WriteLine(StringTable.GetString946() + host);
 
                 // Wenn Stream existiert aber nicht funktioniert, entferne ihn
-                if (Hresource != null && (Hresource.IsAutoPlay() || !Hresource.IsFavorite()))
+                if (existing != null && (existing.IsAutoPlay() || !existing.IsFavorite()))
                 {
                     Singleton.Instanz.WriteLine(StringTable.GetString947());
-                    Hresource.StopAllParallel();
-                    _ = CleanUpStreamAsync(Hresource);
+                    existing.StopAllParallel();
+                    _ = CleanUpStreamAsync(existing);
                     Streams.Remove(Tuple.Create(url, streamType), out ChannelPlayer _);
-                    Hresource = null;
+                    existing = null;
                 }
 
-                if (Hresource == null)
+                if (existing == null)
                 {
                     vlcLogQueue.Clear();
                     foreach (var item in Streams.Values)
@@ -210,11 +210,11 @@ namespace Streaming
 
                     ChannelPlayer restart = new ChannelPlayer(GetLibVlc());
 
-                    SatIpStreamRelay datenpaket = new SatIpStreamRelay(channelName, url, streamType, Singleton.Instanz.GetSpecificServer(channelName), restart);
-                    restart.AddItem(datenpaket);
+                    SatIpStreamRelay relay = new SatIpStreamRelay(channelName, url, streamType, Singleton.Instanz.GetSpecificServer(channelName), restart);
+                    restart.AddItem(relay);
                     restart.AddTag(channelName);
                     string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), number.ToString() ?? StringTable.CachedString003(), level.ToString() ?? StringTable.CachedString003() };
-                    datenpaket.StartAsync(options);
+                    relay.StartAsync(options);
 
                     Singleton.Instanz.WriteLine(StringTable.GetString948() + channelName + StringTable.GetString524() + restart.CountItems().ToString());
                     Singleton.Instanz.WriteLine(StringTable.GetString949() + url + StringTable.GetString950() + channelName);
@@ -235,12 +235,12 @@ namespace Streaming
                             urlLog = StringTable.GetString862();
                     }
 
-                    string qualitaetfx = Singleton.Instanz.GetConfig().Settings.StreamQuality;
+                    string quality = Singleton.Instanz.GetConfig().Settings.StreamQuality;
                     string conversion = StringTable.GetString855();
 
-                    if (qualitaetfx.Equals(StringTable.CachedString100()))
+                    if (quality.Equals(StringTable.CachedString100()))
                         conversion = StringTable.GetString856();
-                    else if (qualitaetfx.Equals(StringTable.CachedString215()))
+                    else if (quality.Equals(StringTable.CachedString215()))
                         conversion = StringTable.CachedString215();
 
                     bool useOriginalFps = Singleton.Instanz.GetConfig().Settings.keepOriginalFps.Value;
@@ -272,10 +272,10 @@ namespace Streaming
                         }
                     }
 
-                    string[] soutPrefix3 = { StringTable.GetString875(), StringTable.GetString876(), StringTable.GetString878(), StringTable.GetString880(), StringTable.GetString879(), StringTable.GetString877(), StringTable.GetString847(), StringTable.GetString519(), StringTable.GetString886(), StringTable.GetString883() + NetworkHelper.GetFreePort().ToString() };
+                    string[] mediaOptions = { StringTable.GetString875(), StringTable.GetString876(), StringTable.GetString878(), StringTable.GetString880(), StringTable.GetString879(), StringTable.GetString877(), StringTable.GetString847(), StringTable.GetString519(), StringTable.GetString886(), StringTable.GetString883() + NetworkHelper.GetFreePort().ToString() };
 
                     restart.SetLabel(url);
-                    using (Media media = new Media(GetLibVlc(), new Uri(url), soutPrefix3))
+                    using (Media media = new Media(GetLibVlc(), new Uri(url), mediaOptions))
                     {
                         media.AddOption(StringTable.GetString874() + frameSlice);
 
@@ -361,9 +361,9 @@ namespace Streaming
                                 restart.GetItems().ForEach(p => p.StopAsync(channelName));
                                 media.Dispose();
                                 pauseWatchdog = false;
-                                if (datenpaket != null && datenpaket.IsListening())
+                                if (relay != null && relay.IsListening())
                                 {
-                                    datenpaket.StopAsync(channelName);
+                                    relay.StopAsync(channelName);
                                 }
                                 return;
                             }
@@ -376,44 +376,44 @@ namespace Streaming
                 }
                 else
                 {
-                    Hresource.Touch();
+                    existing.Touch();
                     Singleton.Instanz.WriteLine(StringTable.GetString991() + url);
 
-                    foreach (var datenpaket in Alle())
+                    foreach (var running in AllRelays())
                     {
-                        if (datenpaket.GetSessionKey().Equals(url) && datenpaket.IsListening() && datenpaket.GetClientId().Equals(channelName))
+                        if (running.GetSessionKey().Equals(url) && running.IsListening() && running.GetClientId().Equals(channelName))
                         {
-                            datenpaket.MarkActivity();
+                            running.MarkActivity();
                             pauseWatchdog = false;
                             return;
                         }
                     }
 
                     // Neuer Client für existierenden Stream
-                    List<ChannelPlayer> liste = new List<ChannelPlayer>();
+                    List<ChannelPlayer> players = new List<ChannelPlayer>();
 
                     foreach (var stream in Streams.Values)
                     {
                         if (stream != null && stream.CountItems() > 0L)
                         {
                             stream.GetItems().ForEach(p => p.StopAsync(channelName));
-                            liste.Add(stream);
+                            players.Add(stream);
                             stream.RemoveTag(channelName);
                         }
                     }
 
-                    liste.ForEach(h => h.RemoveItemsNamed(channelName));
+                    players.ForEach(h => h.RemoveItemsNamed(channelName));
 
-                    SatIpStreamRelay paket = new SatIpStreamRelay(channelName, url, streamType, Singleton.Instanz.GetSpecificServer(channelName), Hresource);
-                    Hresource.AddItem(paket);
-                    string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), Hresource.GetChannelIndex().ToString() ?? StringTable.CachedString003(), level.ToString() ?? StringTable.CachedString003() };
-                    paket.SetPlayer(Hresource);
+                    SatIpStreamRelay relay = new SatIpStreamRelay(channelName, url, streamType, Singleton.Instanz.GetSpecificServer(channelName), existing);
+                    existing.AddItem(relay);
+                    string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), existing.GetChannelIndex().ToString() ?? StringTable.CachedString003(), level.ToString() ?? StringTable.CachedString003() };
+                    relay.SetPlayer(existing);
 
-                    Hresource.AddTag(channelName);
+                    existing.AddTag(channelName);
 
-                    paket.StartAsync(options);
+                    relay.StartAsync(options);
 
-                    Singleton.Instanz.WriteLine(StringTable.GetString948() + channelName + StringTable.GetString524() + Hresource.CountItems().ToString());
+                    Singleton.Instanz.WriteLine(StringTable.GetString948() + channelName + StringTable.GetString524() + existing.CountItems().ToString());
 
                     pauseWatchdog = false;
                 }
@@ -442,35 +442,35 @@ namespace Streaming
             vlcLogQueue.Clear();
         }
 
-        public static async Task CleanUpStreamAsync(ChannelPlayer neu)
+        public static async Task CleanUpStreamAsync(ChannelPlayer player)
         {
-            if (neu == null || !IsNotUsedForRecording(neu))
+            if (player == null || !IsNotUsedForRecording(player))
                 return;
-            if (neu.IsMuted())
+            if (player.IsMuted())
                 return;
 
-            neu.SetMuted(true);
-            if (neu.IsAutoPlay())
+            player.SetMuted(true);
+            if (player.IsAutoPlay())
             {
-                Streams.TryRemove(Tuple.Create(neu.GetUrl(), neu.GetVolume()), out ChannelPlayer _);
+                Streams.TryRemove(Tuple.Create(player.GetUrl(), player.GetVolume()), out ChannelPlayer _);
             }
-            if (neu.IsFavorite())
+            if (player.IsFavorite())
             {
-                neu.Stop();
+                player.Stop();
             }
 
             int counter = 0;
-            while (neu.IsFavorite() && counter < 20)
+            while (player.IsFavorite() && counter < 20)
             {
-                if (neu.IsBusy())
+                if (player.IsBusy())
                     break;
                 await Task.Delay(100);
                 counter++;
             }
             await Task.Delay(1000);
-            if (!neu.IsBusy())
+            if (!player.IsBusy())
             {
-                neu.Media?.Dispose();
+                player.Media?.Dispose();
             }
         }
 
@@ -513,20 +513,20 @@ namespace Streaming
                     foreach (var item in Streams.Values)
                     {
                         List<SatIpStreamRelay> dels = new List<SatIpStreamRelay>();
-                        foreach (var bexy in item.GetItems())
+                        foreach (var relay in item.GetItems())
                         {
                             var time = DateTime.UtcNow;
-                            var result = time.Subtract(bexy.GetLastActivity());
-                            if (result.TotalSeconds >= 14 || bexy.IsStopped())
+                            var result = time.Subtract(relay.GetLastActivity());
+                            if (result.TotalSeconds >= 14 || relay.IsStopped())
                             {
-                                dels.Add(bexy);
-                                item.RemoveTag(bexy.GetClientId());
+                                dels.Add(relay);
+                                item.RemoveTag(relay.GetClientId());
                             }
                         }
-                        foreach (var bexy in dels)
+                        foreach (var relay in dels)
                         {
-                            bexy.StopAsync(bexy.GetClientId());
-                            item.RemoveItem(bexy);
+                            relay.StopAsync(relay.GetClientId());
+                            item.RemoveItem(relay);
                         }
                     }
 
@@ -599,14 +599,14 @@ namespace Streaming
             }
         }
 
-        private static List<SatIpStreamRelay> Alle()
+        private static List<SatIpStreamRelay> AllRelays()
         {
-            List<SatIpStreamRelay> ress = new List<SatIpStreamRelay>();
+            List<SatIpStreamRelay> relays = new List<SatIpStreamRelay>();
             foreach (var item in Streams)
             {
-                ress.AddRange(item.Value.GetItems());
+                relays.AddRange(item.Value.GetItems());
             }
-            return ress;
+            return relays;
         }
 
         private static bool IsNotUsedForRecording(ChannelPlayer resource)
