@@ -275,9 +275,9 @@ namespace SAT_IP_Transcoder.main
                                     {
                                         if (DateTime.UtcNow.Subtract(mp.GetLastUpdated()).TotalSeconds > 20)
                                         {
-                                            if (mp != null && !mp.IsBusy())
+                                            if (mp != null && !mp.IsReleased())
                                             {
-                                                mp.SetBusy(true);
+                                                mp.SetReleased(true);
                                                 try { mp.Dispose(); } catch (Exception) { }
                                             }
                                         }
@@ -885,18 +885,18 @@ namespace SAT_IP_Transcoder.main
                                     mediaPlayer.Playing += (sender, e) => 
                                     {
                                         Instanz.WriteLine("Playing: " + mediaPlayer.GetGroup());
-                                        mediaPlayer.SetFavorite(true); 
+                                        mediaPlayer.SetStarted(true); 
                                     };
                                     mediaPlayer.EncounteredError += (sender, e) => 
                                     {
                                         Instanz.WriteLine("EncounteredError: " + mediaPlayer.GetGroup());
-                                        mediaPlayer.SetAutoPlay(true); 
+                                        mediaPlayer.SetFailed(true); 
                                     };
 
                                     mediaPlayer.EndReached += (sender, e) => 
                                     {
                                         Instanz.WriteLine("EndReached: " + mediaPlayer.GetGroup());
-                                        mediaPlayer.SetFavorite(false); 
+                                        mediaPlayer.SetStarted(false); 
 
                                         _ = Task.Run(async () =>
                                         {
@@ -910,13 +910,13 @@ namespace SAT_IP_Transcoder.main
                                     mediaPlayer.Stopped += (sender, e) => 
                                     {
                                         Instanz.WriteLine("Stopped: " + mediaPlayer.GetGroup());
-                                        mediaPlayer.SetFavorite(false);
-                                        mediaPlayer.SetPinned(true);
+                                        mediaPlayer.SetStarted(false);
+                                        mediaPlayer.SetStopped(true);
                                     };
 
                                     mediaPlayer.Opening += (sender, e) => 
                                     {
-                                        mediaPlayer.SetFavorite(true); 
+                                        mediaPlayer.SetStarted(true); 
                                     };
 
                                     // --- EXECUTION PHASE ---
@@ -1027,10 +1027,10 @@ namespace SAT_IP_Transcoder.main
 
         private static async Task StopAndCleanupAsync(ChannelPlayer mediaPlayer)
         {
-            if (mediaPlayer != null && !mediaPlayer.IsMuted())
+            if (mediaPlayer != null && !mediaPlayer.IsCleanedUp())
             {
-                mediaPlayer.SetMuted(true);
-                if (mediaPlayer.IsFavorite())
+                mediaPlayer.SetCleanedUp(true);
+                if (mediaPlayer.IsStarted())
                 {
                     mediaPlayer.Stop();
                 }

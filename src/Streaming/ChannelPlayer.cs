@@ -9,14 +9,14 @@ namespace Streaming
         private LibVLCSharp.Shared.MediaPlayer? mediaPlayer;
         private int cid;
         private string? fn;
-        private bool ms;
+        private bool failed;
         private List<SatIpStreamRelay> SegmentList = new List<SatIpStreamRelay>();
         private DateTime LastTimeReceived = DateTime.UtcNow;
         private bool locked;
-        private bool muted;
+        private bool cleanedUp;
         private bool hidden;
-        private bool pinned;
-        private bool favorite;
+        private bool stopped;
+        private bool started;
 
 
 
@@ -39,14 +39,14 @@ namespace Streaming
             locked = v;
         }
 
-        public bool IsMuted()
+        public bool IsCleanedUp()
         {
-            return muted;
+            return cleanedUp;
         }
 
-        public void SetMuted(bool v)
+        public void SetCleanedUp(bool v)
         {
-            muted = v;
+            cleanedUp = v;
         }
 
         public string GetTitle()
@@ -104,24 +104,24 @@ namespace Streaming
             return IgmpList;
         }
 
-        public void SetPinned(bool v)
+        public void SetStopped(bool v)
         {
-            pinned = v;
+            stopped = v;
         }
 
-        public bool IsPinned()
+        public bool IsStopped()
         {
-            return pinned;
+            return stopped;
         }
 
-        public void SetFavorite(bool v)
+        public void SetStarted(bool v)
         {
-            favorite = v;
+            started = v;
         }
 
-        public bool IsFavorite()
+        public bool IsStarted()
         {
-            return favorite;
+            return started;
         }
 
         public DateTime GetLastUpdated()
@@ -158,23 +158,23 @@ namespace Streaming
             return SegmentList.LongCount();
         }
 
-        public void SetAutoPlay(bool m)
+        public void SetFailed(bool v)
         {
-            ms = m;
+            failed = v;
         }
-        public bool IsAutoPlay()
+        public bool HasFailed()
         {
-            return ms;
+            return failed;
         }
 
-        private byte fPidCount = 0;
-        public void SetVolume(byte v)
+        private byte streamType = 0;
+        public void SetStreamType(byte v)
         {
-            fPidCount = v;
+            streamType = v;
         }
-        public byte GetVolume()
+        public byte GetStreamType()
         {
-            return fPidCount;
+            return streamType;
 
         }
 
@@ -223,15 +223,15 @@ namespace Streaming
             });
         }
 
-        private bool setup_cleanup = false;
-        internal bool IsBusy()
+        private bool released = false;
+        internal bool IsReleased()
         {
-            return setup_cleanup;
+            return released;
         }
 
-        internal void SetBusy(bool v)
+        internal void SetReleased(bool v)
         {
-            setup_cleanup = v;
+            released = v;
         }
     }
 }

@@ -259,7 +259,7 @@ namespace Streaming
                 {
                     targetStream.Socket.LingerState = new LingerOption(true, 0);
                     int waited;
-                    for (waited = 0; !this.gate.IsFavorite() && waited < 2000; waited++)
+                    for (waited = 0; !this.gate.IsStarted() && waited < 2000; waited++)
                     {
                         Thread.Sleep(1);
                     }

@@ -251,7 +251,7 @@ namespace Streaming
                 }
 
                 int count = 0;
-                while (player != null && !player.IsBusy() && player.IsFavorite() == false)
+                while (player != null && !player.IsReleased() && player.IsStarted() == false)
                 {
                     Thread.Sleep(100);
                     count++;
@@ -260,9 +260,9 @@ namespace Streaming
                         break;
                     }
                 }
-                if (player == null || player.IsBusy() || player.IsFavorite() == false)
+                if (player == null || player.IsReleased() || player.IsStarted() == false)
                 {
-                    if (player != null && player.IsBusy() == false)
+                    if (player != null && player.IsReleased() == false)
                     {
                         (player as IDisposable)?.Dispose();
                     }

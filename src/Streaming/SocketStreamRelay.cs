@@ -251,13 +251,13 @@ namespace Streaming
 
             //Warten auf Media-Instanz bis zu 2500 ms
             long num = 0;
-            while (_player.IsFavorite() == false && num < 100)
+            while (_player.IsStarted() == false && num < 100)
             {
                 num++;
                 Thread.Sleep(25);
             }
 
-            if (_player.IsFavorite() == false || _player.IsAutoPlay() == true || _player.IsPinned() == true || _player.IsPlaying == false)
+            if (_player.IsStarted() == false || _player.HasFailed() == true || _player.IsStopped() == true || _player.IsPlaying == false)
             {
                 Stop(_channelId);
                 return;
@@ -338,11 +338,11 @@ namespace Streaming
                 _serverSocket.LingerState = new LingerOption(enable: true, seconds: 0);
 
                 //Warten auf neue Media-Instanz
-                while (_player == null || _player.IsFavorite() == false)
+                while (_player == null || _player.IsStarted() == false)
                 {
                     Thread.Sleep(1);
                 }
-                if (_running && _player != null && _player.IsFavorite() && _player.IsAutoPlay() == false)
+                if (_running && _player != null && _player.IsStarted() && _player.HasFailed() == false)
                 {
                     _serverSocket.Connect(endPoint);
                 }
@@ -368,7 +368,7 @@ namespace Streaming
 
             while (num2 < 50 && _running)
             {
-                if (_player == null || _player.IsAutoPlay() == true || _player.IsFavorite() == false)
+                if (_player == null || _player.HasFailed() == true || _player.IsStarted() == false)
                 {
                     break; //Player stopped => Empfang beenden
                 }
@@ -655,13 +655,13 @@ namespace Streaming
 
             //Warten auf Media-Instanz bis zu 2500 ms
             long num = 0;
-            while (_player.IsFavorite() == false && num < 100)
+            while (_player.IsStarted() == false && num < 100)
             {
                 num++;
                 Thread.Sleep(25);
             }
 
-            if (_player.IsFavorite() == false || _player.IsAutoPlay() == true || _player.IsPinned() == true || _player.IsPlaying == false)
+            if (_player.IsStarted() == false || _player.HasFailed() == true || _player.IsStopped() == true || _player.IsPlaying == false)
             {
                 Stop(_channelId);
                 return;
@@ -744,7 +744,7 @@ namespace Streaming
 
             while (num2 < 50 && _running)
             {
-                if (_player == null || _player.IsAutoPlay() == true || _player.IsFavorite() == false)
+                if (_player == null || _player.HasFailed() == true || _player.IsStarted() == false)
                 {
                     break; //Player stopped => Empfang beenden
                 }

@@ -125,10 +125,10 @@ namespace Streaming
                     && IsNotUsedForRecording(resource))
                 {
                     string url = resource.GetUrl();
-                    byte streamType = resource.GetVolume();
+                    byte streamType = resource.GetStreamType();
                     processingQueue.Enqueue(resource);
                     Streams.TryRemove(Tuple.Create(url, streamType), out ChannelPlayer _);
-                    if (resource.IsFavorite())
+                    if (resource.IsStarted())
                     {
                         await CleanUpStreamAsync(resource);
                     }
@@ -180,7 +180,7 @@ namespace Streaming
                 Singleton.Instanz.WriteLine(StringTable.GetString946() + host);
 
                 // Wenn Stream existiert aber nicht funktioniert, entferne ihn
-                if (existing != null && (existing.IsAutoPlay() || !existing.IsFavorite()))
+                if (existing != null && (existing.HasFailed() || !existing.IsStarted()))
                 {
                     Singleton.Instanz.WriteLine(StringTable.GetString947());
                     existing.StopAllParallel();
@@ -221,7 +221,7 @@ namespace Streaming
 
                     restart.SetChannelIndex(number);
                     restart.SetGroup(host);
-                    restart.SetVolume(streamType);
+                    restart.SetStreamType(streamType);
                     restart.SetUrl(url);
 
                     if (url != null && (url.StartsWith(StringTable.GetString859()) || url.StartsWith(StringTable.GetString860())))
@@ -297,13 +297,13 @@ namespace Streaming
                             restart.Playing += (sender, e) =>
                             {
                                 Singleton.Instanz.WriteLine(StringTable.GetString936() + restart.GetGroup());
-                                restart.SetFavorite(true);
+                                restart.SetStarted(true);
                                 WriteVlcLogs();
                             };
                             restart.EncounteredError += (sender, e) =>
                             {
-                                restart.SetAutoPlay(true);
-                                restart.SetFavorite(false);
+                                restart.SetFailed(true);
+                                restart.SetStarted(false);
                                 Singleton.Instanz.WriteLine(StringTable.GetString938() + restart.GetGroup());
                                 if (restart != null)
                                 {
@@ -316,8 +316,8 @@ namespace Streaming
                             restart.EndReached += (sender, e) =>
                             {
                                 Singleton.Instanz.WriteLine(StringTable.GetString939() + restart.GetGroup());
-                                restart.SetFavorite(false);
-                                restart.SetAutoPlay(true);
+                                restart.SetStarted(false);
+                                restart.SetFailed(true);
                                 Task.Run(async () =>
                                 {
                                     if (restart.State != VLCState.Stopped)
@@ -331,13 +331,13 @@ namespace Streaming
                             restart.Stopped += (sender, e) =>
                             {
                                 Singleton.Instanz.WriteLine(StringTable.GetString940() + restart.GetGroup());
-                                restart.SetFavorite(false);
-                                restart.SetPinned(true);
+                                restart.SetStarted(false);
+                                restart.SetStopped(true);
                             };
                             restart.Opening += (sender, e) =>
                             {
                                 Singleton.Instanz.WriteLine(StringTable.GetString941() + restart.GetGroup());
-                                restart.SetFavorite(true);
+                                restart.SetStarted(true);
                             };
                         }
 
@@ -356,7 +356,7 @@ namespace Streaming
                             if (cnt > server.maxTuners)
                             {
                                 Singleton.Instanz.WriteLine($"{StringTable.GetString988()}{server.ip}{StringTable.GetString456()}{server.maxTuners}{StringTable.GetString989()}");
-                                restart.SetAutoPlay(true);
+                                restart.SetFailed(true);
                                 Streams.TryRemove(Tuple.Create(url, streamType), out ChannelPlayer _);
                                 restart.GetItems().ForEach(p => p.StopAsync(channelName));
                                 media.Dispose();
@@ -446,29 +446,29 @@ namespace Streaming
         {
             if (player == null || !IsNotUsedForRecording(player))
                 return;
-            if (player.IsMuted())
+            if (player.IsCleanedUp())
                 return;
 
-            player.SetMuted(true);
-            if (player.IsAutoPlay())
+            player.SetCleanedUp(true);
+            if (player.HasFailed())
             {
-                Streams.TryRemove(Tuple.Create(player.GetUrl(), player.GetVolume()), out ChannelPlayer _);
+                Streams.TryRemove(Tuple.Create(player.GetUrl(), player.GetStreamType()), out ChannelPlayer _);
             }
-            if (player.IsFavorite())
+            if (player.IsStarted())
             {
                 player.Stop();
             }
 
             int counter = 0;
-            while (player.IsFavorite() && counter < 20)
+            while (player.IsStarted() && counter < 20)
             {
-                if (player.IsBusy())
+                if (player.IsReleased())
                     break;
                 await Task.Delay(100);
                 counter++;
             }
             await Task.Delay(1000);
-            if (!player.IsBusy())
+            if (!player.IsReleased())
             {
                 player.Media?.Dispose();
             }
@@ -495,11 +495,11 @@ namespace Streaming
 
                             if (result.TotalSeconds > 20)
                             {
-                                if (item != null && !item.IsBusy() && IsNotUsedForRecording(item))
+                                if (item != null && !item.IsReleased() && IsNotUsedForRecording(item))
                                 {
                                     item?.Media?.Dispose();
                                     item?.Dispose();
-                                    item?.SetBusy(true);
+                                    item?.SetReleased(true);
                                 }
                             }
                             else
@@ -561,7 +561,7 @@ namespace Streaming
                         Streams.Remove(entry.Key, out ChannelPlayer _);
                         Singleton.Instanz.WriteLine(StringTable.GetString943() + entry.Value.CountItems().ToString() + StringTable.GetString527() + entry.Key.Item2.ToString() + StringTable.CachedString224() + entry.Key.Item1);
                         values.StopAllParallel();
-                        if (errorSignal && values.IsFavorite() && !values.IsAutoPlay())
+                        if (errorSignal && values.IsStarted() && !values.HasFailed())
                         {
                             await CleanUpStreamAsync(values);
                         }
@@ -573,7 +573,7 @@ namespace Streaming
                     var dictionary3 = new Dictionary<Tuple<String, byte>, ChannelPlayer>(Streams);
                     foreach (var entry in dictionary3)
                     {
-                        if (!entry.Value.IsAutoPlay())
+                        if (!entry.Value.HasFailed())
                             continue;
 
                         Streams.TryGetValue(entry.Key, out ChannelPlayer values);
@@ -584,7 +584,7 @@ namespace Streaming
                         processingQueue.Enqueue(values);
                         Streams.Remove(entry.Key, out ChannelPlayer _);
                         values.StopAllParallel();
-                        if (errorSignal && values.IsFavorite())
+                        if (errorSignal && values.IsStarted())
                         {
                             await CleanUpStreamAsync(values);
                         }

@@ -43,7 +43,7 @@ internal class StreamPool
 	{
 		if (player != null)
 		{
-			if (player.IsFavorite())
+			if (player.IsStarted())
 			{
 				player.Media?.Dispose();
 				player.Media = null;

@@ -205,7 +205,7 @@ internal class TranscoderManager
                 dictionary.Add(keyValuePair.Key, keyValuePair.Value);
                 foreach (var keyValuePair2 in dictionary)
                 {
-                    if (keyValuePair2.Value.CountItems() >= 1 && !keyValuePair2.Value.IsAutoPlay()) continue;
+                    if (keyValuePair2.Value.CountItems() >= 1 && !keyValuePair2.Value.HasFailed()) continue;
                     Thread.Sleep(10000 / Math.Max(1, players.Values.Count - 1));
                     // Retrieve the transcoder using the tuple key
                     players.TryGetValue(keyValuePair2.Key, out var player);
@@ -244,7 +244,7 @@ internal class TranscoderManager
         players.TryGetValue(qualityTuple, out ChannelPlayer? existing);
         Singleton.Instanz.WriteLine((NetworkHelper.FormatTimestamp(DateTime.Now) ?? StringTable.CachedString003()) + StringTable.es() + channelName);
         // First request that tunes the transcoder
-        if (existing == null || existing.IsAutoPlay())
+        if (existing == null || existing.HasFailed())
         {
             var handler = new ErrorHandler();
             Singleton.Instanz.WriteLine((NetworkHelper.FormatTimestamp(DateTime.Now) ?? StringTable.CachedString003()) + StringTable.eT() + streamUrl);
@@ -307,7 +307,7 @@ internal class TranscoderManager
             relays[clientId] = relay;
             relay.SetPlayer(handler.player);
             relay.Start(array2);
-            handler.player.SetVolume(qualityValue);
+            handler.player.SetStreamType(qualityValue);
             Singleton.Instanz.WriteLine(NetworkHelper.FormatTimestamp(DateTime.Now) + StringTable.Fb() + clientId + StringTable.FC() + handler.player.CountItems());
         }
         else
@@ -345,7 +345,7 @@ internal class TranscoderManager
         internal void OnEncounteredError(object? sender, EventArgs e)
         {
             Singleton.Instanz.WriteLine(NetworkHelper.FormatTimestamp(DateTime.Now) + StringTable.GetString934());
-            player.SetAutoPlay(true);
+            player.SetFailed(true);
         }
     }
 }

@@ -118,7 +118,7 @@ namespace SAT_IP_Transcoder.Tests
             var tokenResponse = await client.PostAsync(StringTable.GetString763(), new StringContent(Constants.getTuner + ServerId + StringTable.GetString765(), Encoding.UTF8, Constants.application_json));
             string token = await tokenResponse.Content.ReadAsStringAsync();
             await PostAndDispatch("\",\"Command\":\"start\",\"ChannelName\":\"Stand-in TV\"}");
-            await TestHost.WaitUntil(() => StreamManager.GetInstance().GetStreams().Values.Any(p => p.IsFavorite()), 20);
+            await TestHost.WaitUntil(() => StreamManager.GetInstance().GetStreams().Values.Any(p => p.IsStarted()), 20);
 
             // MainWindow's stream URL: GetString762 + port + GetString768 + token
             byte[] ts = await RequestStream(new Uri(StringTable.GetString762() + serverPort + StringTable.GetString768() + token).PathAndQuery, 50000);
