@@ -59,7 +59,7 @@ namespace Streaming
             }
         }
 
-        public void Stop2()
+        public void Stop()
         {
             try
             {
@@ -113,8 +113,7 @@ namespace Streaming
 
                 if (acceptTask != null)
                 {
-                    Task s = Task.WhenAny(acceptTask, Task.Delay(TimeSpan.FromSeconds(2)));
-                    await s;
+                    await Task.WhenAny(acceptTask, Task.Delay(TimeSpan.FromSeconds(2)));
                 }
             }
             catch (Exception)

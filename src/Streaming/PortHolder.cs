@@ -28,7 +28,7 @@ namespace Streaming
             }
         }
 
-        public void Stop3()
+        public void Stop()
         {
             listener?.Stop();
         }
