@@ -14,7 +14,7 @@ internal class StreamPool
 
 	public static void Prewarm()
 	{
-		for (int i = 0; i < 16; i++)
+		for (int i = 0; i < PoolSize; i++)
 		{
 			ChannelPlayer player = new ChannelPlayer(SharedLibVlc);
 			player.EnableHardwareDecoding = true;
