@@ -52,10 +52,10 @@ internal class TranscoderManager
 
         if (relay != null)
         {
-            var text = relay.GetTargetName();
-            byte key = 0;
-            qualities.TryGetValue(clientId, out key);
-            players.TryGetValue(Tuple.Create(text, key), out _);
+            var streamUrl = relay.GetTargetName();
+            byte quality = 0;
+            qualities.TryGetValue(clientId, out quality);
+            players.TryGetValue(Tuple.Create(streamUrl, quality), out _);
             relay.Stop(StringTable.dO());
 
             lastRelay = relay;
@@ -174,23 +174,23 @@ internal class TranscoderManager
         while (true)
         {
             Thread.Sleep(100);
-            var text = StringTable.CachedString003();
-            var text2 = StringTable.CachedString003();
-            byte key = 0;
-            HashSet<string> hashSet = new();
+            var clientId = StringTable.CachedString003();
+            var streamUrl = StringTable.CachedString003();
+            byte quality = 0;
+            HashSet<string> inactiveClients = new();
 
             foreach (var keyValuePair in relays)
             {
                 if (keyValuePair.Value.IsActive()) continue;
-                text = keyValuePair.Key;
-                text2 = keyValuePair.Value.GetTargetName();
-                key = keyValuePair.Value.GetIndex();
-                players.TryGetValue(Tuple.Create(text2, key), out _);
+                clientId = keyValuePair.Key;
+                streamUrl = keyValuePair.Value.GetTargetName();
+                quality = keyValuePair.Value.GetIndex();
+                players.TryGetValue(Tuple.Create(streamUrl, quality), out _);
                 lastRelay = keyValuePair.Value;
-                hashSet.Add(text);
+                inactiveClients.Add(clientId);
             }
 
-            foreach (var item in hashSet) relays.TryRemove(item, out _);
+            foreach (var item in inactiveClients) relays.TryRemove(item, out _);
         }
     }
 
@@ -253,7 +253,7 @@ internal class TranscoderManager
 
             handler.player.SetChannelIndex(port);
             handler.player.SetGroup(channelName);
-            var array = new[]
+            var options = new[]
             {
                 StringTable.et() + port + StringTable.eU(),
                 StringTable.eu(),
@@ -270,10 +270,10 @@ internal class TranscoderManager
             };
             if (qualityValue != 0)
             {
-                array[0] = StringTable.FA() + port + StringTable.eU();
+                options[0] = StringTable.FA() + port + StringTable.eU();
             }
 
-            using (var media = new Media(libVlc, new Uri(streamUrl), array))
+            using (var media = new Media(libVlc, new Uri(streamUrl), options))
             {
                 handler.player.Play(media);
                 handler.player.EncounteredError += handler.OnEncounteredError;
@@ -297,7 +297,7 @@ internal class TranscoderManager
             }
 
             var relay = new SocketStreamRelay(clientId, streamUrl, qualityValue);
-            var array2 = new[]
+            var relayArgs = new[]
             {
                 NetworkHelper.GetPreferredLocalAddress(true, true),
                 port.ToString() ?? StringTable.CachedString003(),
@@ -306,7 +306,7 @@ internal class TranscoderManager
             // Remember that client is receiving that transcoder 
             relays[clientId] = relay;
             relay.SetPlayer(handler.player);
-            relay.Start(array2);
+            relay.Start(relayArgs);
             handler.player.SetStreamType(qualityValue);
             Singleton.Instanz.WriteLine(NetworkHelper.FormatTimestamp(DateTime.Now) + StringTable.Fb() + clientId + StringTable.FC() + handler.player.CountItems());
         }
@@ -325,7 +325,7 @@ internal class TranscoderManager
             }
 
             var relay = new SocketStreamRelay(clientId, streamUrl, qualityValue);
-            var array2 = new[]
+            var relayArgs = new[]
             {
                 NetworkHelper.GetPreferredLocalAddress(true, true),
                 (existing.GetChannelIndex()).ToString() ?? StringTable.CachedString003(),
@@ -333,7 +333,7 @@ internal class TranscoderManager
             };
             relays[clientId] = relay;
             relay.SetPlayer(existing);
-            relay.Start(array2);
+            relay.Start(relayArgs);
             Singleton.Instanz.WriteLine(NetworkHelper.FormatTimestamp(DateTime.Now) + StringTable.Fb() + clientId + StringTable.FC() + existing.CountItems());
         }
     }
