@@ -108,16 +108,16 @@ namespace Streaming
                     SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(ex?.ToString() ?? StringTable.CachedString003());
                 }
 
-                long num = 0;
-                byte[] array = new byte[4096];
+                long attempts = 0;
+                byte[] buffer = new byte[4096];
                 while (true)
                 {
-                    num++;
-                    if (num > 1000 || _endpoint.ListenSocket.Available <= 0)
+                    attempts++;
+                    if (attempts > 1000 || _endpoint.ListenSocket.Available <= 0)
                     {
                         break;
                     }
-                    if (_endpoint.ListenSocket.Receive(array) == 0)
+                    if (_endpoint.ListenSocket.Receive(buffer) == 0)
                     {
                     }
                 }
@@ -250,10 +250,10 @@ namespace Streaming
             }
 
             //Warten auf Media-Instanz bis zu 2500 ms
-            long num = 0;
-            while (_player.IsStarted() == false && num < 100)
+            long attempts = 0;
+            while (_player.IsStarted() == false && attempts < 100)
             {
-                num++;
+                attempts++;
                 Thread.Sleep(25);
             }
 
@@ -361,42 +361,42 @@ namespace Streaming
             }
 
             SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.GetString711());
-            byte[] array = new byte[4096];
-            bool flag = false;
-            long num2 = 0;
-            long num = 0;
+            byte[] buffer = new byte[4096];
+            bool shutdownSent = false;
+            long errors = 0;
+            long idleLoops = 0;
 
-            while (num2 < 50 && _running)
+            while (errors < 50 && _running)
             {
                 if (_player == null || _player.HasFailed() == true || _player.IsStarted() == false)
                 {
                     break; //Player stopped => Empfang beenden
                 }
-                num++;
+                idleLoops++;
                 
-                if (_clientSocket.Available > 0 && num < 1000)
+                if (_clientSocket.Available > 0 && idleLoops < 1000)
                 {
                     try
                     {
-                        int bytes = _clientSocket.Receive(array);
+                        int bytes = _clientSocket.Receive(buffer);
 
                         if (bytes != 0)
                         {
-                            _serverSocket.Send(array, bytes, SocketFlags.None);
+                            _serverSocket.Send(buffer, bytes, SocketFlags.None);
                         }
                     }
                     catch (SocketException)
                     {
-                        num2++;
+                        errors++;
                     }
                 }
                 else
                 {
-                    if (!flag && num > 999)
+                    if (!shutdownSent && idleLoops > 999)
                     {
                         //Problem Umstecken während Stream läuft: gröberer Fehler möglich
                         //=> nach Streamverlust Veranlassung zum endgültigen Verbindungsabbau geben
-                        flag = true;
+                        shutdownSent = true;
                         try
                         {
                             _serverSocket.Shutdown(SocketShutdown.Send);
@@ -411,18 +411,18 @@ namespace Streaming
                 {
                     try
                     {
-                        int bytes2 = _serverSocket.Receive(array);
+                        int bytes2 = _serverSocket.Receive(buffer);
 
                         if (bytes2 != 0)
                         {
-                            _clientSocket.Send(array, bytes2, SocketFlags.None);
+                            _clientSocket.Send(buffer, bytes2, SocketFlags.None);
                             _lastActivity = DateTime.UtcNow; //Inaktivitäts-Timer für KF_0035 => nur in dieser Richtung zu Prüfzwecken
-                            num = 0; //Stream läuft => kein Streamverlust
+                            idleLoops = 0; //Stream läuft => kein Streamverlust
                         }
                     }
                     catch (SocketException)
                     {
-                        num2++;
+                        errors++;
                     }
                 }
 
@@ -654,10 +654,10 @@ namespace Streaming
             }
 
             //Warten auf Media-Instanz bis zu 2500 ms
-            long num = 0;
-            while (_player.IsStarted() == false && num < 100)
+            long attempts = 0;
+            while (_player.IsStarted() == false && attempts < 100)
             {
-                num++;
+                attempts++;
                 Thread.Sleep(25);
             }
 
@@ -738,43 +738,43 @@ namespace Streaming
             }
 
             SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.GetString711());
-            byte[] array = new byte[4096];
-            long num2 = 0;
-            long num = 0;
+            byte[] buffer = new byte[4096];
+            long errors = 0;
+            long idleLoops = 0;
 
-            while (num2 < 50 && _running)
+            while (errors < 50 && _running)
             {
                 if (_player == null || _player.HasFailed() == true || _player.IsStarted() == false)
                 {
                     break; //Player stopped => Empfang beenden
                 }
-                num++;
+                idleLoops++;
 
                 int bytes;
                 try
                 {
-                    if (_clientStream.CanRead && _clientStream.DataAvailable && (bytes = _clientStream.Read(array)) != 0)
+                    if (_clientStream.CanRead && _clientStream.DataAvailable && (bytes = _clientStream.Read(buffer)) != 0)
                     {
-                        _serverStream.Write(array, 0, bytes);
+                        _serverStream.Write(buffer, 0, bytes);
                     }
                 }
                 catch (IOException)
                 {
-                    num2++;
+                    errors++;
                 }
 
                 int bytes2;
                 try
                 {
-                    if (_serverStream.CanRead && _serverStream.DataAvailable && (bytes2 = _serverStream.Read(array)) != 0)
+                    if (_serverStream.CanRead && _serverStream.DataAvailable && (bytes2 = _serverStream.Read(buffer)) != 0)
                     {
-                        _clientStream.Write(array, 0, bytes2);
+                        _clientStream.Write(buffer, 0, bytes2);
                         _lastActivity = DateTime.UtcNow; //Inaktivitäts-Timer für KF_0035 => nur in dieser Richtung zu Prüfzwecken
                     }
                 }
                 catch (IOException)
                 {
-                    num2++;
+                    errors++;
                 }
 
                 if (_running)
