@@ -86,13 +86,13 @@ namespace Streaming
 
         #endregion Public Methods
 
-        public SatIpStreamRelay(string ID, string name, byte nr, SAT_IP_Transcoder.model.Servers values, ChannelPlayer Player)
+        public SatIpStreamRelay(string clientId, string sessionKey, byte tunerNumber, SAT_IP_Transcoder.model.Servers servers, ChannelPlayer player)
         {
-            clientId = ID;
-            sessionKey = name;
-            tunerNumber = nr;
-            servers = values;
-            player = Player;
+            this.clientId = clientId;
+            this.sessionKey = sessionKey;
+            this.tunerNumber = tunerNumber;
+            this.servers = servers;
+            this.player = player;
         }
 
         #region Public Methods
@@ -355,18 +355,18 @@ namespace Streaming
         private async Task<string> ReadRequestAsync(Stream source, CancellationToken cancelToken)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            byte[] array = new byte[8192];
+            byte[] buffer = new byte[8192];
             try
             {
                 while (true)
                 {
-                    int num = await source.ReadAsync(array, 0, array.Length, cancelToken);
-                    if (num <= 0)
+                    int bytesRead = await source.ReadAsync(buffer, 0, buffer.Length, cancelToken);
+                    if (bytesRead <= 0)
                     {
                         break;
                     }
 
-                    stringBuilder.Append(Encoding.UTF8.GetString(array, 0, num));
+                    stringBuilder.Append(Encoding.UTF8.GetString(buffer, 0, bytesRead));
                     if (stringBuilder.ToString().Contains(StringTable.GetString774()))
                     {
                         return stringBuilder.ToString();
