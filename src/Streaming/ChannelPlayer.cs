@@ -7,7 +7,7 @@ namespace Streaming
     {
 
         private LibVLCSharp.Shared.MediaPlayer? mediaPlayer;
-        private int cid;
+        private int streamPort;
         private string? fn;
         private bool failed;
         private List<SatIpStreamRelay> SegmentList = new List<SatIpStreamRelay>();
@@ -134,14 +134,14 @@ namespace Streaming
             LastTimeReceived = DateTime.UtcNow;
         }
 
-        public void SetChannelIndex(int id)
+        public void SetStreamPort(int port)
         {
-            this.cid = id;
+            this.streamPort = port;
 
         }
-        public int GetChannelIndex()
+        public int GetStreamPort()
         {
-            return this.cid;
+            return this.streamPort;
 
         }
         public void SetGroup(string n)

@@ -219,7 +219,7 @@ namespace Streaming
                     Singleton.Instanz.WriteLine(StringTable.GetString948() + channelName + StringTable.GetString524() + restart.CountItems().ToString());
                     Singleton.Instanz.WriteLine(StringTable.GetString949() + url + StringTable.GetString950() + channelName);
 
-                    restart.SetChannelIndex(number);
+                    restart.SetStreamPort(number);
                     restart.SetGroup(host);
                     restart.SetStreamType(streamType);
                     restart.SetUrl(url);
@@ -406,7 +406,7 @@ namespace Streaming
 
                     SatIpStreamRelay relay = new SatIpStreamRelay(channelName, url, streamType, Singleton.Instanz.GetSpecificServer(channelName), existing);
                     existing.AddItem(relay);
-                    string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), existing.GetChannelIndex().ToString() ?? StringTable.CachedString003(), level.ToString() ?? StringTable.CachedString003() };
+                    string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), existing.GetStreamPort().ToString() ?? StringTable.CachedString003(), level.ToString() ?? StringTable.CachedString003() };
                     relay.SetPlayer(existing);
 
                     existing.AddTag(channelName);

@@ -251,7 +251,7 @@ internal class TranscoderManager
             // make new transcoder for channel
             handler.player = new ChannelPlayer(libVlc);
 
-            handler.player.SetChannelIndex(port);
+            handler.player.SetStreamPort(port);
             handler.player.SetGroup(channelName);
             var options = new[]
             {
@@ -328,7 +328,7 @@ internal class TranscoderManager
             var relayArgs = new[]
             {
                 NetworkHelper.GetPreferredLocalAddress(true, true),
-                (existing.GetChannelIndex()).ToString() ?? StringTable.CachedString003(),
+                (existing.GetStreamPort()).ToString() ?? StringTable.CachedString003(),
                 Singleton.Instanz.GetSpecificServer(clientId).port ?? StringTable.CachedString003()
             };
             relays[clientId] = relay;

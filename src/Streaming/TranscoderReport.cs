@@ -22,7 +22,7 @@ public class TranscoderReport
                 quality = item.Key.Item2,
                 transcoder = item.Key.Item1,
                 proxiesNumber = item.Value.CountItems(),
-                internalStreamPort = item.Value.GetChannelIndex() 
+                internalStreamPort = item.Value.GetStreamPort() 
             });
 
         return list;

@@ -13,14 +13,14 @@ namespace SAT_IP_Transcoder.http
         // Proxies the VLC HTTP output of a running ChannelPlayer to the client, until the client goes away
         private static async Task StreamFromVlc(HttpContext context, int internalStreamPort)
         {
-            ChannelPlayer player = StreamManager.GetInstance().GetStreams().Values.FirstOrDefault(p => p.GetChannelIndex() == internalStreamPort);
+            ChannelPlayer player = StreamManager.GetInstance().GetStreams().Values.FirstOrDefault(p => p.GetStreamPort() == internalStreamPort);
             if (player == null)
             {
                 context.Response.StatusCode = StatusCodes.Status404NotFound;
                 return;
             }
 
-            string vlcUrl = StringTable.GetString762() + player.GetChannelIndex() + StringTable.GetString869();
+            string vlcUrl = StringTable.GetString762() + player.GetStreamPort() + StringTable.GetString869();
             try
             {
                 using HttpResponseMessage vlcResponse = await VlcClient.GetAsync(vlcUrl, HttpCompletionOption.ResponseHeadersRead, context.RequestAborted);

@@ -142,7 +142,7 @@ namespace Streaming
             if (player != null && player.GetLabel() != null)
             {
                 streamUrl = player.GetLabel();
-                channelIndex = player.GetChannelIndex();
+                channelIndex = player.GetStreamPort();
             }
             bool flag2 = false;
             if (streamUrl != null && streamUrl.Contains(StringTable.DZ()))

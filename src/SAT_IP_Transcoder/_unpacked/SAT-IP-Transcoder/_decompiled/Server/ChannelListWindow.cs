@@ -52,7 +52,7 @@ public partial class ChannelListWindow : Window
 					quality = item.Key.Item2,
 					transcoder = item.Key.Item1,
 					proxiesNumber = item.Value.CountItems(),
-					internalStreamPort = item.Value.GetChannelIndex()
+					internalStreamPort = item.Value.GetStreamPort()
 				});
 			}
 			base.Dispatcher.Invoke(delegate

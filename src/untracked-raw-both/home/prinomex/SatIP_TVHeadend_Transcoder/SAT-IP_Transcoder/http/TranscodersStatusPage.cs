@@ -84,7 +84,7 @@ namespace SAT_IP_Transcoder.http
                     quality = pair.Key.Item2,
                     transcoder = pair.Key.Item1,
                     proxiesNumber = pair.Value.CountItems(),
-                    internalStreamPort = pair.Value.GetChannelIndex()
+                    internalStreamPort = pair.Value.GetStreamPort()
                 });
             }
             var json = Results.Json(infos);
