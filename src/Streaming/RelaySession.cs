@@ -173,7 +173,7 @@ namespace Streaming
         private void Listen(object state)
         {
             ListenerConfig listenerConfig = (ListenerConfig)state;
-            TcpListener ts = listenerConfig.listener = new TcpListener(IPAddress.Any, (int)listenerConfig.TargetPort);
+            TcpListener ts = listenerConfig.listener = new TcpListener(IPAddress.Any, listenerConfig.TargetPort);
             ts.Server.LingerState = new LingerOption(true, 0);
             ts.ExclusiveAddressUse = false;
             ts.Start();
@@ -247,7 +247,7 @@ namespace Streaming
             {
                 try
                 {
-                    this.target = new TcpClient(StringTable.CachedString221(), (int)listenerConfig.ListenPort);
+                    this.target = new TcpClient(StringTable.CachedString221(), listenerConfig.ListenPort);
                 }
                 catch (SocketException)
                 {

@@ -199,7 +199,7 @@ namespace Streaming
 
                 byte[]? buffer = null;
 
-                // ✅ Request-Zeitlimit (max. 10 Sek.)
+                // Request-Zeitlimit (max. 10 Sek.)
                 string? remoteEndpoint = acceptedClient.Client.RemoteEndPoint?.ToString() ?? StringTable.GU();
                 using CancellationTokenSource timeoutCts = new CancellationTokenSource(TimeSpan.FromSeconds(10));
 
@@ -241,7 +241,7 @@ namespace Streaming
                     await inputStream.WriteAsync(errorBuffer, 0, errorBuffer.Length);
                     _ = StopAsync(StringTable.dO());
                     SAT_IP_Transcoder.main.Singleton.Instanz.RequestBlockPort(listenPort);
-                    SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.GetString1059() + listenPort + StringTable.KK() + (string?)remoteEndpoint);
+                    SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.GetString1059() + listenPort + StringTable.KK() + remoteEndpoint);
                     return;
                 }
 

@@ -452,8 +452,8 @@ namespace Streaming
             public SocketEndpoint(string address, string remotePort, string localPort)
             {
                 Address = IPAddress.Parse(address);
-                RemotePort = (ushort)ushort.Parse(remotePort, NumberStyles.Integer, CultureInfo.InvariantCulture);
-                LocalPort = (ushort)ushort.Parse(localPort, NumberStyles.Integer, CultureInfo.InvariantCulture);
+                RemotePort = ushort.Parse(remotePort, NumberStyles.Integer, CultureInfo.InvariantCulture);
+                LocalPort = ushort.Parse(localPort, NumberStyles.Integer, CultureInfo.InvariantCulture);
             }
         }
 
@@ -803,8 +803,8 @@ namespace Streaming
             public TcpEndpoint(string address, string remotePort, string localPort)
             {
                 Address = IPAddress.Parse(address);
-                RemotePort = (ushort)ushort.Parse(remotePort, NumberStyles.Integer, CultureInfo.InvariantCulture);
-                LocalPort = (ushort)ushort.Parse(localPort, NumberStyles.Integer, CultureInfo.InvariantCulture);
+                RemotePort = ushort.Parse(remotePort, NumberStyles.Integer, CultureInfo.InvariantCulture);
+                LocalPort = ushort.Parse(localPort, NumberStyles.Integer, CultureInfo.InvariantCulture);
             }
         }
 
