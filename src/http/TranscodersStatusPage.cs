@@ -83,7 +83,7 @@ namespace SAT_IP_Transcoder.http
                     quality = pair.Key.Item2,
                     transcoder = pair.Key.Item1,
                     proxiesNumber = pair.Value.CountItems(),
-                    internalStreamPort = pair.Value.GetChannelIndex()
+                    internalStreamPort = pair.Value.GetStreamPort()
                 });
             }
             return Results.Json(infos);

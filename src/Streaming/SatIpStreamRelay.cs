@@ -86,13 +86,13 @@ namespace Streaming
 
         #endregion Public Methods
 
-        public SatIpStreamRelay(string ID, string name, byte nr, SAT_IP_Transcoder.model.Servers values, ChannelPlayer Player)
+        public SatIpStreamRelay(string clientId, string sessionKey, byte tunerNumber, SAT_IP_Transcoder.model.Servers servers, ChannelPlayer player)
         {
-            clientId = ID;
-            sessionKey = name;
-            tunerNumber = nr;
-            servers = values;
-            player = Player;
+            this.clientId = clientId;
+            this.sessionKey = sessionKey;
+            this.tunerNumber = tunerNumber;
+            this.servers = servers;
+            this.player = player;
         }
 
         #region Public Methods
@@ -199,7 +199,7 @@ namespace Streaming
 
                 byte[]? buffer = null;
 
-                // ✅ Request-Zeitlimit (max. 10 Sek.)
+                // Request-Zeitlimit (max. 10 Sek.)
                 string? remoteEndpoint = acceptedClient.Client.RemoteEndPoint?.ToString() ?? StringTable.GU();
                 using CancellationTokenSource timeoutCts = new CancellationTokenSource(TimeSpan.FromSeconds(10));
 
@@ -241,7 +241,7 @@ namespace Streaming
                     await inputStream.WriteAsync(errorBuffer, 0, errorBuffer.Length);
                     _ = StopAsync(StringTable.dO());
                     SAT_IP_Transcoder.main.Singleton.Instanz.RequestBlockPort(listenPort);
-                    SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.GetString1059() + listenPort + StringTable.KK() + (string?)remoteEndpoint);
+                    SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.GetString1059() + listenPort + StringTable.KK() + remoteEndpoint);
                     return;
                 }
 
@@ -251,7 +251,7 @@ namespace Streaming
                 }
 
                 int count = 0;
-                while (player != null && !player.IsBusy() && player.IsFavorite() == false)
+                while (player != null && !player.IsReleased() && player.IsStarted() == false)
                 {
                     Thread.Sleep(100);
                     count++;
@@ -260,9 +260,9 @@ namespace Streaming
                         break;
                     }
                 }
-                if (player == null || player.IsBusy() || player.IsFavorite() == false)
+                if (player == null || player.IsReleased() || player.IsStarted() == false)
                 {
-                    if (player != null && player.IsBusy() == false)
+                    if (player != null && player.IsReleased() == false)
                     {
                         (player as IDisposable)?.Dispose();
                     }
@@ -355,18 +355,18 @@ namespace Streaming
         private async Task<string> ReadRequestAsync(Stream source, CancellationToken cancelToken)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            byte[] array = new byte[8192];
+            byte[] buffer = new byte[8192];
             try
             {
                 while (true)
                 {
-                    int num = await source.ReadAsync(array, 0, array.Length, cancelToken);
-                    if (num <= 0)
+                    int bytesRead = await source.ReadAsync(buffer, 0, buffer.Length, cancelToken);
+                    if (bytesRead <= 0)
                     {
                         break;
                     }
 
-                    stringBuilder.Append(Encoding.UTF8.GetString(array, 0, num));
+                    stringBuilder.Append(Encoding.UTF8.GetString(buffer, 0, bytesRead));
                     if (stringBuilder.ToString().Contains(StringTable.GetString774()))
                     {
                         return stringBuilder.ToString();
