@@ -429,7 +429,7 @@ namespace SAT_IP_Transcoder
             try
             {
                 var commandUrl = StringTable.GetString762() + config.Settings.HttpPort + StringTable.GetString763();
-                var loginPayload = Constants.getTuner + config.Settings.Servers.First().id + StringTable.GetString765();
+                var loginPayload = Constants.commandBodyPrefix + config.Settings.Servers.First().id + StringTable.GetString765();
 
                 string authInfo = config.Settings.Username + ":" + config.Settings.Password;
                 var authHeader = Convert.ToBase64String(Encoding.UTF8.GetBytes(authInfo));
@@ -458,7 +458,7 @@ namespace SAT_IP_Transcoder
 
                 // Start streaming
                 var port = int.Parse(config.Settings.HttpPort);
-                var streamPayload = $"{Constants.getTuner + config.Settings.Servers.First().id}{Constants.startCommandBody}";
+                var streamPayload = $"{Constants.commandBodyPrefix + config.Settings.Servers.First().id}{Constants.startCommandBody}";
 
                 using (var streamClient = new HttpClient())
                 {
@@ -487,7 +487,7 @@ namespace SAT_IP_Transcoder
                         using (var stopClient = new HttpClient())
                         {
                             var stopContent = new StringContent(
-                                Constants.getTuner + main.Singleton.Instanz.GetConfig().Settings.Servers.First().id + StringTable.GetString1090(),
+                                Constants.commandBodyPrefix + main.Singleton.Instanz.GetConfig().Settings.Servers.First().id + StringTable.GetString1090(),
                                 Encoding.UTF8,
                                 Constants.application_json);
 

@@ -15,8 +15,8 @@ namespace SAT_IP_Transcoder.lib
         public const string menu_StreamTestHTTPError = "The stream test needs the HTTP server. Please enable HTTP in the settings.";
         public const string menu_StreamTestError = "Stream test failed: ";
 
-        // JSON bodies of the command route (ChannelModule): getTuner + server id + the rest of the body
-        public const string getTuner = "{\"Id\":\"";
+        // JSON bodies of the command route (ChannelModule): commandBodyPrefix + server id + the rest of the body
+        public const string commandBodyPrefix = "{\"Id\":\"";
         public const string startCommandBody = "\",\"Command\":\"start\",\"ChannelName\":\"ZDF HD\",\"Quality\":\"original\"}";
         public const string application_json = "application/json";
         public const string basic = "Basic";

@@ -56,7 +56,7 @@ namespace SAT_IP_Transcoder.Tests
         public async Task Route_RefusesMissingAndWrongCredentials()
         {
             using var anonymous = new HttpClient { BaseAddress = client.BaseAddress };
-            var body = new StringContent(Constants.getTuner + ServerId + StringTable.GetString765(), Encoding.UTF8, Constants.application_json);
+            var body = new StringContent(Constants.commandBodyPrefix + ServerId + StringTable.GetString765(), Encoding.UTF8, Constants.application_json);
             Assert.Equal(HttpStatusCode.Unauthorized, (await anonymous.PostAsync(StringTable.GetString763(), body)).StatusCode);
 
             anonymous.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(Constants.basic, Convert.ToBase64String(Encoding.UTF8.GetBytes(TestHost.User + ":wrong")));
@@ -68,7 +68,7 @@ namespace SAT_IP_Transcoder.Tests
         public async Task Token_IsTheOneTheRelayChecks()
         {
             // MainWindow's test-stream login body
-            HttpResponseMessage response = await PostAsync(Constants.getTuner + ServerId + StringTable.GetString765());
+            HttpResponseMessage response = await PostAsync(Constants.commandBodyPrefix + ServerId + StringTable.GetString765());
             response.EnsureSuccessStatusCode();
             string token = await response.Content.ReadAsStringAsync();
             Assert.Equal(32, token.Length);
@@ -79,7 +79,7 @@ namespace SAT_IP_Transcoder.Tests
         public async Task Start_QueuesOneItemAndFreesTheServerPort()
         {
             // MainWindow's test-stream start body
-            (await PostAsync(Constants.getTuner + ServerId + Constants.startCommandBody)).EnsureSuccessStatusCode();
+            (await PostAsync(Constants.commandBodyPrefix + ServerId + Constants.startCommandBody)).EnsureSuccessStatusCode();
 
             var item = SingleQueued();
             Assert.Equal(ServerId, item.Item1);
@@ -97,23 +97,23 @@ namespace SAT_IP_Transcoder.Tests
         [Fact]
         public async Task UnknownServerChannelOrCommand_IsRefusedWithoutQueueItem()
         {
-            Assert.Equal(HttpStatusCode.NotFound, (await PostAsync(Constants.getTuner + "nope" + Constants.startCommandBody)).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"start\",\"ChannelName\":\"Nirgendwo TV\"}")).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"dance\"}")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await PostAsync(Constants.commandBodyPrefix + "nope" + Constants.startCommandBody)).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await PostAsync(Constants.commandBodyPrefix + ServerId + "\",\"Command\":\"start\",\"ChannelName\":\"Nirgendwo TV\"}")).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync(Constants.commandBodyPrefix + ServerId + "\",\"Command\":\"dance\"}")).StatusCode);
             Assert.False(Singleton.Instanz.GetQueueReader().TryRead(out _));
         }
 
         [Fact]
         public async Task RecordAndStopRecording_ReachRecordingManager()
         {
-            (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"" + StringTable.dR() + "\",\"ChannelName\":\"ZDF HD\",\"FileName\":\"news\",\"Duration\":\"600\"}")).EnsureSuccessStatusCode();
+            (await PostAsync(Constants.commandBodyPrefix + ServerId + "\",\"Command\":\"" + StringTable.dR() + "\",\"ChannelName\":\"ZDF HD\",\"FileName\":\"news\",\"Duration\":\"600\"}")).EnsureSuccessStatusCode();
             var record = SingleQueued();
             Assert.Equal(600, record.Item7);
             TestHost.Dispatch(record);
             await TestHost.WaitUntil(() => RecordingManager.GetInstance().IsRecording(ServerId));
             Assert.EndsWith(Path.Combine(StringTable.Gf(), ServerId, "news.ts"), RecordingManager.GetInstance().GetFilePath(ServerId));
 
-            (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"" + StringTable.dU() + "\"}")).EnsureSuccessStatusCode();
+            (await PostAsync(Constants.commandBodyPrefix + ServerId + "\",\"Command\":\"" + StringTable.dU() + "\"}")).EnsureSuccessStatusCode();
             TestHost.Dispatch(SingleQueued());
             await TestHost.WaitUntil(() => !RecordingManager.GetInstance().IsRecording(ServerId));
         }
@@ -126,18 +126,18 @@ namespace SAT_IP_Transcoder.Tests
             File.WriteAllBytes(Path.Combine(folder, "done.ts"), new byte[188]);
             File.WriteAllBytes(Path.Combine(folder, "running.ts"), new byte[376]);
 
-            var list = JArray.Parse(await (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"recordings\"}")).Content.ReadAsStringAsync());
+            var list = JArray.Parse(await (await PostAsync(Constants.commandBodyPrefix + ServerId + "\",\"Command\":\"recordings\"}")).Content.ReadAsStringAsync());
             Assert.Equal(188, list.Single(r => (string)r["name"] == "done.ts")["size"]);
             Assert.Equal(2, list.Count);
 
-            var deleted = JObject.Parse(await (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"delete\",\"FileName\":\"done.ts\"}")).Content.ReadAsStringAsync());
+            var deleted = JObject.Parse(await (await PostAsync(Constants.commandBodyPrefix + ServerId + "\",\"Command\":\"delete\",\"FileName\":\"done.ts\"}")).Content.ReadAsStringAsync());
             Assert.True((bool)deleted["success"]);
             Assert.False(File.Exists(Path.Combine(folder, "done.ts")));
 
             RecordingManager.GetInstance().Sessions[ServerId] = new RecordingManager.RecordingSession { ServerId = ServerId, FilePath = Path.Combine(folder, "running.ts") };
             try
             {
-                HttpResponseMessage refused = await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"delete\",\"FileName\":\"running.ts\"}");
+                HttpResponseMessage refused = await PostAsync(Constants.commandBodyPrefix + ServerId + "\",\"Command\":\"delete\",\"FileName\":\"running.ts\"}");
                 Assert.Equal(HttpStatusCode.Conflict, refused.StatusCode);
                 Assert.True(File.Exists(Path.Combine(folder, "running.ts")));
             }
@@ -157,7 +157,7 @@ namespace SAT_IP_Transcoder.Tests
             {
                 // a channel without a link, then a stop-recording command through the route
                 await Singleton.Instanz.GetQueueWriter().WriteAsync(Tuple.Create(ServerId, port, new ChannelItem(2, "No Link", null, "", false, ""), "start", "", "", 0L));
-                (await PostAsync(Constants.getTuner + ServerId + "\",\"Command\":\"" + StringTable.dU() + "\"}")).EnsureSuccessStatusCode();
+                (await PostAsync(Constants.commandBodyPrefix + ServerId + "\",\"Command\":\"" + StringTable.dU() + "\"}")).EnsureSuccessStatusCode();
                 await TestHost.WaitUntil(() => !Singleton.Instanz.GetQueueReader().TryPeek(out _));
             }
             finally

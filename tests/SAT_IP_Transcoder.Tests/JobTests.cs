@@ -54,7 +54,7 @@ namespace SAT_IP_Transcoder.Tests
 
         private async Task PostAndDispatch(string body)
         {
-            (await client.PostAsync(StringTable.GetString763(), new StringContent(Constants.getTuner + ServerId + body, Encoding.UTF8, Constants.application_json))).EnsureSuccessStatusCode();
+            (await client.PostAsync(StringTable.GetString763(), new StringContent(Constants.commandBodyPrefix + ServerId + body, Encoding.UTF8, Constants.application_json))).EnsureSuccessStatusCode();
             Assert.True(Singleton.Instanz.GetQueueReader().TryRead(out var item));
             TestHost.Dispatch(item);
         }
@@ -115,7 +115,7 @@ namespace SAT_IP_Transcoder.Tests
         [Fact]
         public async Task Stream_PlaysThroughTheRelayWithTheToken()
         {
-            var tokenResponse = await client.PostAsync(StringTable.GetString763(), new StringContent(Constants.getTuner + ServerId + StringTable.GetString765(), Encoding.UTF8, Constants.application_json));
+            var tokenResponse = await client.PostAsync(StringTable.GetString763(), new StringContent(Constants.commandBodyPrefix + ServerId + StringTable.GetString765(), Encoding.UTF8, Constants.application_json));
             string token = await tokenResponse.Content.ReadAsStringAsync();
             await PostAndDispatch("\",\"Command\":\"start\",\"ChannelName\":\"Stand-in TV\"}");
             await TestHost.WaitUntil(() => StreamManager.GetInstance().GetStreams().Values.Any(p => p.IsStarted()), 20);
@@ -165,7 +165,7 @@ namespace SAT_IP_Transcoder.Tests
             JArray list = new JArray();
             await TestHost.WaitUntil(() =>
             {
-                var response = client.PostAsync(StringTable.GetString763(), new StringContent(Constants.getTuner + ServerId + "\",\"Command\":\"recordings\"}", Encoding.UTF8, Constants.application_json)).Result;
+                var response = client.PostAsync(StringTable.GetString763(), new StringContent(Constants.commandBodyPrefix + ServerId + "\",\"Command\":\"recordings\"}", Encoding.UTF8, Constants.application_json)).Result;
                 list = JArray.Parse(response.Content.ReadAsStringAsync().Result);
                 return list.Any(r => ((string)r["name"]!).StartsWith("standin") && (long)r["size"]! > 10000);
             }, 20);
