@@ -20,7 +20,7 @@ namespace Streaming
         private ChannelPlayer player;
         private string clientId;
         private string sessionKey;
-        private byte tunerNumber;
+        private byte streamType;
         private DateTime lastActivity = DateTime.UtcNow;
         private bool prebufferPending = true;
         private long lastActivityTicks = 0;
@@ -79,18 +79,18 @@ namespace Streaming
             return sessionKey;
         }
 
-        public byte GetTunerNumber()
+        public byte GetStreamType()
         {
-            return tunerNumber;
+            return streamType;
         }
 
         #endregion Public Methods
 
-        public SatIpStreamRelay(string clientId, string sessionKey, byte tunerNumber, SAT_IP_Transcoder.model.Servers servers, ChannelPlayer player)
+        public SatIpStreamRelay(string clientId, string sessionKey, byte streamType, SAT_IP_Transcoder.model.Servers servers, ChannelPlayer player)
         {
             this.clientId = clientId;
             this.sessionKey = sessionKey;
-            this.tunerNumber = tunerNumber;
+            this.streamType = streamType;
             this.servers = servers;
             this.player = player;
         }
