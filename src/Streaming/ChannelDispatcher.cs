@@ -8,7 +8,7 @@ namespace Streaming
 {
     internal class ChannelDispatcher
     {
-        static string lastTunerName = StringTable.CachedString003();
+        static string lastServerId = StringTable.CachedString003();
         static string lastStreamUrl = StringTable.CachedString003();
         static string lastQuality = StringTable.CachedString003();
         private static Task queueTask;
@@ -50,7 +50,7 @@ namespace Streaming
             if (tuple == null)
                 return;
             SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.@do() + tuple.Item3.getName());
-            string name = tuple.Item1;
+            string serverId = tuple.Item1;
             string streamUrl = tuple.Item3.getLink();
             int serverPort = tuple.Item2;
             string channelName = tuple.Item3.getName();
@@ -63,23 +63,23 @@ namespace Streaming
             {
                 if (channelName.Contains(StringTable.dP()) || channelName.Contains(StringTable.dp()) || channelName.Contains(StringTable.dQ()))
                 {
-                    StreamManager.GetInstance().StopStreamAsync(name, channelName);
+                    StreamManager.GetInstance().StopStreamAsync(serverId, channelName);
                 }
                 else if (channelName.Contains(StringTable.dq()))
                 {
-                    StreamManager.GetInstance().SetChannelFlag(name, channelName);
+                    StreamManager.GetInstance().SetChannelFlag(serverId, channelName);
                 }
                 else if (!streamUrl.Equals(StringTable.CachedString003()))
                 {
-                    if (lastTunerName.Equals(name) && lastStreamUrl != null && streamUrl != null && !lastStreamUrl.Equals(StringTable.CachedString003()) && !streamUrl.Equals(StringTable.CachedString003()))
+                    if (lastServerId.Equals(serverId) && lastStreamUrl != null && streamUrl != null && !lastStreamUrl.Equals(StringTable.CachedString003()) && !streamUrl.Equals(StringTable.CachedString003()))
                     {
                         if (lastStreamUrl.Equals(streamUrl))
                         {
                             System.Threading.Thread.Sleep(200);
                         }
                     }
-                    StreamManager.GetInstance().StartStreamAsync(name, streamUrl, NetworkHelper.GetFreePort(), serverPort, channelName, command, isVirtualChannel);
-                    lastTunerName = name;
+                    StreamManager.GetInstance().StartStreamAsync(serverId, streamUrl, NetworkHelper.GetFreePort(), serverPort, channelName, command, isVirtualChannel);
+                    lastServerId = serverId;
                     lastStreamUrl = streamUrl;
                 }
             }
@@ -99,26 +99,26 @@ namespace Streaming
                     }
                     if (!string.IsNullOrEmpty(quality))
                     {
-                        RecordingManager.GetInstance().SetQualityFlag(name, quality);
+                        RecordingManager.GetInstance().SetQualityFlag(serverId, quality);
                     }
 
-                    SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.ds() + name + StringTable.dT() + channelName + StringTable.dt() + fileName);
-                    Task.Run(async () => await RecordAsync(name, streamUrl, fileName, channelName, durationSeconds));
+                    SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.ds() + serverId + StringTable.dT() + channelName + StringTable.dt() + fileName);
+                    Task.Run(async () => await RecordAsync(serverId, streamUrl, fileName, channelName, durationSeconds));
                     return;
                 }
                 else if (command.Equals(StringTable.dU(), StringComparison.OrdinalIgnoreCase))
                 {
-                    SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.du() + name);
-                    Task.Run(async () => await StopAsync(name));
+                    SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.du() + serverId);
+                    Task.Run(async () => await StopAsync(serverId));
                     return;
                 }
                 else if (command.Contains(StringTable.dP()) || command.Contains(StringTable.dp()) || command.Contains(StringTable.dQ()))
                 {
-                    StreamManager.GetInstance().StopStreamAsync(name, command);
+                    StreamManager.GetInstance().StopStreamAsync(serverId, command);
                 }
                 else if (!streamUrl.Equals(StringTable.CachedString003()))
                 {
-                    if (lastTunerName.Equals(name) && !string.IsNullOrEmpty(lastStreamUrl) && !string.IsNullOrEmpty(streamUrl))
+                    if (lastServerId.Equals(serverId) && !string.IsNullOrEmpty(lastStreamUrl) && !string.IsNullOrEmpty(streamUrl))
                     {
                         if (lastStreamUrl.Equals(streamUrl) && quality.Equals(lastQuality))
                         {
@@ -126,29 +126,29 @@ namespace Streaming
                         }
                     }
 
-                    StreamManager.GetInstance().SetChannelFlag(name, quality);
-                    StreamManager.GetInstance().StartStreamAsync(name, streamUrl, NetworkHelper.GetFreePort(), serverPort, channelName, command, isVirtualChannel);
-                    lastTunerName = name;
+                    StreamManager.GetInstance().SetChannelFlag(serverId, quality);
+                    StreamManager.GetInstance().StartStreamAsync(serverId, streamUrl, NetworkHelper.GetFreePort(), serverPort, channelName, command, isVirtualChannel);
+                    lastServerId = serverId;
                     lastStreamUrl = streamUrl;
                 }
 
             }
-            static async Task RecordAsync(string name, string streamUrl, string fileName, string channelName, long durationSeconds)
+            static async Task RecordAsync(string serverId, string streamUrl, string fileName, string channelName, long durationSeconds)
             {
                 try
                 {
-                    await RecordingManager.GetInstance().StartRecordingAsync(name, streamUrl, channelName, fileName, durationSeconds);
+                    await RecordingManager.GetInstance().StartRecordingAsync(serverId, streamUrl, channelName, fileName, durationSeconds);
                 }
                 catch (Exception e)
                 {
                     SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.Kz() + e.Message);
                 }
             }
-            static async Task StopAsync(string name)
+            static async Task StopAsync(string serverId)
             {
                 try
                 {
-                    await RecordingManager.GetInstance().StopRecordingAsync(name);
+                    await RecordingManager.GetInstance().StopRecordingAsync(serverId);
                 }
                 catch (Exception e)
                 {

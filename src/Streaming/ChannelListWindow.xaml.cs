@@ -47,11 +47,11 @@ public partial class ChannelListWindow : Window
 			{
 				items.Add(new Info
 				{
-					channelName = item.Value.GetGroup(),
-					viewerIds = item.Value.GetTags(),
+					channelName = item.Value.GetChannelName(),
+					viewerIds = item.Value.GetViewers(),
 					quality = item.Key.Item2,
 					transcoder = item.Key.Item1,
-					proxiesNumber = item.Value.CountItems(),
+					proxiesNumber = item.Value.CountRelays(),
 					internalStreamPort = item.Value.GetStreamPort()
 				});
 			}

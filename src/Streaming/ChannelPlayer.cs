@@ -8,9 +8,9 @@ namespace Streaming
 
         private LibVLCSharp.Shared.MediaPlayer? mediaPlayer;
         private int streamPort;
-        private string? fn;
+        private string? channelName;
         private bool failed;
-        private List<SatIpStreamRelay> SegmentList = new List<SatIpStreamRelay>();
+        private List<SatIpStreamRelay> relays = new List<SatIpStreamRelay>();
         private DateTime LastTimeReceived = DateTime.UtcNow;
         private bool locked;
         private bool cleanedUp;
@@ -20,10 +20,10 @@ namespace Streaming
 
 
 
-        HashSet<string> IgmpList = new HashSet<string>();
-        private string requested_profile = StringTable.CachedString003();
-        private string specified_mediaprofile = StringTable.CachedString003();
-        private string specified_stream_title = StringTable.CachedString003();
+        HashSet<string> viewerIds = new HashSet<string>();
+        private string url = StringTable.CachedString003();
+        private string label = StringTable.CachedString003();
+        private string title = StringTable.CachedString003();
         public ChannelPlayer(LibVLCSharp.Shared.LibVLC l) : base(l)
         {
             mediaPlayer = new LibVLCSharp.Shared.MediaPlayer(l);
@@ -51,12 +51,12 @@ namespace Streaming
 
         public string GetTitle()
         {
-            return specified_stream_title;
+            return title;
         }
 
         public void SetTitle(string v)
         {
-            specified_stream_title = v;
+            title = v;
         }
 
         public bool IsHidden()
@@ -71,37 +71,37 @@ namespace Streaming
 
         public string GetUrl()
         {
-            return requested_profile;
+            return url;
         }
 
         public void SetUrl(string v)
         {
-            requested_profile = v;
+            url = v;
         }
 
         public string GetLabel()
         {
-            return specified_mediaprofile;
+            return label;
         }
 
         public void SetLabel(string v)
         {
-            specified_mediaprofile = v;
+            label = v;
         }
 
-        public void AddTag(string tag)
+        public void AddViewer(string viewerId)
         {
-            IgmpList.Add(tag);
+            viewerIds.Add(viewerId);
         }
 
-        public void RemoveTag(string tag)
+        public void RemoveViewer(string viewerId)
         {
-            IgmpList.Remove(tag);
+            viewerIds.Remove(viewerId);
         }
 
-        public HashSet<string> GetTags()
+        public HashSet<string> GetViewers()
         {
-            return IgmpList;
+            return viewerIds;
         }
 
         public void SetStopped(bool v)
@@ -144,18 +144,18 @@ namespace Streaming
             return this.streamPort;
 
         }
-        public void SetGroup(string n)
+        public void SetChannelName(string name)
         {
-            fn = n;
+            channelName = name;
         }
 
-        public string GetGroup()
+        public string GetChannelName()
         {
-            return fn;
+            return channelName;
         }
-        public long CountItems()
+        public long CountRelays()
         {
-            return SegmentList.LongCount();
+            return relays.LongCount();
         }
 
         public void SetFailed(bool v)
@@ -178,28 +178,28 @@ namespace Streaming
 
         }
 
-        public SatIpStreamRelay AddItem(SatIpStreamRelay c)
+        public SatIpStreamRelay AddRelay(SatIpStreamRelay c)
         {
-            SegmentList.Add(c);
+            relays.Add(c);
             return c;
         }
-        public List<SatIpStreamRelay> GetItems()
+        public List<SatIpStreamRelay> GetRelays()
         {
-            return SegmentList;
+            return relays;
         }
-        public void RemoveItemsNamed(string cid)
+        public void RemoveRelaysOf(string clientId)
         {
-            SegmentList.RemoveAll(x => x.GetClientId().Equals(cid));
+            relays.RemoveAll(x => x.GetClientId().Equals(clientId));
 
         }
 
-        public void RemoveItem(SatIpStreamRelay c)
+        public void RemoveRelay(SatIpStreamRelay c)
         {
-            SegmentList.RemoveAll(x => x.Equals(c));
+            relays.RemoveAll(x => x.Equals(c));
         }
         public void StopAll()
         {
-            foreach (var c in SegmentList)
+            foreach (var c in relays)
             {
                 c.StopAsync(StringTable.CachedString392());
 
@@ -212,7 +212,7 @@ namespace Streaming
 
         public void StopAllParallel()
         {
-            System.Threading.Tasks.Parallel.ForEach(SegmentList, c =>
+            System.Threading.Tasks.Parallel.ForEach(relays, c =>
             {
                 c.StopAsync(StringTable.CachedString392());
 

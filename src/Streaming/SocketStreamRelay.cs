@@ -16,9 +16,9 @@ namespace Streaming
         private SocketEndpoint _endpoint;
         private ChannelPlayer _player;
         private DateTime _lastActivity = DateTime.UtcNow;
-        private string _channelId;
-        private string _targetName;
-        private byte _index;
+        private string _clientId;
+        private string _streamUrl;
+        private byte _quality;
         private Thread _listenThread;
         private Thread _relayThread;
         private Socket _clientSocket;
@@ -51,32 +51,32 @@ namespace Streaming
             return _running;
         }
 
-        public string GetChannelId()
+        public string GetClientId()
         {
-            return _channelId;
+            return _clientId;
         }
 
-        public string GetTargetName()
+        public string GetStreamUrl()
         {
-            return _targetName;
+            return _streamUrl;
         }
 
-        public byte GetIndex()
+        public byte GetQuality()
         {
-            return _index;
+            return _quality;
         }
 
 
-        public SocketStreamRelay(string channelId, string targetName, byte index)
+        public SocketStreamRelay(string clientId, string streamUrl, byte quality)
         {
-            _channelId = channelId;
-            _targetName = targetName;
-            _index = index;
+            _clientId = clientId;
+            _streamUrl = streamUrl;
+            _quality = quality;
         }
 
         public void Stop(string cmd) //Runtime command
         {
-            if (!cmd.Equals(_channelId) && !cmd.Equals(StringTable.dO()))
+            if (!cmd.Equals(_clientId) && !cmd.Equals(StringTable.dO()))
             {
                 return;
             }
@@ -231,7 +231,7 @@ namespace Streaming
             _closed = true;
             if (!_stopped)
             {
-                Stop(_channelId);
+                Stop(_clientId);
             }
         }
 
@@ -259,7 +259,7 @@ namespace Streaming
 
             if (_player.IsStarted() == false || _player.HasFailed() == true || _player.IsStopped() == true || _player.IsPlaying == false)
             {
-                Stop(_channelId);
+                Stop(_clientId);
                 return;
             }
 
@@ -311,13 +311,13 @@ namespace Streaming
                     SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.GetString710());
                     SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(ex?.ToString() ?? StringTable.CachedString003());
                     _running = false;
-                    Stop(_channelId);
+                    Stop(_clientId);
                 }
             }
             else
             {
                 CloseSockets();
-                Stop(_channelId);
+                Stop(_clientId);
             }
         }
 
@@ -349,14 +349,14 @@ namespace Streaming
                 else
                 {
                     CloseSockets();
-                    Stop(_channelId);
+                    Stop(_clientId);
                     return;
                 }
             }
             catch (Exception)
             {
                 CloseSockets();
-                Stop(_channelId);
+                Stop(_clientId);
                 return;
             }
 
@@ -435,7 +435,7 @@ namespace Streaming
             CloseSockets();
             if (!_stopping)
             {
-                Stop(_channelId);
+                Stop(_clientId);
             }
         }
 
@@ -473,9 +473,9 @@ namespace Streaming
         private TcpEndpoint _endpoint;
         private ChannelPlayer _player;
         private DateTime _lastActivity = DateTime.UtcNow;
-        private string _channelId;
-        private string _targetName;
-        private byte _index;
+        private string _clientId;
+        private string _streamUrl;
+        private byte _quality;
         private Thread _listenThread;
         private Thread _relayThread;
         private TcpClient _client;
@@ -509,31 +509,31 @@ namespace Streaming
             return _running;
         }
 
-        public string GetChannelId()
+        public string GetClientId()
         {
-            return _channelId;
+            return _clientId;
         }
 
-        public string GetTargetName()
+        public string GetStreamUrl()
         {
-            return _targetName;
+            return _streamUrl;
         }
 
-        public byte GetIndex()
+        public byte GetQuality()
         {
-            return _index;
+            return _quality;
         }
 
-        public TcpStreamRelay(string channelId, string targetName, byte index)
+        public TcpStreamRelay(string clientId, string streamUrl, byte quality)
         {
-            _channelId = channelId;
-            _targetName = targetName;
-            _index = index;
+            _clientId = clientId;
+            _streamUrl = streamUrl;
+            _quality = quality;
         }
 
         public void Stop(string cmd) //Runtime command
         {
-            if (!cmd.Equals(_channelId) && !cmd.Equals(StringTable.dO()))
+            if (!cmd.Equals(_clientId) && !cmd.Equals(StringTable.dO()))
             {
                 return;
             }
@@ -635,7 +635,7 @@ namespace Streaming
             _closed = true;
             if (!_stopped)
             {
-                Stop(_channelId);
+                Stop(_clientId);
             }
         }
 
@@ -663,7 +663,7 @@ namespace Streaming
 
             if (_player.IsStarted() == false || _player.HasFailed() == true || _player.IsStopped() == true || _player.IsPlaying == false)
             {
-                Stop(_channelId);
+                Stop(_clientId);
                 return;
             }
 
@@ -708,13 +708,13 @@ namespace Streaming
                     SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(StringTable.GetString710());
                     SAT_IP_Transcoder.main.Singleton.Instanz.WriteLine(ex?.ToString() ?? StringTable.CachedString003());
                     _running = false;
-                    Stop(_channelId);
+                    Stop(_clientId);
                 }
             }
             else
             {
                 CloseStreams();
-                Stop(_channelId);
+                Stop(_clientId);
             }
         }
 
@@ -733,7 +733,7 @@ namespace Streaming
             catch (Exception)
             {
                 CloseStreams();
-                Stop(_channelId);
+                Stop(_clientId);
                 return;
             }
 
@@ -786,7 +786,7 @@ namespace Streaming
             CloseStreams();
             if (!_stopping)
             {
-                Stop(_channelId);
+                Stop(_clientId);
             }
         }
 

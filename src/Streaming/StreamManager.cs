@@ -114,14 +114,14 @@ namespace Streaming
                     {
                         item.StopAsync(channelKey);
                         resource = item.GetPlayer();
-                        resource.RemoveTag(channelKey);
-                        resource.RemoveItemsNamed(channelKey);
+                        resource.RemoveViewer(channelKey);
+                        resource.RemoveRelaysOf(channelKey);
                     }
                 }
 
                 if (resource != null
                     && (resource.IsHidden() || Singleton.Instanz.GetMaxRuntimeAfterPlaying() == 0)
-                    && resource.GetItems().Count == 0
+                    && resource.GetRelays().Count == 0
                     && IsNotUsedForRecording(resource))
                 {
                     string url = resource.GetUrl();
@@ -155,13 +155,13 @@ namespace Streaming
             }
         }
 
-        public async Task StartStreamAsync(string channelName, string url, int number, int level, string host, string profile, bool useTranscoder)
+        public async Task StartStreamAsync(string serverId, string url, int streamPort, int serverPort, string channelName, string command, bool useTranscoder)
         {
             if (!errorSignal)
                 return;
 
             // Sperre für Channel-spezifische Operations
-            var channelLock = channelLocks.GetOrAdd(channelName, _ => new object());
+            var channelLock = channelLocks.GetOrAdd(serverId, _ => new object());
             var lockTaken = false;
 
             try
@@ -170,14 +170,14 @@ namespace Streaming
                 pauseWatchdog = true;
 
                 byte streamType = 0;
-                dictionary_streamtyp.TryGetValue(channelName, out streamType);
+                dictionary_streamtyp.TryGetValue(serverId, out streamType);
 
                 ChannelPlayer existing = null;
 
                 // Prüfe ob bereits ein Stream für diesen Channel existiert
                 Streams.TryGetValue(Tuple.Create(url, streamType), out existing);
 
-                Singleton.Instanz.WriteLine(StringTable.GetString946() + host);
+                Singleton.Instanz.WriteLine(StringTable.GetString946() + channelName);
 
                 // Wenn Stream existiert aber nicht funktioniert, entferne ihn
                 if (existing != null && (existing.HasFailed() || !existing.IsStarted()))
@@ -196,9 +196,9 @@ namespace Streaming
                     {
                         if (item != null)
                         {
-                            item.GetItems().ForEach(p => p.StopAsync(channelName));
-                            item.RemoveTag(channelName);
-                            item.RemoveItemsNamed(channelName);
+                            item.GetRelays().ForEach(p => p.StopAsync(serverId));
+                            item.RemoveViewer(serverId);
+                            item.RemoveRelaysOf(serverId);
                         }
                     }
 
@@ -208,24 +208,24 @@ namespace Streaming
                         return;
                     }
 
-                    ChannelPlayer restart = new ChannelPlayer(GetLibVlc());
+                    ChannelPlayer player = new ChannelPlayer(GetLibVlc());
 
-                    SatIpStreamRelay relay = new SatIpStreamRelay(channelName, url, streamType, Singleton.Instanz.GetSpecificServer(channelName), restart);
-                    restart.AddItem(relay);
-                    restart.AddTag(channelName);
-                    string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), number.ToString() ?? StringTable.CachedString003(), level.ToString() ?? StringTable.CachedString003() };
+                    SatIpStreamRelay relay = new SatIpStreamRelay(serverId, url, streamType, Singleton.Instanz.GetSpecificServer(serverId), player);
+                    player.AddRelay(relay);
+                    player.AddViewer(serverId);
+                    string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), streamPort.ToString() ?? StringTable.CachedString003(), serverPort.ToString() ?? StringTable.CachedString003() };
                     relay.StartAsync(options);
 
-                    Singleton.Instanz.WriteLine(StringTable.GetString948() + channelName + StringTable.GetString524() + restart.CountItems().ToString());
-                    Singleton.Instanz.WriteLine(StringTable.GetString949() + url + StringTable.GetString950() + channelName);
+                    Singleton.Instanz.WriteLine(StringTable.GetString948() + serverId + StringTable.GetString524() + player.CountRelays().ToString());
+                    Singleton.Instanz.WriteLine(StringTable.GetString949() + url + StringTable.GetString950() + serverId);
 
-                    restart.SetStreamPort(number);
-                    restart.SetGroup(host);
-                    restart.SetStreamType(streamType);
-                    restart.SetUrl(url);
+                    player.SetStreamPort(streamPort);
+                    player.SetChannelName(channelName);
+                    player.SetStreamType(streamType);
+                    player.SetUrl(url);
 
                     if (url != null && (url.StartsWith(StringTable.GetString859()) || url.StartsWith(StringTable.GetString860())))
-                        restart.SetHidden(true);
+                        player.SetHidden(true);
 
                     string urlLog = StringTable.GetString858();
                     if (url != null && (url.StartsWith(StringTable.GetString859()) || url.StartsWith(StringTable.GetString860())))
@@ -253,28 +253,28 @@ namespace Streaming
                     string fps = useOriginalFps ? StringTable.CachedString003() : StringTable.GetString857();
                     string frameSlice = StringTable.CachedString003();
 
-                    Streams.TryAdd(Tuple.Create(url, streamType), restart);
+                    Streams.TryAdd(Tuple.Create(url, streamType), player);
 
                     frameSlice = StringTable.GetString863() + fps + StringTable.GetString951() + conversion +
                                  StringTable.GetString952() + Math.Min(4500, kbps).ToString() +
-                                 StringTable.GetString953() + kbps.ToString() + StringTable.GetString954() + urlLog + StringTable.GetString955() + number.ToString() + StringTable.GetString508();
+                                 StringTable.GetString953() + kbps.ToString() + StringTable.GetString954() + urlLog + StringTable.GetString955() + streamPort.ToString() + StringTable.GetString508();
 
-                    if (profile.Contains(StringTable.GetString956()))
+                    if (command.Contains(StringTable.GetString956()))
                     {
                         if (url.Contains(StringTable.GetString362()))
                         {
-                            frameSlice = StringTable.GetString957() + urlLog + StringTable.GetString955() + number.ToString() + StringTable.GetString508();
+                            frameSlice = StringTable.GetString957() + urlLog + StringTable.GetString955() + streamPort.ToString() + StringTable.GetString508();
                         }
                         if (!streamType.Equals((byte)0))
                         {
                             frameSlice = StringTable.GetString863() + fps + StringTable.GetString958() + conversion +
-                                         StringTable.GetString959() + urlLog + StringTable.GetString955() + number.ToString() + StringTable.GetString508();
+                                         StringTable.GetString959() + urlLog + StringTable.GetString955() + streamPort.ToString() + StringTable.GetString508();
                         }
                     }
 
                     string[] mediaOptions = { StringTable.GetString875(), StringTable.GetString876(), StringTable.GetString878(), StringTable.GetString880(), StringTable.GetString879(), StringTable.GetString877(), StringTable.GetString847(), StringTable.GetString519(), StringTable.GetString886(), StringTable.GetString883() + NetworkHelper.GetFreePort().ToString() };
 
-                    restart.SetLabel(url);
+                    player.SetLabel(url);
                     using (Media media = new Media(GetLibVlc(), new Uri(url), mediaOptions))
                     {
                         media.AddOption(StringTable.GetString874() + frameSlice);
@@ -291,57 +291,57 @@ namespace Streaming
                             }
                         }
 
-                        if (!restart.GetLocked())
+                        if (!player.GetLocked())
                         {
-                            restart.SetLocked(true);
-                            restart.Playing += (sender, e) =>
+                            player.SetLocked(true);
+                            player.Playing += (sender, e) =>
                             {
-                                Singleton.Instanz.WriteLine(StringTable.GetString936() + restart.GetGroup());
-                                restart.SetStarted(true);
+                                Singleton.Instanz.WriteLine(StringTable.GetString936() + player.GetChannelName());
+                                player.SetStarted(true);
                                 WriteVlcLogs();
                             };
-                            restart.EncounteredError += (sender, e) =>
+                            player.EncounteredError += (sender, e) =>
                             {
-                                restart.SetFailed(true);
-                                restart.SetStarted(false);
-                                Singleton.Instanz.WriteLine(StringTable.GetString938() + restart.GetGroup());
-                                if (restart != null)
+                                player.SetFailed(true);
+                                player.SetStarted(false);
+                                Singleton.Instanz.WriteLine(StringTable.GetString938() + player.GetChannelName());
+                                if (player != null)
                                 {
-                                    restart.GetItems().ForEach(p => p.StopAsync(channelName));
-                                    restart.RemoveTag(channelName);
-                                    restart.RemoveItemsNamed(channelName);
+                                    player.GetRelays().ForEach(p => p.StopAsync(serverId));
+                                    player.RemoveViewer(serverId);
+                                    player.RemoveRelaysOf(serverId);
                                 }
                                 WriteVlcLogs();
                             };
-                            restart.EndReached += (sender, e) =>
+                            player.EndReached += (sender, e) =>
                             {
-                                Singleton.Instanz.WriteLine(StringTable.GetString939() + restart.GetGroup());
-                                restart.SetStarted(false);
-                                restart.SetFailed(true);
+                                Singleton.Instanz.WriteLine(StringTable.GetString939() + player.GetChannelName());
+                                player.SetStarted(false);
+                                player.SetFailed(true);
                                 Task.Run(async () =>
                                 {
-                                    if (restart.State != VLCState.Stopped)
+                                    if (player.State != VLCState.Stopped)
                                     {
-                                        Singleton.Instanz.WriteLine(StringTable.GetString1097() + restart.GetGroup());
-                                        await CleanUpStreamAsync(restart);
-                                        Singleton.Instanz.WriteLine(StringTable.GetString1098() + restart.GetGroup());
+                                        Singleton.Instanz.WriteLine(StringTable.GetString1097() + player.GetChannelName());
+                                        await CleanUpStreamAsync(player);
+                                        Singleton.Instanz.WriteLine(StringTable.GetString1098() + player.GetChannelName());
                                     }
                                 });
                             };
-                            restart.Stopped += (sender, e) =>
+                            player.Stopped += (sender, e) =>
                             {
-                                Singleton.Instanz.WriteLine(StringTable.GetString940() + restart.GetGroup());
-                                restart.SetStarted(false);
-                                restart.SetStopped(true);
+                                Singleton.Instanz.WriteLine(StringTable.GetString940() + player.GetChannelName());
+                                player.SetStarted(false);
+                                player.SetStopped(true);
                             };
-                            restart.Opening += (sender, e) =>
+                            player.Opening += (sender, e) =>
                             {
-                                Singleton.Instanz.WriteLine(StringTable.GetString941() + restart.GetGroup());
-                                restart.SetStarted(true);
+                                Singleton.Instanz.WriteLine(StringTable.GetString941() + player.GetChannelName());
+                                player.SetStarted(true);
                             };
                         }
 
-                        var server = Singleton.Instanz.GetSpecificServer(channelName);
+                        var server = Singleton.Instanz.GetSpecificServer(serverId);
                         if (!useTranscoder && server != null && server.maxTuners > 0)
                         {
                             int cnt = 0;
@@ -356,22 +356,22 @@ namespace Streaming
                             if (cnt > server.maxTuners)
                             {
                                 Singleton.Instanz.WriteLine($"{StringTable.GetString988()}{server.ip}{StringTable.GetString456()}{server.maxTuners}{StringTable.GetString989()}");
-                                restart.SetFailed(true);
+                                player.SetFailed(true);
                                 Streams.TryRemove(Tuple.Create(url, streamType), out ChannelPlayer _);
-                                restart.GetItems().ForEach(p => p.StopAsync(channelName));
+                                player.GetRelays().ForEach(p => p.StopAsync(serverId));
                                 media.Dispose();
                                 pauseWatchdog = false;
                                 if (relay != null && relay.IsListening())
                                 {
-                                    relay.StopAsync(channelName);
+                                    relay.StopAsync(serverId);
                                 }
                                 return;
                             }
                         }
 
-                        restart.Play(media);
+                        player.Play(media);
                     }
-                    Singleton.Instanz.WriteLine(StringTable.GetString990() + channelName + StringTable.GetString522() + restart.GetGroup());
+                    Singleton.Instanz.WriteLine(StringTable.GetString990() + serverId + StringTable.GetString522() + player.GetChannelName());
                     pauseWatchdog = false;
                 }
                 else
@@ -381,7 +381,7 @@ namespace Streaming
 
                     foreach (var running in AllRelays())
                     {
-                        if (running.GetSessionKey().Equals(url) && running.IsListening() && running.GetClientId().Equals(channelName))
+                        if (running.GetSessionKey().Equals(url) && running.IsListening() && running.GetClientId().Equals(serverId))
                         {
                             running.MarkActivity();
                             pauseWatchdog = false;
@@ -394,26 +394,26 @@ namespace Streaming
 
                     foreach (var stream in Streams.Values)
                     {
-                        if (stream != null && stream.CountItems() > 0L)
+                        if (stream != null && stream.CountRelays() > 0L)
                         {
-                            stream.GetItems().ForEach(p => p.StopAsync(channelName));
+                            stream.GetRelays().ForEach(p => p.StopAsync(serverId));
                             players.Add(stream);
-                            stream.RemoveTag(channelName);
+                            stream.RemoveViewer(serverId);
                         }
                     }
 
-                    players.ForEach(h => h.RemoveItemsNamed(channelName));
+                    players.ForEach(h => h.RemoveRelaysOf(serverId));
 
-                    SatIpStreamRelay relay = new SatIpStreamRelay(channelName, url, streamType, Singleton.Instanz.GetSpecificServer(channelName), existing);
-                    existing.AddItem(relay);
-                    string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), existing.GetStreamPort().ToString() ?? StringTable.CachedString003(), level.ToString() ?? StringTable.CachedString003() };
+                    SatIpStreamRelay relay = new SatIpStreamRelay(serverId, url, streamType, Singleton.Instanz.GetSpecificServer(serverId), existing);
+                    existing.AddRelay(relay);
+                    string[] options = { NetworkHelper.GetPreferredLocalAddress(true, true), existing.GetStreamPort().ToString() ?? StringTable.CachedString003(), serverPort.ToString() ?? StringTable.CachedString003() };
                     relay.SetPlayer(existing);
 
-                    existing.AddTag(channelName);
+                    existing.AddViewer(serverId);
 
                     relay.StartAsync(options);
 
-                    Singleton.Instanz.WriteLine(StringTable.GetString948() + channelName + StringTable.GetString524() + existing.CountItems().ToString());
+                    Singleton.Instanz.WriteLine(StringTable.GetString948() + serverId + StringTable.GetString524() + existing.CountRelays().ToString());
 
                     pauseWatchdog = false;
                 }
@@ -513,20 +513,20 @@ namespace Streaming
                     foreach (var item in Streams.Values)
                     {
                         List<SatIpStreamRelay> dels = new List<SatIpStreamRelay>();
-                        foreach (var relay in item.GetItems())
+                        foreach (var relay in item.GetRelays())
                         {
                             var time = DateTime.UtcNow;
                             var result = time.Subtract(relay.GetLastActivity());
                             if (result.TotalSeconds >= 14 || relay.IsStopped())
                             {
                                 dels.Add(relay);
-                                item.RemoveTag(relay.GetClientId());
+                                item.RemoveViewer(relay.GetClientId());
                             }
                         }
                         foreach (var relay in dels)
                         {
                             relay.StopAsync(relay.GetClientId());
-                            item.RemoveItem(relay);
+                            item.RemoveRelay(relay);
                         }
                     }
 
@@ -535,7 +535,7 @@ namespace Streaming
                     foreach (var entry in dictionary2)
                     {
                         bool expired = false;
-                        if (entry.Value.CountItems() < 1L)
+                        if (entry.Value.CountRelays() < 1L)
                         {
                             var time = DateTime.UtcNow;
                             var result = time.Subtract(entry.Value.GetLastUpdated());
@@ -548,18 +548,18 @@ namespace Streaming
 
                         if (!expired)
                         {
-                            if (entry.Value.CountItems() > 0L)
+                            if (entry.Value.CountRelays() > 0L)
                                 entry.Value.Touch();
                             continue;
                         }
 
                         Streams.TryGetValue(entry.Key, out ChannelPlayer values);
-                        if (values == null || values.CountItems() >= 1L || !IsNotUsedForRecording(values))
+                        if (values == null || values.CountRelays() >= 1L || !IsNotUsedForRecording(values))
                             continue;
 
                         processingQueue.Enqueue(values);
                         Streams.Remove(entry.Key, out ChannelPlayer _);
-                        Singleton.Instanz.WriteLine(StringTable.GetString943() + entry.Value.CountItems().ToString() + StringTable.GetString527() + entry.Key.Item2.ToString() + StringTable.CachedString224() + entry.Key.Item1);
+                        Singleton.Instanz.WriteLine(StringTable.GetString943() + entry.Value.CountRelays().ToString() + StringTable.GetString527() + entry.Key.Item2.ToString() + StringTable.CachedString224() + entry.Key.Item1);
                         values.StopAllParallel();
                         if (errorSignal && values.IsStarted() && !values.HasFailed())
                         {
@@ -580,7 +580,7 @@ namespace Streaming
                         if (values == null)
                             continue;
 
-                        Singleton.Instanz.WriteLine(StringTable.GetString944() + entry.Value.CountItems().ToString() + StringTable.GetString527() + entry.Key.Item2.ToString() + StringTable.CachedString224() + entry.Key.Item1);
+                        Singleton.Instanz.WriteLine(StringTable.GetString944() + entry.Value.CountRelays().ToString() + StringTable.GetString527() + entry.Key.Item2.ToString() + StringTable.CachedString224() + entry.Key.Item1);
                         processingQueue.Enqueue(values);
                         Streams.Remove(entry.Key, out ChannelPlayer _);
                         values.StopAllParallel();
@@ -604,7 +604,7 @@ namespace Streaming
             List<SatIpStreamRelay> relays = new List<SatIpStreamRelay>();
             foreach (var item in Streams)
             {
-                relays.AddRange(item.Value.GetItems());
+                relays.AddRange(item.Value.GetRelays());
             }
             return relays;
         }
@@ -613,7 +613,7 @@ namespace Streaming
         {
             if (resource != null && RecordingManager.GetInstance().Sessions != null)
             {
-                string url = resource.GetGroup();
+                string url = resource.GetChannelName();
                 foreach (var kv in RecordingManager.GetInstance().Sessions)
                 {
                     if (url.Equals(kv.Value.ChannelName))

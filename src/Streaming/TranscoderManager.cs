@@ -52,7 +52,7 @@ internal class TranscoderManager
 
         if (relay != null)
         {
-            var streamUrl = relay.GetTargetName();
+            var streamUrl = relay.GetStreamUrl();
             byte quality = 0;
             qualities.TryGetValue(clientId, out quality);
             players.TryGetValue(Tuple.Create(streamUrl, quality), out _);
@@ -183,8 +183,8 @@ internal class TranscoderManager
             {
                 if (keyValuePair.Value.IsActive()) continue;
                 clientId = keyValuePair.Key;
-                streamUrl = keyValuePair.Value.GetTargetName();
-                quality = keyValuePair.Value.GetIndex();
+                streamUrl = keyValuePair.Value.GetStreamUrl();
+                quality = keyValuePair.Value.GetQuality();
                 players.TryGetValue(Tuple.Create(streamUrl, quality), out _);
                 lastRelay = keyValuePair.Value;
                 inactiveClients.Add(clientId);
@@ -205,11 +205,11 @@ internal class TranscoderManager
                 dictionary.Add(keyValuePair.Key, keyValuePair.Value);
                 foreach (var keyValuePair2 in dictionary)
                 {
-                    if (keyValuePair2.Value.CountItems() >= 1 && !keyValuePair2.Value.HasFailed()) continue;
+                    if (keyValuePair2.Value.CountRelays() >= 1 && !keyValuePair2.Value.HasFailed()) continue;
                     Thread.Sleep(10000 / Math.Max(1, players.Values.Count - 1));
                     // Retrieve the transcoder using the tuple key
                     players.TryGetValue(keyValuePair2.Key, out var player);
-                    if (player == null || player.CountItems() >= 1) continue;
+                    if (player == null || player.CountRelays() >= 1) continue;
                     Singleton.Instanz.WriteLine((NetworkHelper.FormatTimestamp(DateTime.Now) ?? StringTable.CachedString003()) + StringTable.FD() +
                                                 keyValuePair2.Value + StringTable.Fd() + keyValuePair2.Key.Item2 + StringTable.CachedString224() +
                                                 keyValuePair2.Key.Item1);
@@ -252,7 +252,7 @@ internal class TranscoderManager
             handler.player = new ChannelPlayer(libVlc);
 
             handler.player.SetStreamPort(port);
-            handler.player.SetGroup(channelName);
+            handler.player.SetChannelName(channelName);
             var options = new[]
             {
                 StringTable.et() + port + StringTable.eU(),
@@ -282,7 +282,7 @@ internal class TranscoderManager
             Singleton.Instanz.WriteLine((NetworkHelper.FormatTimestamp(DateTime.Now) ?? StringTable.CachedString003()) + StringTable.Fa() +
                                         clientId +
                                         StringTable.FB() +
-                                        handler.player.GetGroup());
+                                        handler.player.GetChannelName());
             // remember that this proxy controls that transcoder
             players[qualityTuple] = handler.player;
             relays.TryGetValue(clientId, out var previous);
@@ -293,7 +293,7 @@ internal class TranscoderManager
                 previous.Stop(clientId);
                 relays.TryRemove(clientId, out _);
 
-                players.TryGetValue(Tuple.Create(previous.GetTargetName(), previous.GetIndex()), out _);
+                players.TryGetValue(Tuple.Create(previous.GetStreamUrl(), previous.GetQuality()), out _);
             }
 
             var relay = new SocketStreamRelay(clientId, streamUrl, qualityValue);
@@ -308,7 +308,7 @@ internal class TranscoderManager
             relay.SetPlayer(handler.player);
             relay.Start(relayArgs);
             handler.player.SetStreamType(qualityValue);
-            Singleton.Instanz.WriteLine(NetworkHelper.FormatTimestamp(DateTime.Now) + StringTable.Fb() + clientId + StringTable.FC() + handler.player.CountItems());
+            Singleton.Instanz.WriteLine(NetworkHelper.FormatTimestamp(DateTime.Now) + StringTable.Fb() + clientId + StringTable.FC() + handler.player.CountRelays());
         }
         else
         {
@@ -321,7 +321,7 @@ internal class TranscoderManager
                 lastRelay = previous;
                 previous.Stop(clientId);
                 relays.TryRemove(clientId, out _);
-                players.TryGetValue(Tuple.Create(previous.GetTargetName(), previous.GetIndex()), out _);
+                players.TryGetValue(Tuple.Create(previous.GetStreamUrl(), previous.GetQuality()), out _);
             }
 
             var relay = new SocketStreamRelay(clientId, streamUrl, qualityValue);
@@ -334,7 +334,7 @@ internal class TranscoderManager
             relays[clientId] = relay;
             relay.SetPlayer(existing);
             relay.Start(relayArgs);
-            Singleton.Instanz.WriteLine(NetworkHelper.FormatTimestamp(DateTime.Now) + StringTable.Fb() + clientId + StringTable.FC() + existing.CountItems());
+            Singleton.Instanz.WriteLine(NetworkHelper.FormatTimestamp(DateTime.Now) + StringTable.Fb() + clientId + StringTable.FC() + existing.CountRelays());
         }
     }
 

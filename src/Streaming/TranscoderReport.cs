@@ -17,11 +17,11 @@ public class TranscoderReport
         foreach (KeyValuePair<System.Tuple<string, byte>, ChannelPlayer> item in StreamManager.GetInstance().GetStreams())
             list.Add(new TranscoderInfo
             {
-                channelName = item.Value.GetGroup(),
-                viewerIds = string.Join(StringTable.CachedString088(), item.Value.GetTags()),
+                channelName = item.Value.GetChannelName(),
+                viewerIds = string.Join(StringTable.CachedString088(), item.Value.GetViewers()),
                 quality = item.Key.Item2,
                 transcoder = item.Key.Item1,
-                proxiesNumber = item.Value.CountItems(),
+                proxiesNumber = item.Value.CountRelays(),
                 internalStreamPort = item.Value.GetStreamPort() 
             });
 

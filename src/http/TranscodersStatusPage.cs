@@ -78,11 +78,11 @@ namespace SAT_IP_Transcoder.http
             {
                 infos.Add(new TranscoderInfo()
                 {
-                    channelName = pair.Value.GetGroup(),
-                    viewerIds = string.Join(",", pair.Value.GetTags()),
+                    channelName = pair.Value.GetChannelName(),
+                    viewerIds = string.Join(",", pair.Value.GetViewers()),
                     quality = pair.Key.Item2,
                     transcoder = pair.Key.Item1,
-                    proxiesNumber = pair.Value.CountItems(),
+                    proxiesNumber = pair.Value.CountRelays(),
                     internalStreamPort = pair.Value.GetStreamPort()
                 });
             }

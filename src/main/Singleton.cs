@@ -870,7 +870,7 @@ namespace SAT_IP_Transcoder.main
 
                                     var media = new Media(thumbVlc, new Uri(channel.getLink().Replace("localhost", mappedToServer.ip) + "?snapshotGuid=" + Guid.NewGuid().ToString().GetHashCode().ToString()), options);
                                     mediaPlayer = new ChannelPlayer(thumbVlc);
-                                    mediaPlayer.SetGroup(channel.getName());
+                                    mediaPlayer.SetChannelName(channel.getName());
 
                                     // Allocate the hidden window
                                     IntPtr hiddenHwnd = CreateWindowEx(0, "Static", "VLC_Hidden", 0, 0, 0, 1, 1, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
@@ -884,18 +884,18 @@ namespace SAT_IP_Transcoder.main
 
                                     mediaPlayer.Playing += (sender, e) => 
                                     {
-                                        Instanz.WriteLine("Playing: " + mediaPlayer.GetGroup());
+                                        Instanz.WriteLine("Playing: " + mediaPlayer.GetChannelName());
                                         mediaPlayer.SetStarted(true); 
                                     };
                                     mediaPlayer.EncounteredError += (sender, e) => 
                                     {
-                                        Instanz.WriteLine("EncounteredError: " + mediaPlayer.GetGroup());
+                                        Instanz.WriteLine("EncounteredError: " + mediaPlayer.GetChannelName());
                                         mediaPlayer.SetFailed(true); 
                                     };
 
                                     mediaPlayer.EndReached += (sender, e) => 
                                     {
-                                        Instanz.WriteLine("EndReached: " + mediaPlayer.GetGroup());
+                                        Instanz.WriteLine("EndReached: " + mediaPlayer.GetChannelName());
                                         mediaPlayer.SetStarted(false); 
 
                                         _ = Task.Run(async () =>
@@ -909,7 +909,7 @@ namespace SAT_IP_Transcoder.main
 
                                     mediaPlayer.Stopped += (sender, e) => 
                                     {
-                                        Instanz.WriteLine("Stopped: " + mediaPlayer.GetGroup());
+                                        Instanz.WriteLine("Stopped: " + mediaPlayer.GetChannelName());
                                         mediaPlayer.SetStarted(false);
                                         mediaPlayer.SetStopped(true);
                                     };

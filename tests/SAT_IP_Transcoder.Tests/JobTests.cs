@@ -141,7 +141,7 @@ namespace SAT_IP_Transcoder.Tests
             Assert.Contains("403", refused);
 
             await PostAndDispatch(StringTable.GetString1090());
-            await TestHost.WaitUntil(() => StreamManager.GetInstance().GetStreams().IsEmpty || !StreamManager.GetInstance().GetStreams().Values.Any(p => p.GetItems().Count > 0), 10);
+            await TestHost.WaitUntil(() => StreamManager.GetInstance().GetStreams().IsEmpty || !StreamManager.GetInstance().GetStreams().Values.Any(p => p.GetRelays().Count > 0), 10);
             // the port is guarded again: the guard takes a connection and closes it at once
             await TestHost.WaitUntil(() =>
             {
