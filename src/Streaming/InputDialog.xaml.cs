@@ -18,14 +18,14 @@ namespace Streaming
 
 		private void OkButton_Click(object sender, RoutedEventArgs e)
 		{
-			if (string.IsNullOrWhiteSpace(FirstTextBox.Text) || string.IsNullOrWhiteSpace(ThirdTextBox.Text))
+			if (string.IsNullOrWhiteSpace(ChannelNameTextBox.Text) || string.IsNullOrWhiteSpace(UrlTextBox.Text))
 			{
 				System.Windows.MessageBox.Show(StringTable.CachedString324(), StringTable.CachedString325(), MessageBoxButton.OK, MessageBoxImage.Warning);
 				return;
 			}
-			ChannelName = FirstTextBox.Text;
-			EpgName = SecondTextBox.Text;
-			Url = ThirdTextBox.Text;
+			ChannelName = ChannelNameTextBox.Text;
+			EpgName = EpgNameTextBox.Text;
+			Url = UrlTextBox.Text;
 			base.DialogResult = true;
 		}
 	}
