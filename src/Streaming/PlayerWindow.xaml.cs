@@ -17,23 +17,23 @@ public partial class PlayerWindow : Window
 
 	private string streamUrl;
 
-	private string channelName;
+	private string serverId;
 
-	private string transcoder;
+	private string title;
 
-	private string viewerId;
+	private string commandUrl;
 
 	private bool isStopping;
 
 	private bool closeConfirmed;
 
-	public PlayerWindow(string streamUrl, string channelName, string transcoder, string viewerId)
+	public PlayerWindow(string streamUrl, string serverId, string title, string commandUrl)
 	{
 		InitializeComponent();
 		this.streamUrl = streamUrl;
-		this.channelName = channelName;
-		this.transcoder = transcoder;
-		this.viewerId = viewerId;
+		this.serverId = serverId;
+		this.title = title;
+		this.commandUrl = commandUrl;
 		base.Loaded += OnLoaded;
 		base.Closing += OnClosing;
 	}
