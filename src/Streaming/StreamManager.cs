@@ -21,7 +21,7 @@ namespace Streaming
         private static ConcurrentQueue<ChannelPlayer> processingQueue = new ConcurrentQueue<ChannelPlayer>();
         private static ConcurrentDictionary<string, byte> dictionary_streamtyp = new ConcurrentDictionary<string, byte>(); // Befehl,Stream-Typ
         private static volatile bool breakthread = false;
-        private static volatile bool errorSignal = true;
+        private static volatile bool streamingEnabled = true;
         private static volatile bool pauseWatchdog = false;
 
         // Synchronisierung für Channel-Operations
@@ -157,7 +157,7 @@ namespace Streaming
 
         public async Task StartStreamAsync(string serverId, string url, int streamPort, int serverPort, string channelName, string command, bool useTranscoder)
         {
-            if (!errorSignal)
+            if (!streamingEnabled)
                 return;
 
             // Sperre für Channel-spezifische Operations
@@ -476,7 +476,7 @@ namespace Streaming
 
         private static async void StartIntern()
         {
-            while (!breakthread && errorSignal)
+            while (!breakthread && streamingEnabled)
             {
                 Thread.Sleep(1000);
                 if (pauseWatchdog)
@@ -561,11 +561,11 @@ namespace Streaming
                         Streams.Remove(entry.Key, out ChannelPlayer _);
                         Singleton.Instanz.WriteLine(StringTable.GetString943() + entry.Value.CountRelays().ToString() + StringTable.GetString527() + entry.Key.Item2.ToString() + StringTable.CachedString224() + entry.Key.Item1);
                         values.StopAllParallel();
-                        if (errorSignal && values.IsStarted() && !values.HasFailed())
+                        if (streamingEnabled && values.IsStarted() && !values.HasFailed())
                         {
                             await CleanUpStreamAsync(values);
                         }
-                        if (!errorSignal)
+                        if (!streamingEnabled)
                             return;
                     }
 
@@ -584,11 +584,11 @@ namespace Streaming
                         processingQueue.Enqueue(values);
                         Streams.Remove(entry.Key, out ChannelPlayer _);
                         values.StopAllParallel();
-                        if (errorSignal && values.IsStarted())
+                        if (streamingEnabled && values.IsStarted())
                         {
                             await CleanUpStreamAsync(values);
                         }
-                        if (!errorSignal)
+                        if (!streamingEnabled)
                             return;
                     }
                 }
@@ -628,7 +628,7 @@ namespace Streaming
 
         public void ShutdownStreams()
         {
-            errorSignal = false;
+            streamingEnabled = false;
             foreach (var item in Streams)
             {
                 item.Value.StopAllParallel();
