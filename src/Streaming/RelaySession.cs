@@ -36,7 +36,7 @@ namespace Streaming
             return this.lastActivity;
         }
 
-        private ChannelPlayer gate;
+        private ChannelPlayer player;
         private string channelKey;
         private string sourceTag;
         private byte slot;
@@ -49,14 +49,14 @@ namespace Streaming
             return this.stopped;
         }
 
-        public ChannelPlayer GetGate()
+        public ChannelPlayer GetPlayer()
         {
-            return this.gate;
+            return this.player;
         }
 
-        public void SetGate(ChannelPlayer player)
+        public void SetPlayer(ChannelPlayer player)
         {
-            this.gate = player;
+            this.player = player;
         }
 
         public bool IsRunning()
@@ -259,7 +259,7 @@ namespace Streaming
                 {
                     targetStream.Socket.LingerState = new LingerOption(true, 0);
                     int waited;
-                    for (waited = 0; !this.gate.IsStarted() && waited < 2000; waited++)
+                    for (waited = 0; !this.player.IsStarted() && waited < 2000; waited++)
                     {
                         Thread.Sleep(1);
                     }
