@@ -161,7 +161,7 @@ namespace Streaming
             {
                 this.config = new RelaySession.ListenerConfig(args[0], args[1], args[2]);
             }
-            catch (ArgumentException ex)
+            catch (Exception ex)
             {
                 Console.WriteLine(StringTable.gP());
                 Console.WriteLine(ex.Message);

@@ -242,7 +242,7 @@ namespace Streaming
             {
                 _endpoint = new SocketEndpoint(args[0], args[1], args[2]);
             }
-            catch (ArgumentException ex)
+            catch (Exception ex)
             {
                 Console.WriteLine(StringTable.gP());
                 Console.WriteLine(ex.Message);
@@ -646,7 +646,7 @@ namespace Streaming
             {
                 _endpoint = new TcpEndpoint(args[0], args[1], args[2]);
             }
-            catch (ArgumentException ex)
+            catch (Exception ex)
             {
                 Console.WriteLine(StringTable.gP());
                 Console.WriteLine(ex.Message);
