@@ -74,9 +74,9 @@ namespace Streaming
             listener = null;
         }
 
-        public async void Dispose()
+        public void Dispose()
         {
-            await StopAsync();
+            StopAsync().GetAwaiter().GetResult();
             cts?.Dispose();
             acceptTask?.Dispose();
         }
@@ -113,7 +113,7 @@ namespace Streaming
 
                 if (acceptTask != null)
                 {
-                    await Task.WhenAny(acceptTask, Task.Delay(TimeSpan.FromSeconds(2)));
+                    await Task.WhenAny(acceptTask, Task.Delay(TimeSpan.FromSeconds(2))).ConfigureAwait(false);
                 }
             }
             catch (Exception)

@@ -92,6 +92,16 @@ namespace SAT_IP_Transcoder.Tests
             var relayListener = new TcpListener(IPAddress.Any, port);
             relayListener.Start();
             relayListener.Stop();
+
+            // a guard that is disposed has let go of its port when Dispose returns
+            int other = NetworkHelper.GetFreePort();
+            using (var disposed = new ConnectionAcceptor(other))
+            {
+                Assert.True(disposed.Start());
+            }
+            relayListener = new TcpListener(IPAddress.Any, other);
+            relayListener.Start();
+            relayListener.Stop();
         }
 
         [Fact]
