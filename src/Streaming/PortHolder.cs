@@ -33,17 +33,17 @@ namespace Streaming
             listener?.Stop();
         }
 
-        public void EnsureStarted()
+        public bool EnsureStarted()
         {
             if (listener == null || !listener.Server.IsBound)
             {
-                Start();
+                return Start();
             }
+            return true;
         }
 
         public void Dispose()
         {
-            EnsureStarted();
             listener?.Stop();
         }
     }
