@@ -130,6 +130,7 @@ namespace Streaming
                     StreamManager.GetInstance().StartStreamAsync(serverId, streamUrl, NetworkHelper.GetFreePort(), serverPort, channelName, command, isVirtualChannel);
                     lastServerId = serverId;
                     lastStreamUrl = streamUrl;
+                    lastQuality = quality;
                 }
 
             }
