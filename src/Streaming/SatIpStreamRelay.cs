@@ -465,7 +465,7 @@ namespace Streaming
                 while ((length = await source.ReadAsync(array)) > 0 && listening)
                 {
                     await destination.WriteAsync(array.AsMemory(0, length));
-                    if (!measured)
+                    if (measureBitrate && !measured)
                     {
                         long elapsed = Environment.TickCount64 - startTicks;
                         if (elapsed >= 2000 && elapsed <= 3000)
