@@ -29,6 +29,12 @@ namespace Streaming
             mediaPlayer = new LibVLCSharp.Shared.MediaPlayer(l);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            mediaPlayer?.Dispose();
+            base.Dispose(disposing);
+        }
+
         public bool GetLocked()
         {
             return locked;
