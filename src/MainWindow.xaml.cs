@@ -820,7 +820,7 @@ namespace SAT_IP_Transcoder
 
                 // Stop dispatcher, streams and watchdog
                 ChannelDispatcher.Stop();
-                StreamManager.GetInstance().ShutdownStreams();
+                await StreamManager.GetInstance().ShutdownStreams();
                 StreamManager.GetInstance().StopWatchdog();
 
                 foreach (var server in main.Singleton.Instanz.GetServers())

@@ -59,23 +59,26 @@ namespace Streaming
 
         public static LibVLC GetLibVlc()
         {
-            if (libVLCInstance == null)
+            lock (_lock)
             {
-                var libVLCStandard = new[] { StringTable.GetString528(), StringTable.GetString529(), StringTable.GetString530(), StringTable.GetString531(), StringTable.GetString532(), StringTable.GetString533(), StringTable.GetString534(), StringTable.GetString535() + Singleton.Instanz.GetVlcPluginPath() };
-                var libVLCFull = new[] { StringTable.GetString528(), StringTable.GetString536(), StringTable.GetString537(), StringTable.GetString529(), StringTable.GetString530(), StringTable.GetString531(), StringTable.GetString532(), StringTable.GetString533(), StringTable.GetString534(), StringTable.GetString535() + Singleton.Instanz.GetVlcPluginPath() };
-
-                libVLCInstance = new LibVLC(Singleton.Instanz.GetConfig().Settings.TranscoderCompatibilityMode.GetValueOrDefault() ? libVLCFull : libVLCStandard);
-
-                // Globaler Log-Handler für bessere Fehlerdiagnose
-                libVLCInstance.Log += (s, e) =>
+                if (libVLCInstance == null)
                 {
-                    string timeString;
-                    DateTime now = DateTime.Now;
-                    timeString = now.ToString(StringTable.GetString935());
-                    vlcLogQueue.Enqueue($"{StringTable.GetString903()}{timeString}{StringTable.CachedString224()}{e.Level}{StringTable.CachedString133()}{e.Message}");
-                };
+                    var libVLCStandard = new[] { StringTable.GetString528(), StringTable.GetString529(), StringTable.GetString530(), StringTable.GetString531(), StringTable.GetString532(), StringTable.GetString533(), StringTable.GetString534(), StringTable.GetString535() + Singleton.Instanz.GetVlcPluginPath() };
+                    var libVLCFull = new[] { StringTable.GetString528(), StringTable.GetString536(), StringTable.GetString537(), StringTable.GetString529(), StringTable.GetString530(), StringTable.GetString531(), StringTable.GetString532(), StringTable.GetString533(), StringTable.GetString534(), StringTable.GetString535() + Singleton.Instanz.GetVlcPluginPath() };
+
+                    libVLCInstance = new LibVLC(Singleton.Instanz.GetConfig().Settings.TranscoderCompatibilityMode.GetValueOrDefault() ? libVLCFull : libVLCStandard);
+
+                    // Globaler Log-Handler für bessere Fehlerdiagnose
+                    libVLCInstance.Log += (s, e) =>
+                    {
+                        string timeString;
+                        DateTime now = DateTime.Now;
+                        timeString = now.ToString(StringTable.GetString935());
+                        vlcLogQueue.Enqueue($"{StringTable.GetString903()}{timeString}{StringTable.CachedString224()}{e.Level}{StringTable.CachedString133()}{e.Message}");
+                    };
+                }
+                return libVLCInstance;
             }
-            return libVLCInstance;
         }
 
         public ConcurrentDictionary<Tuple<String, byte>, ChannelPlayer> GetStreams()
@@ -358,6 +361,7 @@ namespace Streaming
                                 Singleton.Instanz.WriteLine($"{StringTable.GetString988()}{server.ip}{StringTable.GetString456()}{server.maxTuners}{StringTable.GetString989()}");
                                 player.SetFailed(true);
                                 Streams.TryRemove(Tuple.Create(url, streamType), out ChannelPlayer _);
+                                processingQueue.Enqueue(player);
                                 player.GetRelays().ForEach(p => p.StopAsync(serverId));
                                 media.Dispose();
                                 pauseWatchdog = false;
@@ -420,6 +424,7 @@ namespace Streaming
             }
             finally
             {
+                pauseWatchdog = false;
                 if (lockTaken)
                     Monitor.Exit(channelLock);
             }
@@ -474,7 +479,7 @@ namespace Streaming
             }
         }
 
-        private static async void StartIntern()
+        private static void StartIntern()
         {
             while (!breakthread && streamingEnabled)
             {
@@ -563,7 +568,7 @@ namespace Streaming
                         values.StopAllParallel();
                         if (streamingEnabled && values.IsStarted() && !values.HasFailed())
                         {
-                            await CleanUpStreamAsync(values);
+                            CleanUpStreamAsync(values).GetAwaiter().GetResult();
                         }
                         if (!streamingEnabled)
                             return;
@@ -586,7 +591,7 @@ namespace Streaming
                         values.StopAllParallel();
                         if (streamingEnabled && values.IsStarted())
                         {
-                            await CleanUpStreamAsync(values);
+                            CleanUpStreamAsync(values).GetAwaiter().GetResult();
                         }
                         if (!streamingEnabled)
                             return;
@@ -626,14 +631,16 @@ namespace Streaming
             return true;
         }
 
-        public void ShutdownStreams()
+        public Task ShutdownStreams()
         {
             streamingEnabled = false;
+            List<Task> cleanups = new List<Task>();
             foreach (var item in Streams)
             {
                 item.Value.StopAllParallel();
-                CleanUpStreamAsync(item.Value);
+                cleanups.Add(CleanUpStreamAsync(item.Value));
             }
+            return Task.WhenAll(cleanups);
         }
 
         public void StopWatchdog()

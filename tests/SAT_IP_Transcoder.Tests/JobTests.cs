@@ -115,6 +115,12 @@ namespace SAT_IP_Transcoder.Tests
         [Fact]
         public async Task Stream_PlaysThroughTheRelayWithTheToken()
         {
+            // a start that fails on a malformed stream address leaves the watchdog unpaused
+            await Assert.ThrowsAsync<UriFormatException>(() => StreamManager.GetInstance().StartStreamAsync(ServerId, "rtsp://tuner:x/", NetworkHelper.GetFreePort(), NetworkHelper.GetFreePort(), "Broken TV", "", false));
+            Assert.False((bool)typeof(StreamManager).GetField("pauseWatchdog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!);
+            StreamManager.GetInstance().GetStreams().TryRemove(StreamManager.GetInstance().GetStreams().Keys.Single(k => k.Item1 == "rtsp://tuner:x/"), out ChannelPlayer? broken);
+            await broken!.GetRelays()[0].StopAsync(ServerId);
+
             var tokenResponse = await client.PostAsync(StringTable.GetString763(), new StringContent(Constants.commandBodyPrefix + ServerId + StringTable.GetString765(), Encoding.UTF8, Constants.application_json));
             string token = await tokenResponse.Content.ReadAsStringAsync();
             await PostAndDispatch("\",\"Command\":\"start\",\"ChannelName\":\"Stand-in TV\"}");
