@@ -54,7 +54,7 @@ public static class PmtPidReader
             int elementaryPid = ((section[pos + 1] & 0x1F) << 8) | section[pos + 2];
             int esInfoLength = ((section[pos + 3] & 0xF) << 8) | section[pos + 4];
             pos += 5 + esInfoLength;
-            if (pos > end + esInfoLength)
+            if (pos > end)
             {
                 break;
             }

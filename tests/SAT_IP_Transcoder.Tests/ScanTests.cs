@@ -77,6 +77,10 @@ namespace SAT_IP_Transcoder.Tests
 
             Assert.Equal(new[] { 0x201, 0x202 }, PmtPidReader.ReadElementaryPids(ts, 0x101));
             Assert.Empty(PmtPidReader.ReadElementaryPids(ts, 0x102));
+
+            // a last entry whose ES info runs past the end of the section is not taken
+            byte[] truncated = Section(0x02, new byte[] { 0, 1, 0xC1, 0, 0, 0xE2, 0x01, 0xF0, 0x00 }, new byte[] { 0x02, 0xE2, 0x01, 0xF0, 0x00, 0x04, 0xE2, 0x02, 0xF0, 0x10 });
+            Assert.Equal(new[] { 0x201 }, PmtPidReader.ReadElementaryPids(Packets(0x101, truncated).ToArray(), 0x101));
         }
 
         [Fact]
