@@ -120,20 +120,26 @@ public sealed class SatIpRtspUnicastProbe
             var playUrl = !string.IsNullOrEmpty(streamId)
                 ? $"{StringTable.CachedString285()}{Host}{StringTable.CachedString017()}{RtspPort}{StringTable.GetString787()}{streamId}"
                 : setupUrl;
-            resp = await RtspAsync(stream,
-                $"{StringTable.GetString788()}{playUrl}{StringTable.GetString780()}{StringTable.GetString777()}{cseq++}{StringTable.CachedString028()}" +
-                $"{StringTable.GetString789()}{session}{StringTable.GetString774()}", ct);
-            if (resp.IndexOf(StringTable.GetString793(), StringComparison.OrdinalIgnoreCase) < 0)
-                throw new InvalidOperationException($"{StringTable.GetString790()}{resp}");
-            await CaptureRtpToFileAsync(rtpUdp, OutFile!, CaptureSeconds, ct);
-            var teardownUrl = string.IsNullOrEmpty(streamId) ? setupUrl : playUrl;
             try
             {
-                await RtspAsync(stream,
-                    $"{StringTable.GetString791()}{teardownUrl}{StringTable.GetString780()}{StringTable.GetString777()}{cseq++}{StringTable.CachedString028()}" +
-                    $"{StringTable.GetString794()}{session}{StringTable.GetString774()}", ct);
+                resp = await RtspAsync(stream,
+                    $"{StringTable.GetString788()}{playUrl}{StringTable.GetString780()}{StringTable.GetString777()}{cseq++}{StringTable.CachedString028()}" +
+                    $"{StringTable.GetString789()}{session}{StringTable.GetString774()}", ct);
+                if (resp.IndexOf(StringTable.GetString793(), StringComparison.OrdinalIgnoreCase) < 0)
+                    throw new InvalidOperationException($"{StringTable.GetString790()}{resp}");
+                await CaptureRtpToFileAsync(rtpUdp, OutFile!, CaptureSeconds, ct);
             }
-            catch { }
+            finally
+            {
+                var teardownUrl = string.IsNullOrEmpty(streamId) ? setupUrl : playUrl;
+                try
+                {
+                    await RtspAsync(stream,
+                        $"{StringTable.GetString791()}{teardownUrl}{StringTable.GetString780()}{StringTable.GetString777()}{cseq++}{StringTable.CachedString028()}" +
+                        $"{StringTable.GetString794()}{session}{StringTable.GetString774()}", CancellationToken.None);
+                }
+                catch { }
+            }
             return OutFile!;
         }
         finally
@@ -188,13 +194,14 @@ public sealed class SatIpRtspUnicastProbe
             var freePort = ((IPEndPoint)probe.Client.LocalEndPoint!).Port;
             var rtp = (freePort % 2 == 0) ? freePort : freePort + 1;
             var rtcp = rtp + 1;
+            UdpClient? rtpUdp = null;
             try
             {
-                var rtpUdp = new UdpClient(new IPEndPoint(IPAddress.Any, rtp));
+                rtpUdp = new UdpClient(new IPEndPoint(IPAddress.Any, rtp));
                 var rtcpUdp = new UdpClient(new IPEndPoint(IPAddress.Any, rtcp));
                 return (rtp, rtcp, rtpUdp, rtcpUdp);
             }
-            catch { continue; }
+            catch { rtpUdp?.Dispose(); continue; }
         }
         throw new InvalidOperationException(StringTable.CachedString243());
     }
