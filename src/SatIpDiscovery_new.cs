@@ -159,15 +159,15 @@ public class SatIpDiscovery_new
 
                     // Tuner counts
                     if (clean.StartsWith(StringTable.CachedString009()))
-                    { int.TryParse(clean.Replace(StringTable.CachedString009(), StringTable.CachedString003()), out maxTuners); }
+                    { int.TryParse(clean.Replace(StringTable.CachedString009(), StringTable.CachedString003()), out int tuners); maxTuners += tuners; }
                     else if (clean.StartsWith(StringTable.CachedString010()))
-                    { int.TryParse(clean.Replace(StringTable.CachedString010(), StringTable.CachedString003()), out maxTuners); }
+                    { int.TryParse(clean.Replace(StringTable.CachedString010(), StringTable.CachedString003()), out int tuners); maxTuners += tuners; }
                     else if (clean.StartsWith(StringTable.CachedString011()))
-                    { int.TryParse(clean.Replace(StringTable.CachedString011(), StringTable.CachedString003()), out maxTuners); }
+                    { int.TryParse(clean.Replace(StringTable.CachedString011(), StringTable.CachedString003()), out int tuners); maxTuners += tuners; }
                     else if (clean.StartsWith(StringTable.CachedString012()))
-                    { int.TryParse(clean.Replace(StringTable.CachedString012(), StringTable.CachedString003()), out maxTuners); }
+                    { int.TryParse(clean.Replace(StringTable.CachedString012(), StringTable.CachedString003()), out int tuners); maxTuners += tuners; }
                     else if (clean.StartsWith(StringTable.CachedString013()))
-                    { int.TryParse(clean.Replace(StringTable.CachedString013(), StringTable.CachedString003()), out maxTuners); }
+                    { int.TryParse(clean.Replace(StringTable.CachedString013(), StringTable.CachedString003()), out int tuners); maxTuners += tuners; }
 
                     // Port parsing
                     else if (clean.StartsWith(StringTable.CachedString014()))
