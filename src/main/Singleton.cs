@@ -66,7 +66,7 @@ namespace SAT_IP_Transcoder.main
         private readonly Channel<Tuple<string, int, ChannelItem, string, string, string, long>> _channel;
         public volatile bool keepRunningSnapshot = false;
         private long lastThumbnailAccess = 0;
-        private volatile Dictionary<string,string> thumbnails = [];
+        private volatile ConcurrentDictionary<string,string> thumbnails = new();
         private volatile bool shuttingDown = false;
         static private CancellationTokenSource _tunerCts = new CancellationTokenSource();
         static public CancellationToken abortToken { get { return _tunerCts.Token; } }
@@ -589,7 +589,7 @@ namespace SAT_IP_Transcoder.main
             cts?.Cancel();
         }
 
-        public Dictionary<string, string> GetThumbnails()
+        public ConcurrentDictionary<string, string> GetThumbnails()
         {
             return thumbnails;
         }
@@ -679,8 +679,9 @@ namespace SAT_IP_Transcoder.main
                 "--live-caching",
                 "200",
 
+                "--avcodec-hw=none",
                 "--avcodec-threads",
-                "4",
+                "1",
 
                 // --- STRICT MDT / DRM REJECTION ---
                 "--no-drop-late-frames",
@@ -753,24 +754,25 @@ namespace SAT_IP_Transcoder.main
                         }
                     }
                 }
-                List<SavedChannel> overrideChannels = null;
+                List<SavedServer> overrideChannels = this.savedChannels;
                 // FALLBACK: If web_data_channelconfig.json failed or is missing, use default
                 if (this.savedChannels == null)
                 {
-                    overrideChannels = JsonConvert.DeserializeObject<List<SavedChannel>>(GetDefaultChannels());
+                    overrideChannels = JsonConvert.DeserializeObject<List<SavedServer>>(GetDefaultChannels());
                 }
-                if (overrideChannels!=null)
+                if (overrideChannels==null)
                 {
                     await Task.Delay(5000);
                 }
                 else
                 {
-                    foreach (SavedServer oneServerAsInChannelConfig in this.savedChannels)
+                    foreach (SavedServer oneServerAsInChannelConfig in overrideChannels)
                     {
                         foreach (SavedChannel savedChannel in oneServerAsInChannelConfig.channels)
                         {
                             if (shuttingDown)
                             {
+                                thumbVlc.Dispose();
                                 return;
                             }
                             await Task.Delay(250);
@@ -780,7 +782,7 @@ namespace SAT_IP_Transcoder.main
                                 bool waitingForTuner = true;
                                 while (waitingForTuner)
                                 {
-                                    if (shuttingDown) { return; }
+                                    if (shuttingDown) { thumbVlc.Dispose(); return; }
 
                                     var dict = StreamManager.GetInstance().GetStreams();
                                     bool hasActiveVideo = dict != null && dict.Count > 0;
@@ -998,6 +1000,7 @@ namespace SAT_IP_Transcoder.main
                                     // Check cancellation before the delay so the loop breaks instantly on exit
                                     if (shuttingDown)
                                     {
+                                        thumbVlc.Dispose();
                                         return;
                                     }
 
@@ -1225,7 +1228,7 @@ namespace SAT_IP_Transcoder.main
                     continue;
                 }
 
-                var descMatch = Regex.Match(line, @"- text='(.*?)'");
+                var descMatch = Regex.Match(line, @"- text='(.*)'");
                 if (descMatch.Success && currentEvt != null)
                 {
                     string chunk = descMatch.Groups[1].Value.TrimEnd('\'');
@@ -1525,7 +1528,7 @@ namespace SAT_IP_Transcoder.main
                         }
 
                         string mrl;
-                        if (server.model.ToLower().Contains("tvheadend"))
+                        if (modelLower.Contains("tvheadend"))
                         {
                             mrl = "http://" + server.ip + ":" + (server.httpPort == 0 ? 80 : server.httpPort)
                                             + "/stream/auto/"

@@ -42,6 +42,7 @@ namespace SAT_IP_Transcoder.Tests
                 new Servers { id = "a", ip = "127.0.0.11", model = "SAT>IP Octoview", port = "51111" },
                 new Servers { id = "b", ip = "127.0.0.12", model = "OctoMaxx", port = "51112", rtspPort = 8554 },
                 new Servers { id = "c", ip = "127.0.0.13", model = "TVHeadend", port = "51113", httpPort = 9981 },
+                new Servers { id = "d", ip = "127.0.0.14", port = "51114" }, // a server without a model
             };
             Singleton.Instanz.SetServers(servers);
             try
