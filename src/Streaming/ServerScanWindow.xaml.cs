@@ -645,7 +645,8 @@ namespace Streaming
                         StringTable.GetString829(), MessageBoxButton.OK,
                         found.Count > 0 ? MessageBoxImage.Information : MessageBoxImage.Warning);
 
-                    Process.Start(StringTable.CachedString164(), StringTable.GetString830() + serversJsonPath + StringTable.CachedString165());
+                    if (serversJsonPath != null)
+                        Process.Start(StringTable.CachedString164(), StringTable.GetString830() + serversJsonPath + StringTable.CachedString165());
 
                     DialogResult = true;
                     Close();
