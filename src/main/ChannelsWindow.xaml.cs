@@ -62,7 +62,7 @@ public partial class ChannelsWindow : Window
         try
         {
             channelTable table = null;
-            using (FileStream readStream = new FileStream(serverConfigFile, FileMode.Open))
+            using (FileStream readStream = new FileStream(serverConfigFile, FileMode.Open, FileAccess.Read))
             {
                 var serializer = new XmlSerializer(typeof(channelTable));
                 table = (channelTable)serializer.Deserialize(readStream);
@@ -77,8 +77,9 @@ public partial class ChannelsWindow : Window
                 }
             }
         }
-        catch (Exception )
+        catch (Exception ex)
         {
+            MessageBox.Show("Failed to read the channel file " + filename + ": " + ex.Message);
         }
 
     }
@@ -103,7 +104,7 @@ public partial class ChannelsWindow : Window
             try
             {
                 channelTable table = null;
-                using (FileStream readStream = new FileStream(serverConfigFile, FileMode.Open))
+                using (FileStream readStream = new FileStream(serverConfigFile, FileMode.Open, FileAccess.Read))
                 {
                     var serializer = new XmlSerializer(typeof(channelTable));
                     table = (channelTable)serializer.Deserialize(readStream);
@@ -145,7 +146,7 @@ public partial class ChannelsWindow : Window
                 var json = System.IO.File.ReadAllText(savedServersPath);
                 savedServersList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<SavedServer>>(json) ?? new List<SavedServer>();
             }
-            catch (Exception ) { }
+            catch (Exception ex) { MessageBox.Show("Failed to read the saved configuration file: " + ex.Message); }
         }
 
         for (int i = 0; i < activeServers.Count; i++)
@@ -489,7 +490,7 @@ public class SavedChannel
     public string name
     {
         // Strip underscores and paths on get
-        get => _name.Replace('_', ' ').Replace(";", " ").Replace('/', ' ').Replace("#38;", " ");
+        get => _name.Replace('_', ' ').Replace("#38;", " ").Replace(";", " ").Replace('/', ' ');
         set => _name = value;
     }
 

@@ -52,7 +52,7 @@ namespace SAT_IP_Transcoder.main
                 TranscoderList.ItemsSource = uniqueServers;
 
             }
-            catch (Exception) { }
+            catch (Exception ex) { MessageBox.Show("Failed to read the server list: " + ex.Message); }
 
             // all known devices
             foreach (var t in uniqueServers)
@@ -65,7 +65,7 @@ namespace SAT_IP_Transcoder.main
                     channelTable savedChannelPackage = null;
                     try
                     {
-                        using (var fileStream = new FileStream(deviceChannelsFilePath, FileMode.Open))
+                        using (var fileStream = new FileStream(deviceChannelsFilePath, FileMode.Open, FileAccess.Read))
                         {
                             var serializer = new XmlSerializer(typeof(channelTable));
                             savedChannelPackage = (channelTable)serializer.Deserialize(fileStream);
@@ -101,7 +101,7 @@ namespace SAT_IP_Transcoder.main
         private void LoadSavedConfiguration()
         {
             if (uniqueServers == null || uniqueServers.Count == 0) return;
-            if (VisibleChannels == null || VisibleChannels.Count == 0) return;
+            if (VisibleChannels == null) return;
 
             string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.CachedString332());
             if (!File.Exists(filePath)) return;
@@ -145,7 +145,7 @@ namespace SAT_IP_Transcoder.main
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { MessageBox.Show("Failed to restore the saved channel assignments: " + ex.Message); }
         }
 
         private void ChannelListBox_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -1469,7 +1469,7 @@ namespace SAT_IP_Transcoder.main
 
                 try
                 {
-                    using (fileStream = new FileStream(Path.Combine(this.ConfigDirectory, expectedFilename), FileMode.Open))
+                    using (fileStream = new FileStream(Path.Combine(this.ConfigDirectory, expectedFilename), FileMode.Open, FileAccess.Read))
                     {
                         XmlSerializer serializer = new XmlSerializer(typeof(channelTable));
                         channelTable = (channelTable)serializer.Deserialize(fileStream);
