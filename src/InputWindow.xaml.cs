@@ -43,7 +43,7 @@ public partial class InputWindow : Window
         }
         else
         {
-            DdnsResult = InputTextBox.Text.Trim().ToLower();
+            DdnsResult = ddns;
             PasswordResult = InputPassBox.Text.Trim();
             DialogResult = true;
         }
