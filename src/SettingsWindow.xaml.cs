@@ -193,7 +193,7 @@ namespace SAT_IP_Transcoder
             {
                 MessageBox.Show(
                     @"Fehler beim Speichern der Konfiguration: " + ex.Message +
-                    @"\Bitte prüfen Sie die Berechtigungen für folgendem Ordner: " + SAT_IP_Transcoder.main.Singleton.Instanz.ConfigDirectory,
+                    "\nBitte prüfen Sie die Berechtigungen für folgendem Ordner: " + SAT_IP_Transcoder.main.Singleton.Instanz.ConfigDirectory,
                     @"Fehler",
                     MessageBoxButton.OK,
                     MessageBoxImage.Error
