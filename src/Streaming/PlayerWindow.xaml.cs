@@ -61,7 +61,7 @@ public partial class PlayerWindow : Window
 		}
 		try
 		{
-			Media media = new Media(libVlc, new Uri(streamUrl), Array.Empty<string>());
+			using Media media = new Media(libVlc, new Uri(streamUrl), Array.Empty<string>());
 			mediaPlayer.Play(media);
 		}
 		catch (Exception ex)
