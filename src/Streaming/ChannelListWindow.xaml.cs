@@ -22,9 +22,9 @@ public partial class ChannelListWindow : Window
 		channels = value;
 	}
 
-	private static Thread refreshThread;
+	private Thread refreshThread;
 
-	private static bool isRunning = true;
+	private bool isRunning = true;
 
 	private ObservableCollection<Info> channels = new ObservableCollection<Info>();
 
